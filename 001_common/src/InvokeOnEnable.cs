@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class InvokeOnEnable : Invoker
+{
+    private void OnEnable()
+    {
+        Debug.Log("InvokeOnEnable: Invoking action");
+        InvokeIfAllowed();
+    }
+}

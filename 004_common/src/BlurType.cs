@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Selects a box or Gaussian blur kernel.
+/// </summary>
+public enum BlurType { Box, Gaussian }
