@@ -247,7 +247,7 @@ namespace torrirex.common
                 return true;
             }
 
-            return containing.TryGetMousePosition(logErrors: true, out pointerPosition, out _);
+            return containing.TryGetMousePosition(true, out pointerPosition, out _);
         }
 
         /// <summary>

@@ -279,7 +279,7 @@ namespace torrirex.common
             // matches the space the image is drawn in.
             Subscene? containing = DisplayCoordMap.ResolveSubsceneFromCanvas(display != null ? display.canvas : null);
             if (containing != null && !containing.IsTopLevel)
-                return containing.TryGetMousePosition(logErrors: true, out mousePosition, out _);
+                return containing.TryGetMousePosition(true, out mousePosition, out _);
 
             mousePosition = Subscene.ScreenMousePosition;
             return true;

@@ -3,6 +3,7 @@ using DG.Tweening;
 using UnityEngine.Events;
 using UnityEngine.Audio;
 using UnityAtoms.BaseAtoms;
+using torrirex.common;
 
 public class Collectible : MonoBehaviour
 {

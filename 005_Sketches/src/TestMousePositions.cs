@@ -9,7 +9,7 @@ public class TestMousePositions : MonoBehaviour {
         var current = Subscene.FindContaining(gameObject);
         // Replaced every frame: one snapped position, or empty outside a subscene or without a
         // pointer position.
-        if (current != null && current.TryGetMousePosition(snap: true, out var worldPos, out _)) {
+        if (current != null && current.TryGetMousePosition(true, out var worldPos, out _)) {
             mousePositions = new List<Vector2> { worldPos };
         } else {
             mousePositions = new List<Vector2>();

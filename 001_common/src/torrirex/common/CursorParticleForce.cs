@@ -19,7 +19,7 @@ namespace torrirex.common
     /// </summary>
     [DisallowMultipleComponent]
     [MovedFrom(true, "Sketches", null, null)]
-    public sealed class CursorParticleForce : MonoBehaviour
+    public class CursorParticleForce : MonoBehaviour
     {
         [SerializeField]
         Obi.ObiSolver solver;
@@ -123,6 +123,13 @@ namespace torrirex.common
             set => clickImpulseDuration = Mathf.Max(0.01f, value);
         }
 
+        /// <summary> Motion mode: cursor speeds at or below this (world units/sec) count as still. </summary>
+        public float MotionDeadzone
+        {
+            get => motionDeadzone;
+            set => motionDeadzone = Mathf.Max(0f, value);
+        }
+
         void OnEnable()
         {
             if(solver == null)
@@ -165,7 +172,7 @@ namespace torrirex.common
             Ray ray = cam.ScreenPointToRay(pointerPosition);
             // The particle is re-picked every frame; the force written last frame stays on the old
             // index if the pick moves to a different particle.
-            particleIndex = ClosestParticle(solver, ray, raycastRadiusScale);
+            particleIndex = PickParticle(solver, ray);
             if(particleIndex < 0)
             {
                 // Nothing under the cursor cancels pending impulses as well, so a click only
@@ -341,13 +348,13 @@ namespace torrirex.common
             hasPreviousCursorWorld = true;
         }
 
-        void SetWorldForce(int index, Vector3 worldForce)
+        protected virtual void SetWorldForce(int index, Vector3 worldForce)
         {
             // externalForces is in solver-local space, so world vectors are rotated into it first.
             solver.externalForces[index] = WorldToSolverVector(worldForce);
         }
 
-        void ClearForce()
+        protected virtual void ClearForce()
         {
             if(solver == null || particleIndex < 0)
             {
@@ -372,6 +379,12 @@ namespace torrirex.common
         void ResetMotion()
         {
             hasPreviousCursorWorld = false;
+        }
+
+        /// <summary> The particle the force is written to this frame, or -1 if none. </summary>
+        protected virtual int PickParticle(ObiSolver solver, Ray ray)
+        {
+            return ClosestParticle(solver, ray, raycastRadiusScale);
         }
 
         /// <summary>Closest active particle hit by <paramref name="ray"/>, or -1 if none.</summary>

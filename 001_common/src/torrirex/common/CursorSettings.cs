@@ -26,8 +26,8 @@ namespace torrirex.common
 
         public void Lock()
         {
-            Cursor.lockState = lockMode;
-            Cursor.visible = visible;
+            UnityEngine.Cursor.lockState = lockMode;
+            UnityEngine.Cursor.visible = visible;
         }
 
         /// <summary>

@@ -26,6 +26,9 @@ namespace torrirex.common
             /// Metric-space coordinates for exported mesh shells.
             /// </summary>
             Metric = 1,
+
+            /// <summary>No UV channel is written.</summary>
+            None = 2,
         }
 
         public static void WriteSolidBox(
@@ -57,7 +60,7 @@ namespace torrirex.common
             mesh.name = meshName;
             mesh.SetVertices(verts);
             mesh.SetNormals(norms);
-            mesh.SetUVs(0, uvs);
+            if (uvMode != SolidUvMode.None) mesh.SetUVs(0, uvs);
             // The final true makes Unity recompute bounds from the indices; the explicit
             // recalculation afterwards repeats it.
             mesh.SetTriangles(tris, 0, true);

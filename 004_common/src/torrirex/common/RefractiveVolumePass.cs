@@ -171,8 +171,8 @@ namespace torrirex.common
                 }
 
                 if (!volume.TryGetDrawMesh(
-                        ref drawMesh,
-                        ref worldMatrix))
+                        out drawMesh,
+                        out worldMatrix))
                 {
                     // No drawable mesh found.
                     continue;

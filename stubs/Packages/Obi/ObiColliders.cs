@@ -1,0 +1,33 @@
+// Stand-in for Obi's collider and rigidbody bridges (ObiCollider, ObiRigidbody): they only hold their settings.
+using UnityEngine;
+
+namespace Obi
+{
+    /// <summary>Makes a Unity collider collide with particles.</summary>
+    public class ObiCollider : MonoBehaviour
+    {
+        public Collider sourceCollider;
+
+        [SerializeField]
+        ObiCollisionMaterial material;
+
+        public ObiCollisionMaterial CollisionMaterial
+        {
+            get => material;
+            set => material = value;
+        }
+
+        void Awake()
+        {
+            if (sourceCollider == null)
+            {
+                sourceCollider = GetComponent<Collider>();
+            }
+        }
+    }
+
+    /// <summary>Lets a Rigidbody exchange forces with particles.</summary>
+    public class ObiRigidbody : MonoBehaviour
+    {
+    }
+}

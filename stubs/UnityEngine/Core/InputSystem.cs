@@ -1,0 +1,176 @@
+// Stand-in for the Input System package (Keyboard, Mouse, controls, InputAction), over the keyboard and mouse that StandIn sets: no Unity engine can run here.
+using System;
+using System.Collections.Generic;
+using UnityEngine.InputSystem.Controls;
+
+namespace UnityEngine.InputSystem
+{
+    public enum Key
+    {
+        None, Space, Enter, Tab, Backquote, Quote, Semicolon, Comma, Period, Slash, Backslash, LeftBracket, RightBracket, Minus, Equals,
+        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        Digit1, Digit2, Digit3, Digit4, Digit5, Digit6, Digit7, Digit8, Digit9, Digit0,
+        LeftShift, RightShift, LeftAlt, RightAlt, LeftCtrl, RightCtrl,
+        Escape, LeftArrow, RightArrow, UpArrow, DownArrow, Backspace, Delete,
+        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+    }
+
+    public abstract class InputDevice
+    {
+    }
+
+    public class Keyboard : InputDevice
+    {
+        static readonly Keyboard s_Current = new Keyboard();
+        readonly Dictionary<Key, KeyControl> m_Keys = new Dictionary<Key, KeyControl>();
+        public static Keyboard current => s_Current;
+
+        internal static KeyCode ToKeyCode(Key key)
+        {
+            if (key >= Key.Digit1 && key <= Key.Digit9) return KeyCode.Alpha1 + (key - Key.Digit1);
+            switch (key)
+            {
+                case Key.Digit0: return KeyCode.Alpha0;
+                case Key.Enter: return KeyCode.Return;
+                case Key.LeftCtrl: return KeyCode.LeftControl;
+                case Key.RightCtrl: return KeyCode.RightControl;
+            }
+            return Enum.TryParse(key.ToString(), out KeyCode code) ? code : KeyCode.None;
+        }
+
+        public KeyControl this[Key key]
+        {
+            get
+            {
+                if (!m_Keys.TryGetValue(key, out var control)) m_Keys[key] = control = new KeyControl(key);
+                return control;
+            }
+        }
+
+        /// <summary>Finds a key by its name on the layout ("a", "space", "leftArrow", "1"); null when none has that name.</summary>
+        public KeyControl FindKeyOnCurrentKeyboardLayout(string displayName)
+        {
+            if (string.IsNullOrEmpty(displayName)) return null;
+            if (displayName.Length == 1 && char.IsDigit(displayName[0])) displayName = "Digit" + displayName;
+            return Enum.TryParse(displayName, true, out Key key) && key != Key.None ? this[key] : null;
+        }
+
+        public KeyControl spaceKey => this[Key.Space];
+        public KeyControl enterKey => this[Key.Enter];
+        public KeyControl tabKey => this[Key.Tab];
+        public KeyControl escapeKey => this[Key.Escape];
+        public KeyControl rKey => this[Key.R];
+        public KeyControl wKey => this[Key.W];
+        public KeyControl aKey => this[Key.A];
+        public KeyControl sKey => this[Key.S];
+        public KeyControl dKey => this[Key.D];
+        public KeyControl leftArrowKey => this[Key.LeftArrow];
+        public KeyControl rightArrowKey => this[Key.RightArrow];
+        public KeyControl upArrowKey => this[Key.UpArrow];
+        public KeyControl downArrowKey => this[Key.DownArrow];
+    }
+
+    public class Mouse : InputDevice
+    {
+        static readonly Mouse s_Current = new Mouse();
+        public static Mouse current => s_Current;
+        public ButtonControl leftButton { get; } = new ButtonControl(KeyCode.Mouse0);
+        public ButtonControl rightButton { get; } = new ButtonControl(KeyCode.Mouse1);
+        public ButtonControl middleButton { get; } = new ButtonControl(KeyCode.Mouse2);
+        public Vector2Control position { get; } = new Vector2Control(() => StandIn.MousePosition);
+        public Vector2Control delta { get; } = new Vector2Control(() => StandIn.mouseDelta);
+        public Vector2Control scroll { get; } = new Vector2Control(() => StandIn.MouseScroll);
+    }
+
+    public enum InputActionType { Value, Button, PassThrough }
+
+    public class InputAction
+    {
+        static readonly List<InputAction> s_Enabled = new List<InputAction>();
+        readonly KeyCode m_Key;
+
+        public string name { get; }
+        public bool enabled { get; private set; }
+        public event Action<CallbackContext> started;
+        public event Action<CallbackContext> performed;
+        public event Action<CallbackContext> canceled;
+
+        /// <summary>A binding path such as "&lt;Keyboard&gt;/t" or "&lt;Mouse&gt;/leftButton" names the control that drives the action.</summary>
+        public InputAction(string name = null, InputActionType type = InputActionType.Button, string binding = null)
+        {
+            this.name = name;
+            string control = binding == null ? null : binding.Substring(binding.LastIndexOf('/') + 1);
+            if (binding != null && binding.StartsWith("<Mouse>"))
+                m_Key = control == "rightButton" ? KeyCode.Mouse1 : control == "middleButton" ? KeyCode.Mouse2 : KeyCode.Mouse0;
+            else
+                m_Key = Keyboard.current.FindKeyOnCurrentKeyboardLayout(control)?.code ?? KeyCode.None;
+        }
+
+        public void Enable() { if (!enabled) { enabled = true; s_Enabled.Add(this); } }
+        public void Disable()
+        {
+            if (!enabled) return;
+            enabled = false;
+            s_Enabled.Remove(this);
+            if (Input.GetKey(m_Key)) canceled?.Invoke(new CallbackContext(this));
+        }
+        public bool IsPressed() => enabled && Input.GetKey(m_Key);
+        public bool WasPressedThisFrame() => enabled && Input.GetKeyDown(m_Key);
+
+        internal static void UpdateAll()
+        {
+            foreach (var a in s_Enabled.ToArray())
+            {
+                if (Input.GetKeyDown(a.m_Key)) { a.started?.Invoke(new CallbackContext(a)); a.performed?.Invoke(new CallbackContext(a)); }
+                if (Input.GetKeyUp(a.m_Key)) a.canceled?.Invoke(new CallbackContext(a));
+            }
+        }
+        internal static void ResetState() => s_Enabled.Clear();
+
+        public struct CallbackContext
+        {
+            internal CallbackContext(InputAction action) => this.action = action;
+            public InputAction action { get; }
+            public bool ReadValueAsButton() => action.IsPressed();
+        }
+    }
+
+    public class InputActionReference : ScriptableObject
+    {
+        public InputAction action { get; private set; }
+        public static InputActionReference Create(InputAction action)
+        {
+            var reference = CreateInstance<InputActionReference>();
+            reference.action = action;
+            return reference;
+        }
+    }
+}
+
+namespace UnityEngine.InputSystem.Controls
+{
+    public class ButtonControl
+    {
+        internal readonly KeyCode code;
+        internal ButtonControl(KeyCode code) => this.code = code;
+        public bool isPressed => Input.GetKey(code);
+        public bool wasPressedThisFrame => Input.GetKeyDown(code);
+        public bool wasReleasedThisFrame => Input.GetKeyUp(code);
+        public float ReadValue() => isPressed ? 1f : 0f;
+    }
+
+    public class KeyControl : ButtonControl
+    {
+        internal KeyControl(Key key) : base(Keyboard.ToKeyCode(key)) => keyCode = key;
+        public Key keyCode { get; }
+    }
+
+    public class Vector2Control
+    {
+        readonly Func<Vector2> m_Read;
+        internal Vector2Control(Func<Vector2> read) => m_Read = read;
+        public Vector2 ReadValue() => m_Read();
+        public float x => m_Read().x;
+        public float y => m_Read().y;
+    }
+}

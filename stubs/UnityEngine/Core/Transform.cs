@@ -1,0 +1,167 @@
+// Stand-in for Unity's Transform (hierarchy and poses): no Unity engine can run here.
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum Space { World, Self }
+
+    public class Transform : Component, IEnumerable
+    {
+        internal Transform parentValue;
+        internal readonly List<Transform> children = new List<Transform>();
+        internal Vector3 localPositionValue;
+        internal Quaternion localRotationValue = Quaternion.identity;
+        internal Vector3 localScaleValue = Vector3.one;
+
+        public Transform parent
+        {
+            get => parentValue;
+            set => SetParent(value, true);
+        }
+        public Transform root => parentValue == null ? this : parentValue.root;
+        public int childCount => children.Count;
+        public Transform GetChild(int index) => children[index];
+        public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
+        public bool hasChanged { get; set; }
+
+        public virtual Vector3 localPosition { get => localPositionValue; set { localPositionValue = value; hasChanged = true; } }
+        public virtual Quaternion localRotation { get => localRotationValue; set { localRotationValue = value.normalized; hasChanged = true; } }
+        public virtual Vector3 localScale { get => localScaleValue; set { localScaleValue = value; hasChanged = true; } }
+
+        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+
+        Matrix4x4 LocalMatrix => Matrix4x4.TRS(localPosition, localRotation, localScale);
+        public Matrix4x4 localToWorldMatrix => parentValue == null ? LocalMatrix : parentValue.localToWorldMatrix * LocalMatrix;
+        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
+
+        public virtual Vector3 position
+        {
+            get => parentValue == null ? localPosition : parentValue.TransformPoint(localPosition);
+            set => localPosition = parentValue == null ? value : parentValue.InverseTransformPoint(value);
+        }
+        public virtual Quaternion rotation
+        {
+            get => parentValue == null ? localRotation : parentValue.rotation * localRotation;
+            set => localRotation = parentValue == null ? value : Quaternion.Inverse(parentValue.rotation) * value;
+        }
+        public Vector3 lossyScale
+        {
+            get
+            {
+                Vector3 s = localScale;
+                for (Transform p = parentValue; p != null; p = p.parentValue) s = Vector3.Scale(s, p.localScale);
+                return s;
+            }
+        }
+
+        public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
+        public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
+        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
+
+        public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
+        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
+        public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
+        public Vector3 TransformDirection(Vector3 d) => rotation * d;
+        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
+        public Vector3 TransformVector(Vector3 v) => localToWorldMatrix.MultiplyVector(v);
+        public Vector3 TransformVector(float x, float y, float z) => TransformVector(new Vector3(x, y, z));
+        public Vector3 InverseTransformVector(Vector3 v) => worldToLocalMatrix.MultiplyVector(v);
+
+        public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
+        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation) { this.localPosition = localPosition; this.localRotation = localRotation; }
+
+        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
+        public void Translate(Vector3 translation, Space relativeTo) => position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
+
+        public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
+        public void Rotate(Vector3 eulers, Space relativeTo)
+        {
+            Quaternion q = Quaternion.Euler(eulers);
+            if (relativeTo == Space.Self) localRotation = localRotation * q;
+            else rotation = q * rotation;
+        }
+        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z), Space.Self);
+        public void Rotate(float x, float y, float z, Space relativeTo) => Rotate(new Vector3(x, y, z), relativeTo);
+        public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
+        public void Rotate(Vector3 axis, float angle, Space relativeTo)
+        {
+            if (relativeTo == Space.Self) localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
+            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
+        }
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
+            Quaternion q = Quaternion.AngleAxis(angle, axis);
+            position = point + q * (position - point);
+            rotation = q * rotation;
+        }
+
+        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
+        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
+        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
+        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+        {
+            Vector3 dir = worldPosition - position;
+            if (dir.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(dir, worldUp);
+        }
+
+        public void SetParent(Transform p) => SetParent(p, true);
+        public void SetParent(Transform p, bool worldPositionStays)
+        {
+            if (p == this) return;
+            Vector3 pos = position; Quaternion rot = rotation; Vector3 scale = lossyScale;
+            bool wasActive = gameObject.activeInHierarchy;
+            parentValue?.children.Remove(this);
+            parentValue = p;
+            p?.children.Add(this);
+            if (worldPositionStays)
+            {
+                position = pos;
+                rotation = rot;
+                Vector3 ps = p == null ? Vector3.one : p.lossyScale;
+                localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
+            }
+            OnParentChanged();
+            bool isActive = gameObject.activeInHierarchy;
+            if (wasActive != isActive) StandIn.ActiveChanged(gameObject, isActive);
+        }
+        static float Div(float a, float b) => b == 0f ? a : a / b;
+
+        protected internal virtual void OnParentChanged() { }
+
+        public int GetSiblingIndex() => parentValue == null ? 0 : parentValue.children.IndexOf(this);
+        public void SetSiblingIndex(int index)
+        {
+            if (parentValue == null) return;
+            parentValue.children.Remove(this);
+            parentValue.children.Insert(Mathf.Clamp(index, 0, parentValue.children.Count), this);
+        }
+        public void SetAsFirstSibling() => SetSiblingIndex(0);
+        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
+
+        public bool IsChildOf(Transform p)
+        {
+            for (Transform t = this; t != null; t = t.parentValue) if (t == p) return true;
+            return false;
+        }
+
+        public Transform Find(string path)
+        {
+            Transform t = this;
+            foreach (string part in path.Split('/'))
+            {
+                Transform next = null;
+                foreach (Transform c in t.children) if (c.gameObject.name == part) { next = c; break; }
+                if (next == null) return null;
+                t = next;
+            }
+            return t;
+        }
+
+        public void DetachChildren()
+        {
+            foreach (Transform c in children.ToArray()) c.SetParent(null, true);
+        }
+    }
+}

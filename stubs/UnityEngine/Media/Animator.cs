@@ -1,0 +1,185 @@
+// Stand-in for Unity's Animator (no Unity engine or animation system here): parameters and IK goals are held, and the IK pass sends OnAnimatorIK each frame.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public enum AvatarIKGoal
+    {
+        LeftFoot,
+        RightFoot,
+        LeftHand,
+        RightHand,
+    }
+
+    public enum HumanBodyBones
+    {
+        Hips,
+        LeftUpperLeg,
+        RightUpperLeg,
+        LeftLowerLeg,
+        RightLowerLeg,
+        LeftFoot,
+        RightFoot,
+        Spine,
+        Chest,
+        Neck,
+        Head,
+        LeftShoulder,
+        RightShoulder,
+        LeftUpperArm,
+        RightUpperArm,
+        LeftLowerArm,
+        RightLowerArm,
+        LeftHand,
+        RightHand,
+        LeftToes,
+        RightToes,
+        LeftEye,
+        RightEye,
+        Jaw,
+        UpperChest,
+        LastBone,
+    }
+
+    /// <summary>
+    /// Holds float/bool/trigger parameters and the IK and look-at goals the scripts set. Each frame,
+    /// after Update (StandIn.AfterUpdate), every active Animator sends OnAnimatorIK(0) to the enabled
+    /// MonoBehaviours of its object. GetBoneTransform finds the descendant named after the bone.
+    /// </summary>
+    public class Animator : Behaviour
+    {
+        static readonly List<Animator> s_Animators = new List<Animator>();
+
+        static Animator()
+        {
+            StandIn.AfterUpdate += IKPass;
+            StandIn.Resetting += s_Animators.Clear;
+        }
+
+        Dictionary<string, float> _floats = new Dictionary<string, float>();
+        Dictionary<string, bool> _bools = new Dictionary<string, bool>();
+        Vector3[] _ikPositions = new Vector3[4];
+        Quaternion[] _ikRotations = { Quaternion.identity, Quaternion.identity, Quaternion.identity, Quaternion.identity };
+        float[] _ikPositionWeights = new float[4];
+        float[] _ikRotationWeights = new float[4];
+        Vector3 _lookAtPosition;
+        float _lookAtWeight;
+
+        public float speed { get; set; } = 1f;
+
+        void Awake()
+        {
+            if (!s_Animators.Contains(this)) s_Animators.Add(this);
+            // an Instantiate copy must not share the original's parameter tables
+            _floats = new Dictionary<string, float>(_floats);
+            _bools = new Dictionary<string, bool>(_bools);
+        }
+
+        void OnDestroy() => s_Animators.Remove(this);
+
+        public void SetFloat(string name, float value) => _floats[name] = value;
+        public float GetFloat(string name) => _floats.TryGetValue(name, out float v) ? v : 0f;
+        public void SetBool(string name, bool value) => _bools[name] = value;
+        public bool GetBool(string name) => _bools.TryGetValue(name, out bool v) && v;
+        /// <summary>Sets the trigger; with no state machine here it stays set until ResetTrigger (GetBool reads it).</summary>
+        public void SetTrigger(string name) => _bools[name] = true;
+        public void ResetTrigger(string name) => _bools[name] = false;
+
+        public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) => _ikPositions[(int)goal] = goalPosition;
+        public Vector3 GetIKPosition(AvatarIKGoal goal) => _ikPositions[(int)goal];
+        public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) => _ikRotations[(int)goal] = goalRotation;
+        public Quaternion GetIKRotation(AvatarIKGoal goal) => _ikRotations[(int)goal];
+        public void SetIKPositionWeight(AvatarIKGoal goal, float value) => _ikPositionWeights[(int)goal] = Mathf.Clamp01(value);
+        public float GetIKPositionWeight(AvatarIKGoal goal) => _ikPositionWeights[(int)goal];
+        public void SetIKRotationWeight(AvatarIKGoal goal, float value) => _ikRotationWeights[(int)goal] = Mathf.Clamp01(value);
+        public float GetIKRotationWeight(AvatarIKGoal goal) => _ikRotationWeights[(int)goal];
+
+        public void SetLookAtPosition(Vector3 lookAtPosition) => _lookAtPosition = lookAtPosition;
+        public void SetLookAtWeight(float weight) => _lookAtWeight = Mathf.Clamp01(weight);
+        /// <summary>Stand-in reader (not Unity API): the last look-at position set.</summary>
+        public Vector3 GetLookAtPosition() => _lookAtPosition;
+        /// <summary>Stand-in reader (not Unity API): the last look-at weight set.</summary>
+        public float GetLookAtWeight() => _lookAtWeight;
+
+        /// <summary>The descendant named after the bone (breadth first), else null.</summary>
+        public Transform GetBoneTransform(HumanBodyBones humanBoneId)
+        {
+            string boneName = humanBoneId.ToString();
+            var queue = new Queue<Transform>();
+            foreach (Transform child in transform) queue.Enqueue(child);
+            while (queue.Count > 0)
+            {
+                Transform t = queue.Dequeue();
+                if (t.name == boneName) return t;
+                foreach (Transform child in t) queue.Enqueue(child);
+            }
+            return null;
+        }
+
+        static void IKPass()
+        {
+            foreach (var animator in s_Animators.ToArray())
+            {
+                if (animator == null || !animator.isActiveAndEnabled) continue;
+                foreach (var mb in animator.GetComponents<MonoBehaviour>())
+                {
+                    if (mb != null && mb.isActiveAndEnabled) SendIK(mb, 0);
+                }
+            }
+        }
+
+        static void SendIK(MonoBehaviour target, int layerIndex)
+        {
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            for (Type type = target.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (MethodInfo m in type.GetMethods(flags))
+                {
+                    if (m.Name != "OnAnimatorIK") continue;
+                    ParameterInfo[] ps = m.GetParameters();
+                    if (ps.Length == 0) m.Invoke(target, null);
+                    else if (ps.Length == 1 && ps[0].ParameterType == typeof(int)) m.Invoke(target, new object[] { layerIndex });
+                    else continue;
+                    return;
+                }
+            }
+        }
+    }
+
+    /// <summary>One named state of an Animation component.</summary>
+    public sealed class AnimationState
+    {
+        public string name { get; set; }
+        public AnimationClip clip { get; internal set; }
+        public float time { get; set; }
+        public float speed { get; set; } = 1f;
+        public float length => clip != null ? clip.length : 0f;
+    }
+
+    /// <summary>A clip with a length; no curves are held.</summary>
+    public sealed class AnimationClip : Object
+    {
+        public float length { get; set; }
+    }
+
+    /// <summary>Legacy Animation: states by name (added with AddClip); nothing is played back.</summary>
+    public class Animation : Behaviour
+    {
+        Dictionary<string, AnimationState> _states = new Dictionary<string, AnimationState>();
+
+        public AnimationState this[string name] => _states.TryGetValue(name, out var s) ? s : null;
+
+        public void AddClip(AnimationClip clip, string newName) => _states[newName] = new AnimationState { name = newName, clip = clip };
+
+        void Awake()
+        {
+            // an Instantiate copy gets its own states
+            var states = new Dictionary<string, AnimationState>();
+            foreach (var pair in _states)
+                states[pair.Key] = new AnimationState { name = pair.Value.name, clip = pair.Value.clip, time = pair.Value.time, speed = pair.Value.speed };
+            _states = states;
+        }
+    }
+}

@@ -1,0 +1,201 @@
+// Stand-in for Unity's Material, Shader and MaterialPropertyBlock (no GPU here: they hold the values the code sets).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    /// <summary>Property values keyed by Shader.PropertyToID, shared by Material and MaterialPropertyBlock.</summary>
+    internal sealed class StandInProperties
+    {
+        internal readonly Dictionary<int, object> values = new Dictionary<int, object>();
+
+        internal void Set(int id, object value) => values[id] = value;
+        internal T Get<T>(int id) => values.TryGetValue(id, out var v) && v is T t ? t : default;
+        internal bool Has(int id) => values.ContainsKey(id);
+        internal void CopyFrom(StandInProperties other)
+        {
+            values.Clear();
+            if (other != null) foreach (var kv in other.values) values[kv.Key] = kv.Value;
+        }
+    }
+
+    public sealed class Shader : Object
+    {
+        static readonly Dictionary<string, int> s_Ids = new Dictionary<string, int>();
+        static readonly Dictionary<string, Shader> s_Found = new Dictionary<string, Shader>();
+        static readonly StandInProperties s_Globals = new StandInProperties();
+
+        static Shader()
+        {
+            StandIn.Resetting += () => { s_Found.Clear(); s_Globals.values.Clear(); };
+        }
+
+        Shader(string name) { this.name = name; }
+
+        /// <summary>Geometry (2000) unless a test sets another queue for this shader.</summary>
+        public int renderQueue { get; set; } = 2000;
+
+        /// <summary>The shader of that name (the same object for the same name until the engine resets).</summary>
+        public static Shader Find(string name)
+        {
+            if (name == null) return null;
+            if (!s_Found.TryGetValue(name, out var shader) || shader == null)
+                s_Found[name] = shader = new Shader(name);
+            return shader;
+        }
+
+        /// <summary>A stable id per name for the whole process.</summary>
+        public static int PropertyToID(string name)
+        {
+            lock (s_Ids)
+            {
+                if (!s_Ids.TryGetValue(name, out int id)) s_Ids[name] = id = s_Ids.Count + 1;
+                return id;
+            }
+        }
+
+        public static void SetGlobalFloat(string name, float value) => s_Globals.Set(PropertyToID(name), value);
+        public static void SetGlobalFloat(int id, float value) => s_Globals.Set(id, value);
+        public static void SetGlobalColor(string name, Color value) => s_Globals.Set(PropertyToID(name), value);
+        public static void SetGlobalColor(int id, Color value) => s_Globals.Set(id, value);
+        public static void SetGlobalVector(string name, Vector4 value) => s_Globals.Set(PropertyToID(name), value);
+        public static void SetGlobalVector(int id, Vector4 value) => s_Globals.Set(id, value);
+        public static void SetGlobalTexture(string name, Texture value) => s_Globals.Set(PropertyToID(name), value);
+        public static void SetGlobalTexture(int id, Texture value) => s_Globals.Set(id, value);
+        public static float GetGlobalFloat(string name) => s_Globals.Get<float>(PropertyToID(name));
+        public static float GetGlobalFloat(int id) => s_Globals.Get<float>(id);
+        public static Color GetGlobalColor(int id) => s_Globals.Get<Color>(id);
+        public static Vector4 GetGlobalVector(int id) => s_Globals.Get<Vector4>(id);
+        public static Texture GetGlobalTexture(string name) => s_Globals.Get<Texture>(PropertyToID(name));
+        public static Texture GetGlobalTexture(int id) => s_Globals.Get<Texture>(id);
+    }
+
+    public class Material : Object
+    {
+        static readonly int MainTexId = Shader.PropertyToID("_MainTex");
+        static readonly int BaseMapId = Shader.PropertyToID("_BaseMap");
+        static readonly int ColorId = Shader.PropertyToID("_Color");
+
+        StandInProperties _props = new StandInProperties();
+        HashSet<string> _keywords = new HashSet<string>();
+        int _renderQueue = -1;
+
+        public Material(Shader shader)
+        {
+            this.shader = shader;
+            name = shader != null ? shader.name : "";
+        }
+
+        public Material(Material source)
+        {
+            CopyFrom(source);
+            name = source.name;
+        }
+
+        public Shader shader { get; set; }
+
+        /// <summary>The material's own queue once set, else its shader's.</summary>
+        public int renderQueue
+        {
+            get => _renderQueue >= 0 ? _renderQueue : shader != null ? shader.renderQueue : 2000;
+            set => _renderQueue = value;
+        }
+
+        public Color color { get => GetColor(ColorId); set => SetColor(ColorId, value); }
+
+        /// <summary>_MainTex, or URP's _BaseMap when only that is set.</summary>
+        public Texture mainTexture
+        {
+            get => _props.Has(MainTexId) ? GetTexture(MainTexId) : GetTexture(BaseMapId);
+            set => SetTexture(MainTexId, value);
+        }
+
+        /// <summary>No shader source here: a material has the properties that were set on it.</summary>
+        public bool HasProperty(string name) => _props.Has(Shader.PropertyToID(name));
+        public bool HasProperty(int nameID) => _props.Has(nameID);
+
+        public void SetFloat(string name, float value) => _props.Set(Shader.PropertyToID(name), value);
+        public void SetFloat(int nameID, float value) => _props.Set(nameID, value);
+        public float GetFloat(string name) => _props.Get<float>(Shader.PropertyToID(name));
+        public float GetFloat(int nameID) => _props.Get<float>(nameID);
+        public void SetInt(string name, int value) => SetFloat(name, value);
+        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
+        public int GetInt(string name) => (int)GetFloat(name);
+        public int GetInt(int nameID) => (int)GetFloat(nameID);
+        public void SetColor(string name, Color value) => _props.Set(Shader.PropertyToID(name), value);
+        public void SetColor(int nameID, Color value) => _props.Set(nameID, value);
+        public Color GetColor(string name) => _props.Get<Color>(Shader.PropertyToID(name));
+        public Color GetColor(int nameID) => _props.Get<Color>(nameID);
+        public void SetVector(string name, Vector4 value) => _props.Set(Shader.PropertyToID(name), value);
+        public void SetVector(int nameID, Vector4 value) => _props.Set(nameID, value);
+        public Vector4 GetVector(string name) => _props.Get<Vector4>(Shader.PropertyToID(name));
+        public Vector4 GetVector(int nameID) => _props.Get<Vector4>(nameID);
+        public void SetMatrix(string name, Matrix4x4 value) => _props.Set(Shader.PropertyToID(name), value);
+        public void SetMatrix(int nameID, Matrix4x4 value) => _props.Set(nameID, value);
+        public Matrix4x4 GetMatrix(string name) => _props.Get<Matrix4x4>(Shader.PropertyToID(name));
+        public Matrix4x4 GetMatrix(int nameID) => _props.Get<Matrix4x4>(nameID);
+        public void SetTexture(string name, Texture value) => _props.Set(Shader.PropertyToID(name), value);
+        public void SetTexture(int nameID, Texture value) => _props.Set(nameID, value);
+        public Texture GetTexture(string name) => _props.Get<Texture>(Shader.PropertyToID(name));
+        public Texture GetTexture(int nameID) => _props.Get<Texture>(nameID);
+
+        public void EnableKeyword(string keyword) => _keywords.Add(keyword);
+        public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
+        public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
+
+        public void CopyPropertiesFromMaterial(Material source)
+        {
+            _props.CopyFrom(source._props);
+            _keywords = new HashSet<string>(source._keywords);
+        }
+
+        void CopyFrom(Material source)
+        {
+            shader = source.shader;
+            _renderQueue = source._renderQueue;
+            _props = new StandInProperties();
+            _props.CopyFrom(source._props);
+            _keywords = new HashSet<string>(source._keywords);
+        }
+
+        protected internal override Object StandInClone()
+        {
+            var clone = (Material)base.StandInClone();
+            clone.CopyFrom(this);
+            return clone;
+        }
+    }
+
+    public sealed class MaterialPropertyBlock
+    {
+        internal readonly StandInProperties props = new StandInProperties();
+
+        public bool isEmpty => props.values.Count == 0;
+        public void Clear() => props.values.Clear();
+
+        public void SetFloat(string name, float value) => props.Set(Shader.PropertyToID(name), value);
+        public void SetFloat(int nameID, float value) => props.Set(nameID, value);
+        public float GetFloat(string name) => props.Get<float>(Shader.PropertyToID(name));
+        public float GetFloat(int nameID) => props.Get<float>(nameID);
+        public void SetInt(string name, int value) => SetFloat(name, value);
+        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
+        public int GetInt(string name) => (int)GetFloat(name);
+        public int GetInt(int nameID) => (int)GetFloat(nameID);
+        public void SetColor(string name, Color value) => props.Set(Shader.PropertyToID(name), value);
+        public void SetColor(int nameID, Color value) => props.Set(nameID, value);
+        public Color GetColor(string name) => props.Get<Color>(Shader.PropertyToID(name));
+        public Color GetColor(int nameID) => props.Get<Color>(nameID);
+        public void SetVector(string name, Vector4 value) => props.Set(Shader.PropertyToID(name), value);
+        public void SetVector(int nameID, Vector4 value) => props.Set(nameID, value);
+        public Vector4 GetVector(string name) => props.Get<Vector4>(Shader.PropertyToID(name));
+        public Vector4 GetVector(int nameID) => props.Get<Vector4>(nameID);
+        public void SetMatrix(string name, Matrix4x4 value) => props.Set(Shader.PropertyToID(name), value);
+        public void SetMatrix(int nameID, Matrix4x4 value) => props.Set(nameID, value);
+        public Matrix4x4 GetMatrix(string name) => props.Get<Matrix4x4>(Shader.PropertyToID(name));
+        public Matrix4x4 GetMatrix(int nameID) => props.Get<Matrix4x4>(nameID);
+        public void SetTexture(string name, Texture value) => props.Set(Shader.PropertyToID(name), value);
+        public void SetTexture(int nameID, Texture value) => props.Set(nameID, value);
+        public Texture GetTexture(string name) => props.Get<Texture>(Shader.PropertyToID(name));
+        public Texture GetTexture(int nameID) => props.Get<Texture>(nameID);
+    }
+}

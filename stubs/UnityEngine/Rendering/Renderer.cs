@@ -1,0 +1,151 @@
+// Stand-in for Unity's renderers (Renderer, MeshRenderer, SkinnedMeshRenderer, SpriteRenderer, LineRenderer): nothing is drawn, they hold what the code sets.
+using System;
+using UnityEngine.Rendering;
+
+namespace UnityEngine
+{
+    public enum LineAlignment { View, TransformZ }
+    public enum LineTextureMode { Stretch, Tile, DistributePerSegment, RepeatPerSegment }
+
+    public class Renderer : Component
+    {
+        Material[] _shared = new Material[0];
+        Material[] _instances = new Material[0];
+        // Replaced (never changed in place) by SetPropertyBlock, so a cloned renderer may share it.
+        StandInProperties _block;
+
+        public bool enabled { get; set; } = true;
+        public int sortingOrder { get; set; }
+        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
+        public bool receiveShadows { get; set; } = true;
+
+        public Material sharedMaterial
+        {
+            get => _shared.Length > 0 ? _shared[0] : null;
+            set
+            {
+                if (_shared.Length == 0) sharedMaterials = new[] { value };
+                else _shared[0] = value;
+            }
+        }
+
+        public Material[] sharedMaterials
+        {
+            get => (Material[])_shared.Clone();
+            set
+            {
+                _shared = value != null ? (Material[])value.Clone() : new Material[0];
+                Array.Resize(ref _instances, _shared.Length);
+            }
+        }
+
+        /// <summary>This renderer's own copy of its first material, made on first access (null when it has none).</summary>
+        public Material material
+        {
+            get => InstanceAt(0);
+            set => sharedMaterial = value;
+        }
+
+        public Material[] materials
+        {
+            get
+            {
+                var result = new Material[_shared.Length];
+                for (int i = 0; i < result.Length; i++) result[i] = InstanceAt(i);
+                return result;
+            }
+            set => sharedMaterials = value;
+        }
+
+        Material InstanceAt(int i)
+        {
+            if (i >= _shared.Length || _shared[i] == null) return null;
+            if (!ReferenceEquals(_shared[i], _instances[i]))
+            {
+                var source = _shared[i];
+                _shared[i] = _instances[i] = new Material(source) { name = source.name + " (Instance)" };
+            }
+            return _shared[i];
+        }
+
+        /// <summary>Copies this renderer's per-renderer overrides into dest (emptied first).</summary>
+        public void GetPropertyBlock(MaterialPropertyBlock dest) => dest.props.CopyFrom(_block);
+
+        /// <summary>Replaces the overrides with a copy of properties; null removes them all.</summary>
+        public void SetPropertyBlock(MaterialPropertyBlock properties)
+        {
+            if (properties == null || properties.isEmpty) { _block = null; return; }
+            var copy = new StandInProperties();
+            copy.CopyFrom(properties.props);
+            _block = copy;
+        }
+
+        public bool HasPropertyBlock() => _block != null;
+    }
+
+    public class MeshRenderer : Renderer
+    {
+    }
+
+    public class SkinnedMeshRenderer : Renderer
+    {
+        public Transform[] bones { get; set; } = new Transform[0];
+        public Mesh sharedMesh { get; set; }
+    }
+
+    public sealed class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+    }
+
+    public sealed class LineRenderer : Renderer
+    {
+        // A new LineRenderer has two points, as in Unity.
+        Vector3[] _positions = { new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 1f) };
+
+        public bool useWorldSpace { get; set; } = true;
+        public LineAlignment alignment { get; set; }
+        public LineTextureMode textureMode { get; set; }
+        public int numCapVertices { get; set; }
+        public int numCornerVertices { get; set; }
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
+
+        /// <summary>Resizing keeps the existing points; new ones are zero.</summary>
+        public int positionCount
+        {
+            get => _positions.Length;
+            set => Array.Resize(ref _positions, Math.Max(0, value));
+        }
+
+        public void SetPosition(int index, Vector3 position)
+        {
+            if (index < 0 || index >= _positions.Length) throw new ArgumentOutOfRangeException(nameof(index));
+            _positions[index] = position;
+        }
+
+        public Vector3 GetPosition(int index) => _positions[index];
+
+        /// <summary>Sets the first min(positions.Length, positionCount) points.</summary>
+        public void SetPositions(Vector3[] positions)
+        {
+            int n = Math.Min(positions.Length, _positions.Length);
+            Array.Copy(positions, _positions, n);
+        }
+
+        /// <summary>Copies up to positions.Length points and returns how many.</summary>
+        public int GetPositions(Vector3[] positions)
+        {
+            int n = Math.Min(positions.Length, _positions.Length);
+            Array.Copy(_positions, positions, n);
+            return n;
+        }
+    }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+}

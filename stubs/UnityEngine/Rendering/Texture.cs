@@ -1,0 +1,304 @@
+// Stand-in for Unity's textures (Texture, Texture2D, RenderTexture, Cubemap, Sprite and their formats): no GPU here, each texture holds its pixels in memory.
+using System;
+using UnityEngine.Experimental.Rendering;
+
+namespace UnityEngine
+{
+    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+    public enum TextureFormat { RGBA32, RGB24, ARGB32, Alpha8, R8, RFloat, RGBAHalf, RGBAFloat }
+    public enum RenderTextureFormat { ARGB32, Depth, ARGBHalf, Default, DefaultHDR, ARGBFloat, RFloat, RHalf, R8 }
+
+    /// <summary>
+    /// Base of every texture. Pixels are kept row by row from the bottom row (as GetPixels returns
+    /// them), allocated on first use, transparent black until written.
+    /// </summary>
+    public class Texture : Object
+    {
+        int _width, _height;
+        Color[] _pixels;
+
+        public virtual int width { get => _width; set => StandInResize(value, _height); }
+        public virtual int height { get => _height; set => StandInResize(_width, value); }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
+
+        internal Color[] StandInPixels => _pixels ??= new Color[Math.Max(0, _width) * Math.Max(0, _height)];
+        internal virtual bool StandInHasAlpha => true;
+
+        internal void StandInResize(int w, int h)
+        {
+            if (w == _width && h == _height) return;
+            _width = w; _height = h; _pixels = null;
+        }
+
+        internal void StandInDropPixels() => _pixels = null;
+
+        internal void StandInWrite(int x, int y, Color c)
+        {
+            if (x < 0 || y < 0 || x >= _width || y >= _height) return;
+            if (!StandInHasAlpha) c.a = 1f;
+            StandInPixels[y * _width + x] = c;
+        }
+
+        internal Color StandInTexel(int x, int y, bool clamp = false)
+        {
+            if (_width <= 0 || _height <= 0) return new Color(0f, 0f, 0f, 0f);
+            x = Wrap(x, _width, clamp); y = Wrap(y, _height, clamp);
+            return StandInPixels[y * _width + x];
+        }
+
+        int Wrap(int i, int n, bool clamp)
+        {
+            if (wrapMode == TextureWrapMode.Repeat && !clamp) return ((i % n) + n) % n;
+            return i < 0 ? 0 : i >= n ? n - 1 : i;
+        }
+
+        /// <summary>
+        /// Samples at normalized (u, v): bilinear between the four nearest texel centres, or the
+        /// nearest texel for Point; clamp keeps to the edge texels whatever the wrap mode.
+        /// </summary>
+        internal Color StandInSample(float u, float v, bool clamp = false)
+        {
+            float x = u * _width - 0.5f, y = v * _height - 0.5f;
+            if (filterMode == FilterMode.Point) return StandInTexel((int)Math.Floor(x + 0.5f), (int)Math.Floor(y + 0.5f), clamp);
+            int x0 = (int)Math.Floor(x), y0 = (int)Math.Floor(y);
+            float fx = x - x0, fy = y - y0;
+            Color bottom = Color.Lerp(StandInTexel(x0, y0, clamp), StandInTexel(x0 + 1, y0, clamp), fx);
+            Color top = Color.Lerp(StandInTexel(x0, y0 + 1, clamp), StandInTexel(x0 + 1, y0 + 1, clamp), fx);
+            return Color.Lerp(bottom, top, fy);
+        }
+
+        protected internal override Object StandInClone()
+        {
+            var clone = (Texture)base.StandInClone();
+            clone._pixels = _pixels != null ? (Color[])_pixels.Clone() : null;
+            return clone;
+        }
+    }
+
+    public sealed class Texture2D : Texture
+    {
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
+        {
+            format = textureFormat;
+            StandInResize(width, height);
+        }
+
+        public TextureFormat format { get; private set; }
+        public bool isReadable => true;
+        internal override bool StandInHasAlpha => format != TextureFormat.RGB24 && format != TextureFormat.R8 && format != TextureFormat.RFloat;
+
+        public void SetPixel(int x, int y, Color color) => StandInWrite(x, y, color);
+        public Color GetPixel(int x, int y) => StandInTexel(x, y);
+        public Color GetPixelBilinear(float u, float v) => StandInSample(u, v);
+
+        public Color[] GetPixels() => (Color[])StandInPixels.Clone();
+        public void SetPixels(Color[] colors)
+        {
+            var px = StandInPixels;
+            if (colors == null || colors.Length < px.Length) throw new ArgumentException("SetPixels: array size does not match the texture");
+            for (int i = 0; i < px.Length; i++) px[i] = colors[i];
+            if (!StandInHasAlpha) for (int i = 0; i < px.Length; i++) px[i].a = 1f;
+        }
+
+        public Color32[] GetPixels32()
+        {
+            var px = StandInPixels;
+            var result = new Color32[px.Length];
+            for (int i = 0; i < px.Length; i++) result[i] = ToColor32(px[i]);
+            return result;
+        }
+        public void SetPixels32(Color32[] colors)
+        {
+            var px = StandInPixels;
+            if (colors == null || colors.Length < px.Length) throw new ArgumentException("SetPixels32: array size does not match the texture");
+            var converted = new Color[px.Length];
+            for (int i = 0; i < px.Length; i++) converted[i] = new Color(colors[i].r / 255f, colors[i].g / 255f, colors[i].b / 255f, colors[i].a / 255f);
+            SetPixels(converted);
+        }
+
+        static Color32 ToColor32(Color c) => new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
+        static byte ToByte(float f) => (byte)Math.Round(Math.Clamp(f, 0f, 1f) * 255f);
+
+        /// <summary>Pixels set here are already readable; there is no GPU copy to upload.</summary>
+        public void Apply() { }
+        public void Apply(bool updateMipmaps) { }
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
+
+        /// <summary>Copies the rect of RenderTexture.active (bottom-left origin) into this texture at (destX, destY).</summary>
+        public void ReadPixels(Rect source, int destX, int destY) => ReadPixels(source, destX, destY, false);
+        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
+        {
+            var src = RenderTexture.active;
+            if (src == null) return;
+            int sx = (int)source.x, sy = (int)source.y, w = (int)source.width, h = (int)source.height;
+            for (int y = 0; y < h; y++)
+                for (int x = 0; x < w; x++)
+                {
+                    int rx = sx + x, ry = sy + y;
+                    if (rx < 0 || ry < 0 || rx >= src.width || ry >= src.height) continue;
+                    StandInWrite(destX + x, destY + y, src.StandInPixels[ry * src.width + rx]);
+                }
+        }
+
+        public bool Reinitialize(int width, int height)
+        {
+            StandInResize(width, height);
+            return true;
+        }
+        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap)
+        {
+            this.format = format;
+            StandInResize(width, height);
+            return true;
+        }
+    }
+
+    public sealed class Cubemap : Texture
+    {
+        public Cubemap(int width, TextureFormat textureFormat, bool mipChain) { StandInResize(width, width); }
+    }
+
+    public struct RenderTextureDescriptor
+    {
+        public RenderTextureDescriptor(int width, int height) : this(width, height, RenderTextureFormat.Default, 0) { }
+        public RenderTextureDescriptor(int width, int height, RenderTextureFormat colorFormat, int depthBufferBits) : this()
+        {
+            this.width = width;
+            this.height = height;
+            this.depthBufferBits = depthBufferBits;
+            this.colorFormat = colorFormat;
+            msaaSamples = 1;
+            volumeDepth = 1;
+            autoGenerateMips = true;
+        }
+
+        public int width { get; set; }
+        public int height { get; set; }
+        public int depthBufferBits { get; set; }
+        public int msaaSamples { get; set; }
+        public int volumeDepth { get; set; }
+        public bool useMipMap { get; set; }
+        public bool autoGenerateMips { get; set; }
+        internal GraphicsFormat _graphicsFormat;
+        internal RenderTextureFormat _colorFormat;
+        /// <summary>Setting either format sets the other to its match.</summary>
+        public GraphicsFormat graphicsFormat
+        {
+            get => _graphicsFormat;
+            set { _graphicsFormat = value; _colorFormat = RenderTexture.ToRenderTextureFormat(value, depthBufferBits); }
+        }
+        public RenderTextureFormat colorFormat
+        {
+            get => _colorFormat;
+            set { _colorFormat = value; _graphicsFormat = RenderTexture.ToGraphicsFormat(value); }
+        }
+    }
+
+    public class RenderTexture : Texture
+    {
+        static RenderTexture s_Active;
+        bool _created;
+
+        static RenderTexture()
+        {
+            StandIn.Resetting += () => s_Active = null;
+        }
+
+        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
+            : this(new RenderTextureDescriptor(width, height, format, depth)) { }
+        public RenderTexture(int width, int height, int depth, GraphicsFormat format)
+            : this(new RenderTextureDescriptor(width, height) { depthBufferBits = depth, graphicsFormat = format }) { }
+        public RenderTexture(RenderTextureDescriptor desc)
+        {
+            StandInResize(desc.width, desc.height);
+            depth = desc.depthBufferBits;
+            _graphicsFormat = desc.graphicsFormat;
+            _format = desc.colorFormat;
+            antiAliasing = Math.Max(1, desc.msaaSamples);
+            useMipMap = desc.useMipMap;
+            autoGenerateMips = desc.autoGenerateMips;
+            filterMode = FilterMode.Bilinear;
+            wrapMode = TextureWrapMode.Clamp;
+        }
+
+        /// <summary>The target ReadPixels reads from (null: the screen).</summary>
+        public static RenderTexture active { get => s_Active; set => s_Active = value; }
+
+        public int depth { get; set; }
+        GraphicsFormat _graphicsFormat;
+        RenderTextureFormat _format;
+        public GraphicsFormat graphicsFormat { get => _graphicsFormat; set { _graphicsFormat = value; _format = ToRenderTextureFormat(value, depth); } }
+        public RenderTextureFormat format { get => _format; set { _format = value; _graphicsFormat = ToGraphicsFormat(value); } }
+        public int antiAliasing { get; set; }
+        public bool useMipMap { get; set; }
+        public bool autoGenerateMips { get; set; }
+
+        public RenderTextureDescriptor descriptor => new RenderTextureDescriptor(width, height)
+        {
+            depthBufferBits = depth,
+            _graphicsFormat = _graphicsFormat,
+            _colorFormat = _format,
+            msaaSamples = antiAliasing,
+            useMipMap = useMipMap,
+            autoGenerateMips = autoGenerateMips,
+        };
+
+        public bool Create() { _created = true; return true; }
+        public bool IsCreated() => _created;
+        /// <summary>Frees the contents: the pixels read as transparent black after the next Create.</summary>
+        public void Release() { _created = false; StandInDropPixels(); }
+
+        internal static GraphicsFormat ToGraphicsFormat(RenderTextureFormat f) => f switch
+        {
+            RenderTextureFormat.Depth => GraphicsFormat.None,
+            RenderTextureFormat.ARGBHalf or RenderTextureFormat.DefaultHDR => GraphicsFormat.R16G16B16A16_SFloat,
+            RenderTextureFormat.ARGBFloat => GraphicsFormat.R32G32B32A32_SFloat,
+            RenderTextureFormat.RFloat => GraphicsFormat.R32_SFloat,
+            RenderTextureFormat.RHalf => GraphicsFormat.R16_SFloat,
+            RenderTextureFormat.R8 => GraphicsFormat.R8_UNorm,
+            _ => GraphicsFormat.R8G8B8A8_UNorm,
+        };
+
+        internal static RenderTextureFormat ToRenderTextureFormat(GraphicsFormat f, int depth) => f switch
+        {
+            GraphicsFormat.None => depth > 0 ? RenderTextureFormat.Depth : RenderTextureFormat.ARGB32,
+            GraphicsFormat.R16G16B16A16_SFloat => RenderTextureFormat.ARGBHalf,
+            GraphicsFormat.R32G32B32A32_SFloat => RenderTextureFormat.ARGBFloat,
+            GraphicsFormat.R32_SFloat => RenderTextureFormat.RFloat,
+            GraphicsFormat.R16_SFloat => RenderTextureFormat.RHalf,
+            GraphicsFormat.R8_UNorm => RenderTextureFormat.R8,
+            _ => RenderTextureFormat.ARGB32,
+        };
+    }
+
+    public sealed class Sprite : Object
+    {
+        Sprite() { }
+
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        /// <summary>In pixels from the rect's bottom-left corner.</summary>
+        public Vector2 pivot { get; private set; }
+        public float pixelsPerUnit { get; private set; }
+
+        /// <summary>pivot is normalized within rect (0.5, 0.5 = centre), as in Unity.</summary>
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) => new Sprite
+        {
+            texture = texture,
+            rect = rect,
+            pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
+            pixelsPerUnit = pixelsPerUnit,
+            name = texture != null ? texture.name : "",
+        };
+    }
+}
+
+namespace UnityEngine.Experimental.Rendering
+{
+    public enum GraphicsFormat { None, R8G8B8A8_UNorm, R8G8B8A8_SRGB, R8_UNorm, R16_SFloat, R16G16B16A16_SFloat, R32_SFloat, R32G32B32A32_SFloat }
+}
