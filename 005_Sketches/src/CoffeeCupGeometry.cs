@@ -254,8 +254,8 @@ public class CoffeeCupGeometry : MonoBehaviour
 
             // Thick floor bottom
             tris.Add(0);
-            tris.Add(outerFloorI1);
             tris.Add(outerFloorI);
+            tris.Add(outerFloorI1);
 
             // Thick floor top
             tris.Add(totalVerts);

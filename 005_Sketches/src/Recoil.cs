@@ -99,11 +99,11 @@ public class Recoil : MonoBehaviour
                 );
             }
 
-            currentRecoilSequence.Join(
+            currentRecoilSequence.Insert(0,
                 transform.DOLocalRotate(originalRotation.eulerAngles + actualRotRecoil, recoilDuration, RotateMode.Fast)
                     .SetEase(recoilEase)
             );
-            currentRecoilSequence.Join(
+            currentRecoilSequence.Insert(recoilDuration,
                 transform.DOLocalRotate(originalRotation.eulerAngles, returnDuration, RotateMode.Fast)
                     .SetEase(returnEase)
             );

@@ -9,6 +9,8 @@ public class SoftBones : MonoBehaviour
     [SerializeField] float springDamping = 100f;
     [SerializeField] float linearDamping = 100f;
 
+    private void Start() => Setup();
+
     private void Setup()
     {
         // Every ordered pair gets its own joint, so A→B and B→A both exist: 4 bodies give 12

@@ -126,7 +126,7 @@ public class _20250919Controller : MonoBehaviour
 		{
 			var s = solver.transform.localToWorldMatrix;
 			var p = s.MultiplyPoint3x4(solver.positions[i]);
-			var h = Obi.ObiUtils.ProjectPointLine(ray.origin, ray.origin + ray.direction, p, out var t);
+			var h = Obi.ObiUtils.ProjectPointLine(ray.origin, ray.origin + ray.direction, p, out var t, false);
 			var d = Vector3.SqrMagnitude(p - h);
 			// Particles behind the ray origin are skipped.
 			if (t < 0)

@@ -72,7 +72,24 @@ namespace UnityHawk
         bool paused;
         bool muted;
 
-        public event Action OnRunning;
+        Action onRunning;
+
+        /// <summary>
+        /// Raised when the game starts running. A handler added while it already runs is called at
+        /// once: a real emulator boots after the scene's Starts, so callers subscribe in Start.
+        /// </summary>
+        public event Action OnRunning
+        {
+            add
+            {
+                onRunning += value;
+                if (IsRunning)
+                {
+                    value();
+                }
+            }
+            remove => onRunning -= value;
+        }
 
         public bool IsRunning { get; private set; }
         public bool IsPaused => paused;
@@ -97,7 +114,7 @@ namespace UnityHawk
         void Start()
         {
             IsRunning = true;
-            OnRunning?.Invoke();
+            onRunning?.Invoke();
         }
 
         void Update()

@@ -147,6 +147,8 @@ namespace UnityEngine
         {
             if (type == typeof(GameObject))
                 return s_Objects.Where(g => !g.destroyed && (includeInactive || g.activeInHierarchy)).Cast<Object>().ToArray();
+            if (typeof(Transform).IsAssignableFrom(type))   // transforms live on their GameObjects, not in s_Components
+                return s_Objects.Where(g => !g.destroyed && type.IsInstanceOfType(g.transform) && (includeInactive || g.activeInHierarchy)).Select(g => g.transform).Cast<Object>().ToArray();
             return s_Components.Where(c => !c.destroyed && type.IsInstanceOfType(c) && (includeInactive || (c.gameObject.activeInHierarchy && (!(c is Behaviour b) || b.enabled)))).Cast<Object>().ToArray();
         }
 

@@ -53,6 +53,7 @@ namespace UnityEngine.Video
         int _playFrame;
         double _time;
         bool _seekPending;
+        bool _started;
 
         public event EventHandler prepareCompleted;
         public event EventHandler seekCompleted;
@@ -122,10 +123,6 @@ namespace UnityEngine.Video
             if (!s_Players.Contains(this)) s_Players.Add(this);
         }
 
-        void Start()
-        {
-            if (playOnAwake && HasSource && !_playing) Play();
-        }
 
         void OnDestroy() => s_Players.Remove(this);
 
@@ -177,6 +174,12 @@ namespace UnityEngine.Video
 
         void Advance()
         {
+            if (!_started)
+            {
+                // first frame after enable (the engine sends Start only to scripts)
+                _started = true;
+                if (playOnAwake && HasSource && !_playing) Play();
+            }
             if (_preparing && Time.frameCount > _prepareFrame)
             {
                 _preparing = false;

@@ -161,9 +161,9 @@ namespace torrirex.common
             {
                 // Losing the camera or pointer clears the force and cancels any pending one-shot,
                 // so a press is never replayed once the cursor returns.
-                particleIndex = -1;
                 ResetMotion();
                 ClearForce();
+                particleIndex = -1;
                 leftImpulseRemaining = 0f;
                 rightImpulseRemaining = 0f;
                 return;
@@ -172,17 +172,20 @@ namespace torrirex.common
             Ray ray = cam.ScreenPointToRay(pointerPosition);
             // The particle is re-picked every frame; the force written last frame stays on the old
             // index if the pick moves to a different particle.
-            particleIndex = PickParticle(solver, ray);
-            if(particleIndex < 0)
+            int picked = PickParticle(solver, ray);
+            if(picked < 0)
             {
                 // Nothing under the cursor cancels pending impulses as well, so a click only
                 // counts while a particle is hit.
                 ResetMotion();
                 ClearForce();
+                particleIndex = -1;
                 leftImpulseRemaining = 0f;
                 rightImpulseRemaining = 0f;
                 return;
             }
+
+            particleIndex = picked;
 
             // A press re-arms the full duration rather than stacking, so rapid clicks never exceed
             // one impulse per button.
