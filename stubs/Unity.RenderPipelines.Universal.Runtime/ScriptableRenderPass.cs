@@ -37,10 +37,6 @@ namespace UnityEngine.Rendering.Universal
 
     public abstract class ScriptableRendererFeature : ScriptableObject, IDisposable
     {
-        public bool isActive { get; private set; } = true;
-
-        public void SetActive(bool active) => isActive = active;
-
         public abstract void Create();
 
         public abstract void AddRenderPasses(ScriptableRenderer renderer, ref RenderingData renderingData);

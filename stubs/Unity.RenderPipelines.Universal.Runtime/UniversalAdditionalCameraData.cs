@@ -3,7 +3,6 @@ namespace UnityEngine.Rendering.Universal
 {
     public enum CameraOverrideOption
     {
-        Off,
         On,
         UsePipelineSettings,
     }

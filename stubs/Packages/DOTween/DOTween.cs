@@ -63,7 +63,7 @@ namespace DG.Tweening
 
     /// <summary>
     /// Holds every tween. A tween starts on the first tween update after it is created (capturing
-    /// its start value then); updates run in StandIn.AfterUpdate (Late ones after LateUpdate).
+    /// its start value then); updates run in StandIn.AfterUpdate.
     /// </summary>
     public static class DOTween
     {
@@ -72,19 +72,17 @@ namespace DG.Tweening
 
         static DOTween()
         {
-            StandIn.AfterUpdate += () => UpdateAll(UpdateType.Normal, Time.deltaTime, Time.unscaledDeltaTime);
-            StandIn.AfterLateUpdate += () => UpdateAll(UpdateType.Late, Time.deltaTime, Time.unscaledDeltaTime);
-            StandIn.PhysicsStepping += dt => UpdateAll(UpdateType.Fixed, dt, dt);
+            StandIn.AfterUpdate += () => UpdateAll(Time.deltaTime, Time.unscaledDeltaTime);
             StandIn.Resetting += ResetState;
         }
 
         internal static void Add(Tween t) => s_Tweens.Add(t);
 
-        static void UpdateAll(UpdateType type, float deltaTime, float unscaledDeltaTime)
+        static void UpdateAll(float deltaTime, float unscaledDeltaTime)
         {
             foreach (var t in s_Tweens.ToArray())
             {
-                if (!t.active || t.sequence != null || t.updateType != type || !t.playing) continue;
+                if (!t.active || t.sequence != null || !t.playing) continue;
                 if ((t.hasLink && t.link == null) || (t.target is UnityEngine.Object o && o == null))
                 {
                     // The linked object or the target was destroyed.

@@ -7,28 +7,26 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    public enum LoopType { Restart, Yoyo, Incremental }
-    public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
-    public enum UpdateType { Normal, Late, Fixed, Manual }
+    public enum LoopType { Restart, Yoyo }
+    public enum RotateMode { Fast, FastBeyond360 }
 
     /// <summary>
-    /// A tween or sequence. Its clock (elapsed, after the delay) runs over all loops; the
+    /// A tween or sequence. Its clock (elapsed) runs over all loops; the
     /// subclass renders a time inside one cycle.
     /// </summary>
     public abstract class Tween
     {
         internal object target;
-        internal float duration, delay, delayLeft, elapsed;
+        internal float duration, elapsed;
         internal int loops = 1, completedLoops;
         internal LoopType loopType;
         internal Ease ease = Ease.Unset;
         internal bool isIndependentUpdate, isSpeedBased, autoKill = true;
-        internal UpdateType updateType;
         internal bool active = true, playing = true, started, complete;
         internal GameObject link;
         internal bool hasLink;
         internal Sequence sequence;
-        internal TweenCallback onComplete, onKill, onUpdate;
+        internal TweenCallback onComplete, onKill;
 
         protected Tween() => DOTween.Add(this);
 
@@ -44,13 +42,6 @@ namespace DG.Tweening
 
         internal void Update(float dt)
         {
-            if (delayLeft > 0f)
-            {
-                delayLeft -= dt;
-                if (delayLeft > 0f) return;
-                dt = -delayLeft;
-                delayLeft = 0f;
-            }
             MoveTo(elapsed + dt);
             if (complete && active && autoKill) DoKill();
         }
@@ -82,7 +73,6 @@ namespace DG.Tweening
             elapsed = to;
             Render(Math.Clamp(to - completedLoops * duration, 0f, duration));
             if (!active) return;
-            onUpdate?.Invoke();
             if (to >= end) Finish();
         }
 
@@ -147,7 +137,7 @@ namespace DG.Tweening
             if (t == null || t.sequence != null) return this;
             t.sequence = this;
             t.isSpeedBased = false;
-            float at = atPosition + t.delay;
+            float at = atPosition;
             Add(new Item { time = at, tween = t });
             lastStart = atPosition;
             duration = Math.Max(duration, at + t.FullDuration);

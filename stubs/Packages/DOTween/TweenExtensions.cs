@@ -17,21 +17,8 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetDelay<T>(this T t, float delay) where T : Tween
-        {
-            t.delay = t.delayLeft = delay;
-            return t;
-        }
-
         public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween
         {
-            t.isIndependentUpdate = isIndependentUpdate;
-            return t;
-        }
-
-        public static T SetUpdate<T>(this T t, UpdateType updateType, bool isIndependentUpdate = false) where T : Tween
-        {
-            t.updateType = updateType;
             t.isIndependentUpdate = isIndependentUpdate;
             return t;
         }
@@ -55,13 +42,11 @@ namespace DG.Tweening
 
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
         public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { t.onKill = action; return t; }
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { t.onUpdate = action; return t; }
     }
 
     public static class TweenExtensions
     {
         public static bool IsActive(this Tween t) => t != null && t.active;
-        public static bool IsPlaying(this Tween t) => t != null && t.active && t.playing && !t.complete;
 
         /// <summary>Kills the tween (OnKill fires); with complete, it first jumps to its end.</summary>
         public static void Kill(this Tween t, bool complete = false)
@@ -75,7 +60,6 @@ namespace DG.Tweening
         public static void Complete(this Tween t)
         {
             if (t == null || !t.active || t.loops < 0 || t.sequence != null) return;
-            t.delayLeft = 0f;
             t.MoveTo(t.FullDuration);
             if (t.autoKill) t.DoKill();
         }

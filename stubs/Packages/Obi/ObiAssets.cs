@@ -50,14 +50,12 @@ namespace Obi
     {
         public enum SurfaceSamplingMode
         {
-            None,
             Voxels,
         }
 
         public enum VolumeSamplingMode
         {
             None,
-            Voxels,
         }
 
         public Vector3[] positions;

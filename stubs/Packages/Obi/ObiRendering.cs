@@ -26,7 +26,6 @@ namespace Obi
         public enum MaterialType
         {
             Transparent,
-            Opaque,
             Custom,
         }
 

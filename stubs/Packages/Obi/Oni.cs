@@ -18,8 +18,6 @@ namespace Oni
     public enum MaterialCombineMode
     {
         Average,
-        Minimum,
-        Multiply,
         Maximum,
     }
 }

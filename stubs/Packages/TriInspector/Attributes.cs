@@ -6,6 +6,5 @@ namespace TriInspector
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class RequiredAttribute : Attribute
     {
-        public string Message { get; set; }
     }
 }

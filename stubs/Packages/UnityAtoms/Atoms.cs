@@ -47,11 +47,7 @@ namespace UnityAtoms.BaseAtoms
         [SerializeField] int _value;
         IntEvent _changed;
 
-        public IntEvent Changed
-        {
-            get => _changed ??= CreateInstance<IntEvent>();
-            set => _changed = value;
-        }
+        public IntEvent Changed => _changed ??= CreateInstance<IntEvent>();
 
         public int Value
         {
@@ -76,7 +72,6 @@ namespace UnityAtoms.BaseAtoms
         {
         }
 
-        public IntReference(int value) => _value = value;
         public IntReference(IntVariable variable) => Variable = variable;
 
         public int Value
@@ -100,6 +95,6 @@ namespace UnityAtoms.BaseAtoms
 
         public VoidBaseEventReference(VoidEvent @event) => Event = @event;
 
-        public VoidEvent Event { get; set; }
+        public VoidEvent Event { get; }
     }
 }

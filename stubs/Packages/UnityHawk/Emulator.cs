@@ -10,8 +10,6 @@ namespace UnityHawk
     {
         Player1,
         Player2,
-        Player3,
-        Player4,
     }
 
     /// <summary>One button (or analog axis) value sent to the game.</summary>
@@ -21,14 +19,12 @@ namespace UnityHawk
         public string name;
         public int value;
         public Controller controller;
-        public bool isAnalog;
 
         public InputEvent(string name, int value, Controller controller, bool isAnalog = false)
         {
             this.name = name;
             this.value = value;
             this.controller = controller;
-            this.isAnalog = isAnalog;
         }
     }
 

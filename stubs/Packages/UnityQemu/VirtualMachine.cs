@@ -80,7 +80,6 @@ namespace UnityQemu
 
                 return machine;
             }
-            set => machine = value;
         }
 
         /// <summary>The frame being polled, or null outside <see cref="PollInput"/>.</summary>

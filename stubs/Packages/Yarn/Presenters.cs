@@ -21,31 +21,18 @@ namespace Yarn.Unity
         public override string ToString() => Text;
     }
 
-    /// <summary>A line ready to show: "Name: text" gives CharacterName; trailing "#tag" words give Metadata.</summary>
+    /// <summary>A line ready to show: its text as written ("Name: text"), trailing "#tag" words dropped.</summary>
     public class LocalizedLine
     {
-        public string TextID;
-        public string RawText;
         public MarkupParseResult Text;
-        public MarkupParseResult TextWithoutCharacterName;
-        public string CharacterName;
-        public string[] Metadata = Array.Empty<string>();
     }
 
     public struct LineCancellationToken
     {
-        public CancellationToken NextLineToken;
-        public CancellationToken HurryUpToken;
-        public bool IsNextLineRequested => NextLineToken.IsCancellationRequested;
-        public bool IsHurryUpRequested => HurryUpToken.IsCancellationRequested;
     }
 
     public class DialogueOption
     {
-        public int DialogueOptionID;
-        public string TextID;
-        public LocalizedLine Line;
-        public bool IsAvailable = true;
         /// <summary>The node an option's trailing `&lt;&lt;jump Node&gt;&gt;` goes to, else null.</summary>
         public string DestinationNode;
     }

@@ -23,13 +23,7 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         public static Vector3 mousePosition => StandIn.MousePosition;
-        public static Vector2 mouseScrollDelta => StandIn.MouseScroll;
-        public static bool anyKey => StandIn.keysHeld.Count > 0;
-        public static bool anyKeyDown => StandIn.keysDown.Count > 0;
         public static float GetAxisRaw(string axisName) => StandIn.axes.TryGetValue(axisName, out var v) ? v : 0f;
-        public static float GetAxis(string axisName) => GetAxisRaw(axisName);
         public static bool GetButton(string buttonName) => StandIn.buttonsHeld.Contains(buttonName);
-        public static bool GetButtonDown(string buttonName) => StandIn.buttonsDown.Contains(buttonName);
-        public static bool GetButtonUp(string buttonName) => StandIn.buttonsUp.Contains(buttonName);
     }
 }

@@ -56,18 +56,8 @@ namespace UnityEngine.InputSystem
         }
 
         public KeyControl spaceKey => this[Key.Space];
-        public KeyControl enterKey => this[Key.Enter];
         public KeyControl tabKey => this[Key.Tab];
-        public KeyControl escapeKey => this[Key.Escape];
         public KeyControl rKey => this[Key.R];
-        public KeyControl wKey => this[Key.W];
-        public KeyControl aKey => this[Key.A];
-        public KeyControl sKey => this[Key.S];
-        public KeyControl dKey => this[Key.D];
-        public KeyControl leftArrowKey => this[Key.LeftArrow];
-        public KeyControl rightArrowKey => this[Key.RightArrow];
-        public KeyControl upArrowKey => this[Key.UpArrow];
-        public KeyControl downArrowKey => this[Key.DownArrow];
     }
 
     public class Mouse : InputDevice
@@ -75,21 +65,15 @@ namespace UnityEngine.InputSystem
         static readonly Mouse s_Current = new Mouse();
         public static Mouse current => s_Current;
         public ButtonControl leftButton { get; } = new ButtonControl(KeyCode.Mouse0);
-        public ButtonControl rightButton { get; } = new ButtonControl(KeyCode.Mouse1);
-        public ButtonControl middleButton { get; } = new ButtonControl(KeyCode.Mouse2);
-        public Vector2Control position { get; } = new Vector2Control(() => StandIn.MousePosition);
-        public Vector2Control delta { get; } = new Vector2Control(() => StandIn.mouseDelta);
-        public Vector2Control scroll { get; } = new Vector2Control(() => StandIn.MouseScroll);
     }
 
-    public enum InputActionType { Value, Button, PassThrough }
+    public enum InputActionType { Button }
 
     public class InputAction
     {
         static readonly List<InputAction> s_Enabled = new List<InputAction>();
         readonly KeyCode m_Key;
 
-        public string name { get; }
         public bool enabled { get; private set; }
         public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
@@ -98,7 +82,6 @@ namespace UnityEngine.InputSystem
         /// <summary>A binding path such as "&lt;Keyboard&gt;/t" or "&lt;Mouse&gt;/leftButton" names the control that drives the action.</summary>
         public InputAction(string name = null, InputActionType type = InputActionType.Button, string binding = null)
         {
-            this.name = name;
             string control = binding == null ? null : binding.Substring(binding.LastIndexOf('/') + 1);
             if (binding != null && binding.StartsWith("<Mouse>"))
                 m_Key = control == "rightButton" ? KeyCode.Mouse1 : control == "middleButton" ? KeyCode.Mouse2 : KeyCode.Mouse0;
@@ -112,26 +95,21 @@ namespace UnityEngine.InputSystem
             if (!enabled) return;
             enabled = false;
             s_Enabled.Remove(this);
-            if (Input.GetKey(m_Key)) canceled?.Invoke(new CallbackContext(this));
+            if (Input.GetKey(m_Key)) canceled?.Invoke(new CallbackContext());
         }
-        public bool IsPressed() => enabled && Input.GetKey(m_Key);
-        public bool WasPressedThisFrame() => enabled && Input.GetKeyDown(m_Key);
 
         internal static void UpdateAll()
         {
             foreach (var a in s_Enabled.ToArray())
             {
-                if (Input.GetKeyDown(a.m_Key)) { a.started?.Invoke(new CallbackContext(a)); a.performed?.Invoke(new CallbackContext(a)); }
-                if (Input.GetKeyUp(a.m_Key)) a.canceled?.Invoke(new CallbackContext(a));
+                if (Input.GetKeyDown(a.m_Key)) { a.started?.Invoke(new CallbackContext()); a.performed?.Invoke(new CallbackContext()); }
+                if (Input.GetKeyUp(a.m_Key)) a.canceled?.Invoke(new CallbackContext());
             }
         }
         internal static void ResetState() => s_Enabled.Clear();
 
         public struct CallbackContext
         {
-            internal CallbackContext(InputAction action) => this.action = action;
-            public InputAction action { get; }
-            public bool ReadValueAsButton() => action.IsPressed();
         }
     }
 
@@ -155,22 +133,10 @@ namespace UnityEngine.InputSystem.Controls
         internal ButtonControl(KeyCode code) => this.code = code;
         public bool isPressed => Input.GetKey(code);
         public bool wasPressedThisFrame => Input.GetKeyDown(code);
-        public bool wasReleasedThisFrame => Input.GetKeyUp(code);
-        public float ReadValue() => isPressed ? 1f : 0f;
     }
 
     public class KeyControl : ButtonControl
     {
-        internal KeyControl(Key key) : base(Keyboard.ToKeyCode(key)) => keyCode = key;
-        public Key keyCode { get; }
-    }
-
-    public class Vector2Control
-    {
-        readonly Func<Vector2> m_Read;
-        internal Vector2Control(Func<Vector2> read) => m_Read = read;
-        public Vector2 ReadValue() => m_Read();
-        public float x => m_Read().x;
-        public float y => m_Read().y;
+        internal KeyControl(Key key) : base(Keyboard.ToKeyCode(key)) { }
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for Unity's Time, Screen, Application, Debug, Cursor, LayerMask and yield instructions: no Unity engine can run here.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
@@ -15,13 +14,9 @@ namespace UnityEngine
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static float time => s_InFixed ? s_FixedTime : s_Time;
         public static float deltaTime => s_InFixed ? fixedDeltaTime : s_DeltaTime;
-        public static float fixedTime => s_FixedTime;
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
-        public static double timeAsDouble => time;
-        public static float timeSinceLevelLoad => s_Time - SceneManagement.SceneManager.loadTime;
-        public static float smoothDeltaTime => deltaTime;
         public static int frameCount { get; private set; }
 
         internal static void Advance(float dt)
@@ -46,30 +41,21 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static bool fullScreen { get; set; } = true;
-        public static float dpi => 96f;
         public static void SetResolution(int width, int height, bool fullscreen)
         {
-            Screen.width = width; Screen.height = height; fullScreen = fullscreen;
+            Screen.width = width; Screen.height = height;
         }
     }
-
-    public enum RuntimePlatform { LinuxPlayer = 13 }
 
     public static class Application
     {
         public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static int targetFrameRate { get; set; } = -1;
         public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-        public static string dataPath => AppContext.BaseDirectory;
-        public static string persistentDataPath => Path.Combine(Path.GetTempPath(), "StandInPersistentData");
         public static void Quit() => StandIn.QuitRequested = true;
-        public static void Quit(int exitCode) => Quit();
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Warning, Log, Exception }
 
     public static class Debug
     {
@@ -81,24 +67,14 @@ namespace UnityEngine
         }
         public static void Log(object message) => Write(LogType.Log, message, null);
         public static void Log(object message, Object context) => Write(LogType.Log, message, context);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, message, null);
         public static void LogWarning(object message, Object context) => Write(LogType.Warning, message, context);
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message) => Write(LogType.Error, message, null);
         public static void LogError(object message, Object context) => Write(LogType.Error, message, context);
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception exception) => Write(LogType.Exception, exception, null);
-        public static void LogException(Exception exception, Object context) => Write(LogType.Exception, exception, context);
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message, null); }
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor
     {
@@ -108,30 +84,9 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        static readonly string[] s_Names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" };
-        static readonly Dictionary<int, string> s_Extra = new Dictionary<int, string>();
         int m_Mask;
-        public int value { get => m_Mask; set => m_Mask = value; }
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
-        /// <summary>Stand-in host: names a user layer, as the project's tag manager would.</summary>
-        public static void StandInDefine(int layer, string name) => s_Extra[layer] = name;
-        public static string LayerToName(int layer)
-        {
-            if (s_Extra.TryGetValue(layer, out var n)) return n;
-            return layer >= 0 && layer < s_Names.Length ? s_Names[layer] ?? "" : "";
-        }
-        public static int NameToLayer(string layerName)
-        {
-            for (int i = 0; i < 32; i++) if (LayerToName(i) == layerName && layerName != "") return i;
-            return -1;
-        }
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (var n in layerNames) { int l = NameToLayer(n); if (l >= 0) mask |= 1 << l; }
-            return mask;
-        }
     }
 
     public class YieldInstruction { }
@@ -168,19 +123,5 @@ namespace UnityEngine
                 return false;
             }
         }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) => m_Predicate = predicate;
-        public override bool keepWaiting => !m_Predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) => m_Predicate = predicate;
-        public override bool keepWaiting => m_Predicate();
     }
 }

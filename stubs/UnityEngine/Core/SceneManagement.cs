@@ -1,25 +1,15 @@
 // Stand-in for UnityEngine.SceneManagement over scenes that the host registers: no Unity engine can run here.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
-
     public struct Scene : IEquatable<Scene>
     {
         internal int handle;
         public string name => SceneManager.NameOf(handle);
         public int buildIndex => SceneManager.BuildIndexOf(handle);
-        public bool isLoaded => handle != 0;
         public bool IsValid() => handle != 0;
-        public GameObject[] GetRootGameObjects()
-        {
-            int h = handle;
-            return Object.FindObjectsByType<Transform>(FindObjectsInactive.Include, FindObjectsSortMode.None)
-                .Where(t => t.parent == null && t.gameObject.scene.handle == h).Select(t => t.gameObject).ToArray();
-        }
         public bool Equals(Scene other) => handle == other.handle;
         public override bool Equals(object obj) => obj is Scene s && Equals(s);
         public override int GetHashCode() => handle;
@@ -35,7 +25,6 @@ namespace UnityEngine.SceneManagement
         static int s_NextHandle = 1;
         static int s_Pending = -1;
         internal static int activeHandle = 1;
-        internal static float loadTime;
         static SceneManager() => ResetState();
 
         public static int sceneCount => s_Loaded.Count;
@@ -73,13 +62,12 @@ namespace UnityEngine.SceneManagement
             s_Loaded.Remove(activeHandle);
             activeHandle = s_NextHandle++;
             s_Loaded[activeHandle] = (s_Registered[index].name, index);
-            loadTime = Time.time;
             s_Registered[index].build?.Invoke();
         }
 
         internal static void ResetState()
         {
-            s_Registered.Clear(); s_Loaded.Clear(); s_Pending = -1; loadTime = 0f;
+            s_Registered.Clear(); s_Loaded.Clear(); s_Pending = -1;
             activeHandle = s_NextHandle++;
             s_Loaded[activeHandle] = ("Untitled", -1);
         }

@@ -40,12 +40,8 @@ namespace UnityEngine
         internal static HashSet<KeyCode> keysDown = new HashSet<KeyCode>(), keysUp = new HashSet<KeyCode>();
         internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         internal static readonly HashSet<string> buttonsHeld = new HashSet<string>();
-        internal static HashSet<string> buttonsPrev = new HashSet<string>(), buttonsDown = new HashSet<string>(), buttonsUp = new HashSet<string>();
-        internal static Vector2 mousePrev;
-        internal static Vector2 mouseDelta;
 
         public static Vector2 MousePosition { get; set; }
-        public static Vector2 MouseScroll { get; set; }
         public static void KeyDown(KeyCode key) => keysHeld.Add(key);
         public static void KeyUp(KeyCode key) => keysHeld.Remove(key);
         public static void KeyDown(InputSystem.Key key) => KeyDown(InputSystem.Keyboard.ToKeyCode(key));
@@ -71,8 +67,8 @@ namespace UnityEngine
             foreach (var go in s_Objects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
             s_Objects.Clear(); s_Components.Clear(); s_PendingDestroy.Clear(); s_Coroutines.Clear();
             keysHeld.Clear(); keysPrev.Clear(); keysDown.Clear(); keysUp.Clear(); axes.Clear();
-            buttonsHeld.Clear(); buttonsPrev.Clear(); buttonsDown.Clear(); buttonsUp.Clear();
-            MousePosition = mousePrev = mouseDelta = Vector2.zero; MouseScroll = Vector2.zero;
+            buttonsHeld.Clear();
+            MousePosition = Vector2.zero;
             s_FixedAccumulator = 0f;
             QuitRequested = false;
             Logs.Clear();
@@ -124,11 +120,6 @@ namespace UnityEngine
             keysDown = new HashSet<KeyCode>(keysHeld.Except(keysPrev));
             keysUp = new HashSet<KeyCode>(keysPrev.Except(keysHeld));
             keysPrev = new HashSet<KeyCode>(keysHeld);
-            buttonsDown = new HashSet<string>(buttonsHeld.Except(buttonsPrev));
-            buttonsUp = new HashSet<string>(buttonsPrev.Except(buttonsHeld));
-            buttonsPrev = new HashSet<string>(buttonsHeld);
-            mouseDelta = MousePosition - mousePrev;
-            mousePrev = MousePosition;
             InputSystem.InputAction.UpdateAll();
         }
 
@@ -155,7 +146,7 @@ namespace UnityEngine
         internal static Component AddComponent(GameObject go, Type type)
         {
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                foreach (Type t in new[] { req.m_Type0, req.m_Type1 })
                     if (t != null && go.GetComponent(t) == null) AddComponent(go, t);
 
             if (type == typeof(RectTransform) || type == typeof(Transform))
@@ -190,7 +181,7 @@ namespace UnityEngine
             if (depth > 4) return;
             foreach (var f in Fields(target.GetType(), typeof(Component)))
             {
-                if (f.IsNotSerialized || f.IsInitOnly || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) || f.GetValue(target) != null) continue;
+                if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) || f.GetValue(target) != null) continue;
                 Type t = f.FieldType;
                 object value = null;
                 if (t == typeof(string)) value = "";

@@ -42,18 +42,6 @@ namespace UnityEngine
         {
         }
 
-        public Keyframe[] keys
-        {
-            get => (Keyframe[])m_Keys.Clone();
-            set
-            {
-                m_Keys = (Keyframe[])value.Clone();
-                Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time));
-            }
-        }
-
-        public int length => m_Keys.Length;
-
         public float Evaluate(float time)
         {
             int n = m_Keys.Length;

@@ -67,84 +67,10 @@ namespace UnityEngine
 
         public Vector4 GetColumn(int i) => new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]);
 
-        public void SetColumn(int i, Vector4 v)
-        {
-            this[0, i] = v.x;
-            this[1, i] = v.y;
-            this[2, i] = v.z;
-            this[3, i] = v.w;
-        }
-
-        public Vector3 GetPosition() => new Vector3(m03, m13, m23);
-
-        /// <summary>Scale of a TRS matrix (lengths of the first three columns).</summary>
-        public Vector3 lossyScale => new Vector3(((Vector3)GetColumn(0)).magnitude, ((Vector3)GetColumn(1)).magnitude, ((Vector3)GetColumn(2)).magnitude);
-
-        /// <summary>Rotation of a TRS matrix.</summary>
-        public Quaternion rotation => Quaternion.LookRotation(GetColumn(2), GetColumn(1));
-
-        public static Matrix4x4 Translate(Vector3 v)
-        {
-            Matrix4x4 m = identity;
-            m.m03 = v.x;
-            m.m13 = v.y;
-            m.m23 = v.z;
-            return m;
-        }
-
-        public static Matrix4x4 Scale(Vector3 v) => new Matrix4x4 { m00 = v.x, m11 = v.y, m22 = v.z, m33 = 1f };
-
-        public static Matrix4x4 Rotate(Quaternion q)
-        {
-            Vector3 r = q * Vector3.right, u = q * Vector3.up, f = q * Vector3.forward;
-            return new Matrix4x4(r, u, f, new Vector4(0f, 0f, 0f, 1f));
-        }
-
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
         {
             Vector3 r = q * Vector3.right * s.x, u = q * Vector3.up * s.y, f = q * Vector3.forward * s.z;
             return new Matrix4x4(r, u, f, new Vector4(pos.x, pos.y, pos.z, 1f));
-        }
-
-        /// <summary>OpenGL-style perspective projection (camera looks down -z, depth to [-1, 1]).</summary>
-        public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
-        {
-            float f = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad * 0.5f);
-            return new Matrix4x4
-            {
-                m00 = f / aspect,
-                m11 = f,
-                m22 = (zFar + zNear) / (zNear - zFar),
-                m23 = 2f * zFar * zNear / (zNear - zFar),
-                m32 = -1f,
-            };
-        }
-
-        /// <summary>OpenGL-style orthographic projection (camera looks down -z, depth to [-1, 1]).</summary>
-        public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-        {
-            return new Matrix4x4
-            {
-                m00 = 2f / (right - left),
-                m11 = 2f / (top - bottom),
-                m22 = -2f / (zFar - zNear),
-                m03 = -(right + left) / (right - left),
-                m13 = -(top + bottom) / (top - bottom),
-                m23 = -(zFar + zNear) / (zFar - zNear),
-                m33 = 1f,
-            };
-        }
-
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                Matrix4x4 t = default;
-                for (int r = 0; r < 4; r++)
-                    for (int c = 0; c < 4; c++)
-                        t[r, c] = this[c, r];
-                return t;
-            }
         }
 
         /// <summary>Inverse by Gauss-Jordan elimination; zero if singular.</summary>
@@ -184,8 +110,6 @@ namespace UnityEngine
             }
         }
 
-        public static Matrix4x4 Inverse(Matrix4x4 m) => m.inverse;
-
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
         {
             Matrix4x4 m = default;
@@ -193,23 +117,6 @@ namespace UnityEngine
                 for (int c = 0; c < 4; c++)
                     m[r, c] = a[r, 0] * b[0, c] + a[r, 1] * b[1, c] + a[r, 2] * b[2, c] + a[r, 3] * b[3, c];
             return m;
-        }
-
-        public static Vector4 operator *(Matrix4x4 m, Vector4 v)
-        {
-            return new Vector4(
-                m.m00 * v.x + m.m01 * v.y + m.m02 * v.z + m.m03 * v.w,
-                m.m10 * v.x + m.m11 * v.y + m.m12 * v.z + m.m13 * v.w,
-                m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w,
-                m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
-        }
-
-        /// <summary>Transforms a point, with the perspective divide.</summary>
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            Vector4 r = this * new Vector4(p.x, p.y, p.z, 1f);
-            float w = r.w == 0f ? 1f : r.w;
-            return new Vector3(r.x / w, r.y / w, r.z / w);
         }
 
         /// <summary>Transforms a point by the affine part only.</summary>

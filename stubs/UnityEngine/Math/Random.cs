@@ -45,16 +45,5 @@ namespace UnityEngine
         }
 
         public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Pow(rng.NextDouble(), 1.0 / 3.0);
-
-        public static Quaternion rotation
-        {
-            get
-            {
-                // uniform unit quaternion from three uniforms
-                double u1 = rng.NextDouble(), u2 = rng.NextDouble() * Math.PI * 2.0, u3 = rng.NextDouble() * Math.PI * 2.0;
-                double a = Math.Sqrt(1.0 - u1), b = Math.Sqrt(u1);
-                return new Quaternion((float)(a * Math.Sin(u2)), (float)(a * Math.Cos(u2)), (float)(b * Math.Sin(u3)), (float)(b * Math.Cos(u3)));
-            }
-        }
     }
 }

@@ -1,5 +1,4 @@
-// Stand-in for Unity's Ray, Ray2D and Plane (no Unity engine can run here).
-using System;
+// Stand-in for Unity's Ray (no Unity engine can run here).
 
 namespace UnityEngine
 {
@@ -20,68 +19,5 @@ namespace UnityEngine
         public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
 
         public override string ToString() => $"Origin: {m_Origin}, Dir: {m_Direction}";
-    }
-
-    public struct Ray2D
-    {
-        Vector2 m_Origin;
-        Vector2 m_Direction;
-
-        public Ray2D(Vector2 origin, Vector2 direction)
-        {
-            m_Origin = origin;
-            m_Direction = direction.normalized;
-        }
-
-        public Vector2 origin { get => m_Origin; set => m_Origin = value; }
-        public Vector2 direction { get => m_Direction; set => m_Direction = value.normalized; }
-
-        public Vector2 GetPoint(float distance) => m_Origin + m_Direction * distance;
-    }
-
-    /// <summary>Plane of points p with Dot(normal, p) + distance = 0.</summary>
-    public struct Plane
-    {
-        Vector3 m_Normal;
-        float m_Distance;
-
-        public Plane(Vector3 inNormal, Vector3 inPoint)
-        {
-            m_Normal = inNormal.normalized;
-            m_Distance = -Vector3.Dot(m_Normal, inPoint);
-        }
-
-        public Plane(Vector3 inNormal, float d)
-        {
-            m_Normal = inNormal.normalized;
-            m_Distance = d;
-        }
-
-        public Plane(Vector3 a, Vector3 b, Vector3 c)
-        {
-            m_Normal = Vector3.Cross(b - a, c - a).normalized;
-            m_Distance = -Vector3.Dot(m_Normal, a);
-        }
-
-        public Vector3 normal { get => m_Normal; set => m_Normal = value; }
-        public float distance { get => m_Distance; set => m_Distance = value; }
-
-        public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
-        public Vector3 ClosestPointOnPlane(Vector3 point) => point - m_Normal * GetDistanceToPoint(point);
-
-        /// <summary>Distance along the ray to the plane; false when parallel or behind (enter is then negative or 0).</summary>
-        public bool Raycast(Ray ray, out float enter)
-        {
-            float denom = Vector3.Dot(ray.direction, m_Normal);
-            if (Math.Abs(denom) < 1e-7f)
-            {
-                enter = 0f;
-                return false;
-            }
-            enter = -(Vector3.Dot(ray.origin, m_Normal) + m_Distance) / denom;
-            return enter > 0f;
-        }
-
-        public override string ToString() => $"(normal:{m_Normal}, distance:{m_Distance:F2})";
     }
 }

@@ -15,32 +15,18 @@ namespace UnityEngine
 
     public enum HumanBodyBones
     {
-        Hips,
         LeftUpperLeg,
         RightUpperLeg,
         LeftLowerLeg,
         RightLowerLeg,
         LeftFoot,
         RightFoot,
-        Spine,
-        Chest,
-        Neck,
-        Head,
-        LeftShoulder,
-        RightShoulder,
         LeftUpperArm,
         RightUpperArm,
         LeftLowerArm,
         RightLowerArm,
         LeftHand,
         RightHand,
-        LeftToes,
-        RightToes,
-        LeftEye,
-        RightEye,
-        Jaw,
-        UpperChest,
-        LastBone,
     }
 
     /// <summary>
@@ -67,8 +53,6 @@ namespace UnityEngine
         Vector3 _lookAtPosition;
         float _lookAtWeight;
 
-        public float speed { get; set; } = 1f;
-
         void Awake()
         {
             if (!s_Animators.Contains(this)) s_Animators.Add(this);
@@ -81,16 +65,13 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) => _floats[name] = value;
         public float GetFloat(string name) => _floats.TryGetValue(name, out float v) ? v : 0f;
-        public void SetBool(string name, bool value) => _bools[name] = value;
         public bool GetBool(string name) => _bools.TryGetValue(name, out bool v) && v;
-        /// <summary>Sets the trigger; with no state machine here it stays set until ResetTrigger (GetBool reads it).</summary>
+        /// <summary>Sets the trigger; with no state machine here it stays set (GetBool reads it).</summary>
         public void SetTrigger(string name) => _bools[name] = true;
-        public void ResetTrigger(string name) => _bools[name] = false;
 
         public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) => _ikPositions[(int)goal] = goalPosition;
         public Vector3 GetIKPosition(AvatarIKGoal goal) => _ikPositions[(int)goal];
         public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) => _ikRotations[(int)goal] = goalRotation;
-        public Quaternion GetIKRotation(AvatarIKGoal goal) => _ikRotations[(int)goal];
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) => _ikPositionWeights[(int)goal] = Mathf.Clamp01(value);
         public float GetIKPositionWeight(AvatarIKGoal goal) => _ikPositionWeights[(int)goal];
         public void SetIKRotationWeight(AvatarIKGoal goal, float value) => _ikRotationWeights[(int)goal] = Mathf.Clamp01(value);
@@ -155,7 +136,6 @@ namespace UnityEngine
         public AnimationClip clip { get; internal set; }
         public float time { get; set; }
         public float speed { get; set; } = 1f;
-        public float length => clip != null ? clip.length : 0f;
     }
 
     /// <summary>A clip with a length; no curves are held.</summary>

@@ -21,11 +21,9 @@ namespace UnityEngine.Animations.Rigging
         public RigLayer(Rig rig, bool active = true)
         {
             this.rig = rig;
-            this.active = active;
         }
 
         public Rig rig { get; private set; }
-        public bool active { get; set; }
     }
 
     public class RigBuilder : MonoBehaviour

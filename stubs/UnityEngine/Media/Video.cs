@@ -6,8 +6,6 @@ namespace UnityEngine.Video
 {
     public enum VideoRenderMode
     {
-        CameraFarPlane,
-        CameraNearPlane,
         RenderTexture,
         MaterialOverride,
         APIOnly,

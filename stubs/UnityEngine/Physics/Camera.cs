@@ -24,11 +24,9 @@ namespace UnityEngine
         }
 
         float? _aspect;
-        Matrix4x4? _projection;
 
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public float depth { get; set; }
@@ -48,7 +46,6 @@ namespace UnityEngine
             }
             set => _aspect = value;
         }
-        public void ResetAspect() => _aspect = null;
 
         int TargetWidth => targetTexture != null ? targetTexture.width : Screen.width;
         int TargetHeight => targetTexture != null ? targetTexture.height : Screen.height;
@@ -71,24 +68,6 @@ namespace UnityEngine
         }
         public int pixelWidth => (int)pixelRect.width;
         public int pixelHeight => (int)pixelRect.height;
-
-        public Matrix4x4 projectionMatrix
-        {
-            get
-            {
-                if (_projection.HasValue) return _projection.Value;
-                if (!orthographic) return Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
-                float h = orthographicSize, w = h * aspect;
-                return Matrix4x4.Ortho(-w, w, -h, h, nearClipPlane, farClipPlane);
-            }
-            set => _projection = value;
-        }
-        public void ResetProjectionMatrix() => _projection = null;
-
-        /// <summary>World to view space: right-handed, the camera looking down -z.</summary>
-        public Matrix4x4 worldToCameraMatrix =>
-            Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
-        public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
 
         /// <summary>The first enabled camera on an active object tagged "MainCamera".</summary>
         public static Camera main =>

@@ -34,7 +34,7 @@ namespace UnityEngine
             hit = default;
             var shape = StandInShape(transform.position, transform.rotation);
             if (!shape.Raycast(ray, maxDistance, out float t, out Vector3 n)) return false;
-            hit = new RaycastHit { point = ray.GetPoint(t), normal = n, distance = t, m_Collider = this, m_TriangleIndex = -1 };
+            hit = new RaycastHit { point = ray.GetPoint(t), normal = n, distance = t, m_Collider = this };
             return true;
         }
 
@@ -152,7 +152,7 @@ namespace UnityEngine
                 hit = new RaycastHit
                 {
                     point = o + d * dist, normal = n.normalized, distance = dist, barycentricCoordinate = bary,
-                    m_Collider = this, m_UV = tc, m_TriangleIndex = t / 3,
+                    m_Collider = this, m_UV = tc,
                 };
             }
             return found;

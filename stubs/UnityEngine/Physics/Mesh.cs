@@ -26,7 +26,6 @@ namespace UnityEngine
 
         public Vector3[] vertices { get => (Vector3[])_vertices.Clone(); set => _vertices = value != null ? (Vector3[])value.Clone() : Array.Empty<Vector3>(); }
         public Vector3[] normals { get => (Vector3[])_normals.Clone(); set => _normals = value != null ? (Vector3[])value.Clone() : Array.Empty<Vector3>(); }
-        public Vector4[] tangents { get => (Vector4[])_tangents.Clone(); set => _tangents = value != null ? (Vector4[])value.Clone() : Array.Empty<Vector4>(); }
         public Vector2[] uv { get => GetUV(0); set => _uvs[0] = value != null ? (Vector2[])value.Clone() : null; }
 
         /// <summary>All sub-meshes' triangles one after another; setting makes a single sub-mesh.</summary>
@@ -163,17 +162,5 @@ namespace UnityEngine
         bool _owned;
 
         public Mesh sharedMesh { get => _mesh; set { _mesh = value; _owned = false; } }
-
-        /// <summary>This filter's own copy of the shared mesh (made on first use), or a new mesh.</summary>
-        public Mesh mesh
-        {
-            get
-            {
-                if (_mesh == null) { _mesh = new Mesh(); _owned = true; }
-                else if (!_owned) { _mesh = Instantiate(_mesh); _owned = true; }
-                return _mesh;
-            }
-            set { _mesh = value; _owned = true; }
-        }
     }
 }

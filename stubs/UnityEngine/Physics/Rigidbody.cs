@@ -19,7 +19,6 @@ namespace UnityEngine
 
         public float mass { get; set; } = 1f;
         public Vector3 linearVelocity { get; set; }
-        public Vector3 velocity { get => linearVelocity; set => linearVelocity = value; }
         /// <summary>Radians per second around the world axis.</summary>
         public Vector3 angularVelocity { get; set; }
         public float linearDamping { get; set; }
@@ -28,7 +27,6 @@ namespace UnityEngine
         public bool useGravity { get; set; } = true;
 
         public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {

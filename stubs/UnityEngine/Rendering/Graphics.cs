@@ -7,8 +7,6 @@ namespace UnityEngine
     {
         public static void Blit(Texture source, RenderTexture dest) => Copy(source, dest);
 
-        public static void Blit(Texture source, RenderTexture dest, Material mat) => Blit(source, dest, mat, -1);
-
         /// <summary>No shader runs here: the source goes to the material's _MainTex and its pixels are copied as a plain blit.</summary>
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass)
         {
@@ -60,9 +58,8 @@ namespace UnityEngine
 
 namespace UnityEngine.Profiling
 {
+    // Invoker imports this namespace; nothing in it is called.
     public static class Profiler
     {
-        public static void BeginSample(string name) { }
-        public static void EndSample() { }
     }
 }

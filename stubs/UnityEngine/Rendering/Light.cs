@@ -6,7 +6,6 @@ namespace UnityEngine
     public sealed class Light : Behaviour
     {
         public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
         public int cullingMask { get; set; } = -1;
     }
 
@@ -33,5 +32,5 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum AmbientMode { Skybox, Trilight, Flat, Custom }
+    public enum AmbientMode { Skybox, Flat }
 }

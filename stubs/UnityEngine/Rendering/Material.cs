@@ -23,11 +23,10 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, int> s_Ids = new Dictionary<string, int>();
         static readonly Dictionary<string, Shader> s_Found = new Dictionary<string, Shader>();
-        static readonly StandInProperties s_Globals = new StandInProperties();
 
         static Shader()
         {
-            StandIn.Resetting += () => { s_Found.Clear(); s_Globals.values.Clear(); };
+            StandIn.Resetting += () => { s_Found.Clear(); };
         }
 
         Shader(string name) { this.name = name; }
@@ -53,28 +52,12 @@ namespace UnityEngine
                 return id;
             }
         }
-
-        public static void SetGlobalFloat(string name, float value) => s_Globals.Set(PropertyToID(name), value);
-        public static void SetGlobalFloat(int id, float value) => s_Globals.Set(id, value);
-        public static void SetGlobalColor(string name, Color value) => s_Globals.Set(PropertyToID(name), value);
-        public static void SetGlobalColor(int id, Color value) => s_Globals.Set(id, value);
-        public static void SetGlobalVector(string name, Vector4 value) => s_Globals.Set(PropertyToID(name), value);
-        public static void SetGlobalVector(int id, Vector4 value) => s_Globals.Set(id, value);
-        public static void SetGlobalTexture(string name, Texture value) => s_Globals.Set(PropertyToID(name), value);
-        public static void SetGlobalTexture(int id, Texture value) => s_Globals.Set(id, value);
-        public static float GetGlobalFloat(string name) => s_Globals.Get<float>(PropertyToID(name));
-        public static float GetGlobalFloat(int id) => s_Globals.Get<float>(id);
-        public static Color GetGlobalColor(int id) => s_Globals.Get<Color>(id);
-        public static Vector4 GetGlobalVector(int id) => s_Globals.Get<Vector4>(id);
-        public static Texture GetGlobalTexture(string name) => s_Globals.Get<Texture>(PropertyToID(name));
-        public static Texture GetGlobalTexture(int id) => s_Globals.Get<Texture>(id);
     }
 
     public class Material : Object
     {
         static readonly int MainTexId = Shader.PropertyToID("_MainTex");
         static readonly int BaseMapId = Shader.PropertyToID("_BaseMap");
-        static readonly int ColorId = Shader.PropertyToID("_Color");
 
         StandInProperties _props = new StandInProperties();
         HashSet<string> _keywords = new HashSet<string>();
@@ -101,8 +84,6 @@ namespace UnityEngine
             set => _renderQueue = value;
         }
 
-        public Color color { get => GetColor(ColorId); set => SetColor(ColorId, value); }
-
         /// <summary>_MainTex, or URP's _BaseMap when only that is set.</summary>
         public Texture mainTexture
         {
@@ -115,26 +96,10 @@ namespace UnityEngine
         public bool HasProperty(int nameID) => _props.Has(nameID);
 
         public void SetFloat(string name, float value) => _props.Set(Shader.PropertyToID(name), value);
-        public void SetFloat(int nameID, float value) => _props.Set(nameID, value);
         public float GetFloat(string name) => _props.Get<float>(Shader.PropertyToID(name));
         public float GetFloat(int nameID) => _props.Get<float>(nameID);
-        public void SetInt(string name, int value) => SetFloat(name, value);
-        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-        public int GetInt(string name) => (int)GetFloat(name);
-        public int GetInt(int nameID) => (int)GetFloat(nameID);
         public void SetColor(string name, Color value) => _props.Set(Shader.PropertyToID(name), value);
-        public void SetColor(int nameID, Color value) => _props.Set(nameID, value);
-        public Color GetColor(string name) => _props.Get<Color>(Shader.PropertyToID(name));
         public Color GetColor(int nameID) => _props.Get<Color>(nameID);
-        public void SetVector(string name, Vector4 value) => _props.Set(Shader.PropertyToID(name), value);
-        public void SetVector(int nameID, Vector4 value) => _props.Set(nameID, value);
-        public Vector4 GetVector(string name) => _props.Get<Vector4>(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID) => _props.Get<Vector4>(nameID);
-        public void SetMatrix(string name, Matrix4x4 value) => _props.Set(Shader.PropertyToID(name), value);
-        public void SetMatrix(int nameID, Matrix4x4 value) => _props.Set(nameID, value);
-        public Matrix4x4 GetMatrix(string name) => _props.Get<Matrix4x4>(Shader.PropertyToID(name));
-        public Matrix4x4 GetMatrix(int nameID) => _props.Get<Matrix4x4>(nameID);
-        public void SetTexture(string name, Texture value) => _props.Set(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) => _props.Set(nameID, value);
         public Texture GetTexture(string name) => _props.Get<Texture>(Shader.PropertyToID(name));
         public Texture GetTexture(int nameID) => _props.Get<Texture>(nameID);
@@ -142,12 +107,6 @@ namespace UnityEngine
         public void EnableKeyword(string keyword) => _keywords.Add(keyword);
         public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
-
-        public void CopyPropertiesFromMaterial(Material source)
-        {
-            _props.CopyFrom(source._props);
-            _keywords = new HashSet<string>(source._keywords);
-        }
 
         void CopyFrom(Material source)
         {
@@ -173,29 +132,11 @@ namespace UnityEngine
         public bool isEmpty => props.values.Count == 0;
         public void Clear() => props.values.Clear();
 
-        public void SetFloat(string name, float value) => props.Set(Shader.PropertyToID(name), value);
-        public void SetFloat(int nameID, float value) => props.Set(nameID, value);
-        public float GetFloat(string name) => props.Get<float>(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => props.Get<float>(nameID);
-        public void SetInt(string name, int value) => SetFloat(name, value);
-        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-        public int GetInt(string name) => (int)GetFloat(name);
-        public int GetInt(int nameID) => (int)GetFloat(nameID);
-        public void SetColor(string name, Color value) => props.Set(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => props.Set(nameID, value);
         public Color GetColor(string name) => props.Get<Color>(Shader.PropertyToID(name));
-        public Color GetColor(int nameID) => props.Get<Color>(nameID);
-        public void SetVector(string name, Vector4 value) => props.Set(Shader.PropertyToID(name), value);
         public void SetVector(int nameID, Vector4 value) => props.Set(nameID, value);
         public Vector4 GetVector(string name) => props.Get<Vector4>(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID) => props.Get<Vector4>(nameID);
-        public void SetMatrix(string name, Matrix4x4 value) => props.Set(Shader.PropertyToID(name), value);
-        public void SetMatrix(int nameID, Matrix4x4 value) => props.Set(nameID, value);
-        public Matrix4x4 GetMatrix(string name) => props.Get<Matrix4x4>(Shader.PropertyToID(name));
-        public Matrix4x4 GetMatrix(int nameID) => props.Get<Matrix4x4>(nameID);
-        public void SetTexture(string name, Texture value) => props.Set(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) => props.Set(nameID, value);
         public Texture GetTexture(string name) => props.Get<Texture>(Shader.PropertyToID(name));
-        public Texture GetTexture(int nameID) => props.Get<Texture>(nameID);
     }
 }

@@ -13,11 +13,8 @@ namespace UnityEngine
         List<Particle> _particles = new List<Particle>();
 
         public bool isPlaying { get; private set; }
-        public bool isStopped => !isPlaying;
 
         public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
-        public void Clear() => _particles.Clear();
 
         public int particleCount
         {
@@ -73,7 +70,6 @@ namespace UnityEngine
             public Vector3 velocity { get; set; }
             public float startLifetime { get; set; }
             public float startSize { get; set; }
-            public float remainingLifetime => startLifetime - (Time.time - born);
         }
 
         public struct EmitParams

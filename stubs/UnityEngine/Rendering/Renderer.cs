@@ -4,8 +4,8 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum LineAlignment { View, TransformZ }
-    public enum LineTextureMode { Stretch, Tile, DistributePerSegment, RepeatPerSegment }
+    public enum LineAlignment { View }
+    public enum LineTextureMode { Stretch }
 
     public class Renderer : Component
     {
@@ -44,17 +44,6 @@ namespace UnityEngine
         {
             get => InstanceAt(0);
             set => sharedMaterial = value;
-        }
-
-        public Material[] materials
-        {
-            get
-            {
-                var result = new Material[_shared.Length];
-                for (int i = 0; i < result.Length; i++) result[i] = InstanceAt(i);
-                return result;
-            }
-            set => sharedMaterials = value;
         }
 
         Material InstanceAt(int i)
@@ -134,18 +123,10 @@ namespace UnityEngine
             int n = Math.Min(positions.Length, _positions.Length);
             Array.Copy(positions, _positions, n);
         }
-
-        /// <summary>Copies up to positions.Length points and returns how many.</summary>
-        public int GetPositions(Vector3[] positions)
-        {
-            int n = Math.Min(positions.Length, _positions.Length);
-            Array.Copy(_positions, positions, n);
-            return n;
-        }
     }
 }
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On }
 }

@@ -4,9 +4,9 @@ using UnityEngine.Experimental.Rendering;
 
 namespace UnityEngine
 {
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum TextureFormat { RGBA32, RGB24, ARGB32, Alpha8, R8, RFloat, RGBAHalf, RGBAFloat }
+    public enum FilterMode { Point, Bilinear }
+    public enum TextureWrapMode { Repeat, Clamp }
+    public enum TextureFormat { RGBA32, RGB24, R8, RFloat }
     public enum RenderTextureFormat { ARGB32, Depth, ARGBHalf, Default, DefaultHDR, ARGBFloat, RFloat, RHalf, R8 }
 
     /// <summary>
@@ -88,12 +88,10 @@ namespace UnityEngine
         }
 
         public TextureFormat format { get; private set; }
-        public bool isReadable => true;
         internal override bool StandInHasAlpha => format != TextureFormat.RGB24 && format != TextureFormat.R8 && format != TextureFormat.RFloat;
 
         public void SetPixel(int x, int y, Color color) => StandInWrite(x, y, color);
         public Color GetPixel(int x, int y) => StandInTexel(x, y);
-        public Color GetPixelBilinear(float u, float v) => StandInSample(u, v);
 
         public Color[] GetPixels() => (Color[])StandInPixels.Clone();
         public void SetPixels(Color[] colors)
@@ -104,29 +102,8 @@ namespace UnityEngine
             if (!StandInHasAlpha) for (int i = 0; i < px.Length; i++) px[i].a = 1f;
         }
 
-        public Color32[] GetPixels32()
-        {
-            var px = StandInPixels;
-            var result = new Color32[px.Length];
-            for (int i = 0; i < px.Length; i++) result[i] = ToColor32(px[i]);
-            return result;
-        }
-        public void SetPixels32(Color32[] colors)
-        {
-            var px = StandInPixels;
-            if (colors == null || colors.Length < px.Length) throw new ArgumentException("SetPixels32: array size does not match the texture");
-            var converted = new Color[px.Length];
-            for (int i = 0; i < px.Length; i++) converted[i] = new Color(colors[i].r / 255f, colors[i].g / 255f, colors[i].b / 255f, colors[i].a / 255f);
-            SetPixels(converted);
-        }
-
-        static Color32 ToColor32(Color c) => new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
-        static byte ToByte(float f) => (byte)Math.Round(Math.Clamp(f, 0f, 1f) * 255f);
-
         /// <summary>Pixels set here are already readable; there is no GPU copy to upload.</summary>
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
         /// <summary>Copies the rect of RenderTexture.active (bottom-left origin) into this texture at (destX, destY).</summary>
         public void ReadPixels(Rect source, int destX, int destY) => ReadPixels(source, destX, destY, false);
@@ -142,18 +119,6 @@ namespace UnityEngine
                     if (rx < 0 || ry < 0 || rx >= src.width || ry >= src.height) continue;
                     StandInWrite(destX + x, destY + y, src.StandInPixels[ry * src.width + rx]);
                 }
-        }
-
-        public bool Reinitialize(int width, int height)
-        {
-            StandInResize(width, height);
-            return true;
-        }
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            this.format = format;
-            StandInResize(width, height);
-            return true;
         }
     }
 
@@ -211,13 +176,10 @@ namespace UnityEngine
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
             : this(new RenderTextureDescriptor(width, height, format, depth)) { }
-        public RenderTexture(int width, int height, int depth, GraphicsFormat format)
-            : this(new RenderTextureDescriptor(width, height) { depthBufferBits = depth, graphicsFormat = format }) { }
         public RenderTexture(RenderTextureDescriptor desc)
         {
             StandInResize(desc.width, desc.height);
             depth = desc.depthBufferBits;
-            _graphicsFormat = desc.graphicsFormat;
             _format = desc.colorFormat;
             antiAliasing = Math.Max(1, desc.msaaSamples);
             useMipMap = desc.useMipMap;
@@ -230,23 +192,11 @@ namespace UnityEngine
         public static RenderTexture active { get => s_Active; set => s_Active = value; }
 
         public int depth { get; set; }
-        GraphicsFormat _graphicsFormat;
         RenderTextureFormat _format;
-        public GraphicsFormat graphicsFormat { get => _graphicsFormat; set { _graphicsFormat = value; _format = ToRenderTextureFormat(value, depth); } }
-        public RenderTextureFormat format { get => _format; set { _format = value; _graphicsFormat = ToGraphicsFormat(value); } }
+        public RenderTextureFormat format { get => _format; set { _format = value; } }
         public int antiAliasing { get; set; }
         public bool useMipMap { get; set; }
         public bool autoGenerateMips { get; set; }
-
-        public RenderTextureDescriptor descriptor => new RenderTextureDescriptor(width, height)
-        {
-            depthBufferBits = depth,
-            _graphicsFormat = _graphicsFormat,
-            _colorFormat = _format,
-            msaaSamples = antiAliasing,
-            useMipMap = useMipMap,
-            autoGenerateMips = autoGenerateMips,
-        };
 
         public bool Create() { _created = true; return true; }
         public bool IsCreated() => _created;
@@ -300,5 +250,5 @@ namespace UnityEngine
 
 namespace UnityEngine.Experimental.Rendering
 {
-    public enum GraphicsFormat { None, R8G8B8A8_UNorm, R8G8B8A8_SRGB, R8_UNorm, R16_SFloat, R16G16B16A16_SFloat, R32_SFloat, R32G32B32A32_SFloat }
+    public enum GraphicsFormat { None, R8G8B8A8_UNorm, R8_UNorm, R16_SFloat, R16G16B16A16_SFloat, R32_SFloat, R32G32B32A32_SFloat }
 }

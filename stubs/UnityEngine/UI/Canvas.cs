@@ -51,9 +51,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Rebuilds every graphic whose vertices are dirty now, rather than at the end of the frame.</summary>
-        public static void ForceUpdateCanvases() => UI.Graphic.RebuildDirty();
-
         /// <summary>The camera whose view a root ScreenSpaceCamera canvas fills; null for overlay (or no camera).</summary>
         internal Camera CameraForLayout() => renderMode == RenderMode.ScreenSpaceCamera && worldCamera != null ? worldCamera : null;
     }

@@ -49,9 +49,6 @@ namespace UnityEngine.UI
         internal readonly List<UIVertex> m_Vertices = new List<UIVertex>();
         internal readonly List<int> m_Indices = new List<int>();
 
-        public int currentVertCount => m_Vertices.Count;
-        public int currentIndexCount => m_Indices.Count;
-
         public void Clear()
         {
             m_Vertices.Clear();
@@ -71,8 +68,6 @@ namespace UnityEngine.UI
             m_Indices.Add(idx1);
             m_Indices.Add(idx2);
         }
-
-        public void PopulateUIVertex(ref UIVertex vertex, int i) => vertex = m_Vertices[i];
     }
 
     /// <summary>
@@ -93,7 +88,6 @@ namespace UnityEngine.UI
 
         [SerializeField] Color m_Color = Color.white;
         [SerializeField] bool m_RaycastTarget = true;
-        [SerializeField] Material m_Material;
 
         public virtual Color color
         {
@@ -110,10 +104,6 @@ namespace UnityEngine.UI
         }
 
         public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
-
-        public virtual Material material { get => m_Material; set { m_Material = value; SetMaterialDirty(); } }
-
-        public virtual Texture mainTexture => m_Material != null ? m_Material.mainTexture : null;
 
         public RectTransform rectTransform => transform as RectTransform;
 
@@ -227,8 +217,6 @@ namespace UnityEngine.UI
                 SetAllDirty();
             }
         }
-
-        public override Texture mainTexture => m_Sprite != null ? m_Sprite.texture : base.mainTexture;
     }
 
     public class RawImage : MaskableGraphic
@@ -260,8 +248,6 @@ namespace UnityEngine.UI
                 SetVerticesDirty();
             }
         }
-
-        public override Texture mainTexture => m_Texture != null ? m_Texture : base.mainTexture;
 
         protected override void OnPopulateMesh(VertexHelper vh)
         {

@@ -206,7 +206,6 @@ namespace UnityEngine
             Vector3 p = localPosition;
             localPositionValue = p;
             m_Synced = p;
-            hasChanged = true;
         }
 
         /// <summary>The canvas on this object when it is a root screen-space canvas (its layout is driven).</summary>
