@@ -132,14 +132,12 @@ namespace UnityEngine
         }
 
         // ---- objects ----
-        internal static void Register(GameObject go) => s_Objects.Add(go);
+        internal static void Register(GameObject go) { s_Objects.Add(go); s_Components.Add(go.transform); }
 
         internal static IEnumerable<Object> FindAll(Type type, bool includeInactive)
         {
             if (type == typeof(GameObject))
                 return s_Objects.Where(g => !g.destroyed && (includeInactive || g.activeInHierarchy)).Cast<Object>().ToArray();
-            if (typeof(Transform).IsAssignableFrom(type))   // transforms live on their GameObjects, not in s_Components
-                return s_Objects.Where(g => !g.destroyed && type.IsInstanceOfType(g.transform) && (includeInactive || g.activeInHierarchy)).Select(g => g.transform).Cast<Object>().ToArray();
             return s_Components.Where(c => !c.destroyed && type.IsInstanceOfType(c) && (includeInactive || (c.gameObject.activeInHierarchy && (!(c is Behaviour b) || b.enabled)))).Cast<Object>().ToArray();
         }
 
@@ -160,6 +158,7 @@ namespace UnityEngine
                 if (old.parentValue != null) old.parentValue.children[old.parentValue.children.IndexOf(old)] = rt;
                 foreach (Transform c in old.children) { c.parentValue = rt; rt.children.Add(c); }
                 go.components[go.components.IndexOf(old)] = rt;
+                s_Components[s_Components.IndexOf(old)] = rt;
                 go.transform = rt;
                 old.destroyed = true;
                 rt.OnParentChanged();
@@ -263,6 +262,7 @@ namespace UnityEngine
                 go.transform.destroyed = true;
                 go.destroyed = true;
                 s_Objects.Remove(go);
+                s_Components.Remove(go.transform);
             }
             else if (obj is Transform t)
             {
