@@ -64,10 +64,11 @@ namespace torrirex.common
             if (passMouseInput && machine != null && Screen.width > 0 && Screen.height > 0)
             {
                 // Screen y grows upward, guest y downward.
-                Vector3 mouse = Input.mousePosition;
-                int x = Mathf.Clamp(Mathf.FloorToInt(mouse.x / Screen.width * machine.Width), 0, machine.Width - 1);
-                int y = Mathf.Clamp(Mathf.FloorToInt((1f - mouse.y / Screen.height) * machine.Height), 0, machine.Height - 1);
-                SetMouseState(x, y, Input.GetMouseButton(0), Input.GetMouseButton(2), Input.GetMouseButton(1));
+                Vector2 mouse = Subscene.ScreenMousePosition;
+                Vector2Int guest = DisplayCoordMap.TextureUvToGuest(
+                    new Vector2(mouse.x / Screen.width, mouse.y / Screen.height), machine.Width, machine.Height,
+                    flipTextureV: true, clampToEdges: true);
+                SetMouseState(guest.x, guest.y, Input.GetMouseButton(0), Input.GetMouseButton(2), Input.GetMouseButton(1));
             }
             else if (mappedButtonChanged)
             {

@@ -1,5 +1,4 @@
 // Stand-in for URP's render pass and renderer feature API (no URP renderer runs here): a host enqueues and records the passes.
-using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering.RenderGraphModule;
 
@@ -35,17 +34,13 @@ namespace UnityEngine.Rendering.Universal
         public void EnqueuePass(ScriptableRenderPass pass) => _passes.Add(pass);
     }
 
-    public abstract class ScriptableRendererFeature : ScriptableObject, IDisposable
+    public abstract class ScriptableRendererFeature : ScriptableObject
     {
         public abstract void Create();
 
         public abstract void AddRenderPasses(ScriptableRenderer renderer, ref RenderingData renderingData);
 
-        public void Dispose()
-        {
-            Dispose(true);
-        }
-
+        // No host disposes features here; kept so a feature's override compiles.
         protected virtual void Dispose(bool disposing)
         {
         }

@@ -9,15 +9,11 @@ namespace DG.Tweening
     public enum Ease
     {
         Unset, Linear,
-        InSine, OutSine, InOutSine,
         InQuad, OutQuad, InOutQuad,
-        InCubic, OutCubic, InOutCubic,
         InQuart, OutQuart, InOutQuart,
-        InQuint, OutQuint, InOutQuint,
         InExpo, OutExpo, InOutExpo,
         InCirc, OutCirc, InOutCirc,
         InBack, OutBack, InOutBack,
-        InBounce, OutBounce, InOutBounce,
     }
 
     /// <summary>Robert Penner's easing curves: each family's In curve, mirrored for Out and InOut.</summary>
@@ -40,25 +36,12 @@ namespace DG.Tweening
 
         static float In(int family, float t, float s) => family switch
         {
-            0 => 1f - MathF.Cos(t * MathF.PI / 2f),
-            1 => t * t,
-            2 => t * t * t,
-            3 => t * t * t * t,
-            4 => t * t * t * t * t,
-            5 => t <= 0f ? 0f : MathF.Pow(2f, 10f * (t - 1f)),
-            6 => 1f - MathF.Sqrt(Math.Max(0f, 1f - t * t)),
-            7 => t * t * ((s + 1f) * t - s),
-            _ => 1f - OutBounce(1f - t),
+            0 => t * t,
+            1 => t * t * t * t,
+            2 => t <= 0f ? 0f : MathF.Pow(2f, 10f * (t - 1f)),
+            3 => 1f - MathF.Sqrt(Math.Max(0f, 1f - t * t)),
+            _ => t * t * ((s + 1f) * t - s),
         };
-
-        static float OutBounce(float t)
-        {
-            if (t < 1f / 2.75f) return 7.5625f * t * t;
-            if (t < 2f / 2.75f) { t -= 1.5f / 2.75f; return 7.5625f * t * t + 0.75f; }
-            if (t < 2.5f / 2.75f) { t -= 2.25f / 2.75f; return 7.5625f * t * t + 0.9375f; }
-            t -= 2.625f / 2.75f;
-            return 7.5625f * t * t + 0.984375f;
-        }
     }
 
     /// <summary>
@@ -82,8 +65,8 @@ namespace DG.Tweening
         {
             foreach (var t in s_Tweens.ToArray())
             {
-                if (!t.active || t.sequence != null || !t.playing) continue;
-                if ((t.hasLink && t.link == null) || (t.target is UnityEngine.Object o && o == null))
+                if (!t.active || t.sequence != null) continue;
+                if ((t.link is { } link && link == null) || (t.target is UnityEngine.Object o && o == null))
                 {
                     // The linked object or the target was destroyed.
                     t.DoKill();
@@ -99,7 +82,6 @@ namespace DG.Tweening
             foreach (var t in s_Tweens)
             {
                 t.active = false;
-                t.playing = false;
             }
             s_Tweens.Clear();
         }
@@ -116,24 +98,24 @@ namespace DG.Tweening
             => new TweenerCore<Quaternion>(getter, setter, endValue, duration, Quaternion.SlerpUnclamped, Quaternion.Angle);
 
         /// <summary>True if an active tween has this target (a sequence counts its unfinished tweens).</summary>
-        public static bool IsTweening(object targetOrId, bool alsoCheckIfIsPlaying = false)
+        public static bool IsTweening(object targetOrId)
         {
             foreach (var t in s_Tweens)
             {
-                if (t.active && t.sequence == null && (!alsoCheckIfIsPlaying || t.playing) && t.HasTarget(targetOrId)) return true;
+                if (t.active && t.sequence == null && t.HasTarget(targetOrId)) return true;
             }
             return false;
         }
 
         /// <summary>Kills the tweens whose target is this one; returns how many.</summary>
-        public static int Kill(object targetOrId, bool complete = false)
+        public static int Kill(object targetOrId)
         {
             int n = 0;
             foreach (var t in s_Tweens.ToArray())
             {
                 if (t.active && t.sequence == null && ReferenceEquals(t.target, targetOrId))
                 {
-                    t.Kill(complete);
+                    t.DoKill();
                     n++;
                 }
             }

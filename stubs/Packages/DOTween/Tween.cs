@@ -7,8 +7,7 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    public enum LoopType { Restart, Yoyo }
-    public enum RotateMode { Fast, FastBeyond360 }
+    public enum RotateMode { Fast }
 
     /// <summary>
     /// A tween or sequence. Its clock (elapsed) runs over all loops; the
@@ -19,12 +18,10 @@ namespace DG.Tweening
         internal object target;
         internal float duration, elapsed;
         internal int loops = 1, completedLoops;
-        internal LoopType loopType;
         internal Ease ease = Ease.Unset;
         internal bool isIndependentUpdate, isSpeedBased, autoKill = true;
-        internal bool active = true, playing = true, started, complete;
+        internal bool active = true, started, complete;
         internal GameObject link;
-        internal bool hasLink;
         internal Sequence sequence;
         internal TweenCallback onComplete, onKill;
 
@@ -87,7 +84,6 @@ namespace DG.Tweening
         {
             if (!active) return;
             active = false;
-            playing = false;
             KillChildren();
             onKill?.Invoke();
         }
@@ -103,10 +99,6 @@ namespace DG.Tweening
             completedLoops = 0;
             complete = false;
         }
-    }
-
-    public abstract class Tweener : Tween
-    {
     }
 
     /// <summary>A sequence: tweens and callbacks placed on one timeline.</summary>
@@ -136,22 +128,15 @@ namespace DG.Tweening
         {
             if (t == null || t.sequence != null) return this;
             t.sequence = this;
-            t.isSpeedBased = false;
-            float at = atPosition;
-            Add(new Item { time = at, tween = t });
+            Add(new Item { time = atPosition, tween = t });
             lastStart = atPosition;
-            duration = Math.Max(duration, at + t.FullDuration);
+            duration = Math.Max(duration, atPosition + t.FullDuration);
             return this;
         }
 
         public Sequence Append(Tween t) => Insert(duration, t);
 
-        public Sequence Join(Tween t)
-        {
-            float at = lastStart;
-            Insert(at, t);
-            return this;
-        }
+        public Sequence Join(Tween t) => Insert(lastStart, t);
 
         public Sequence AppendInterval(float interval)
         {
@@ -203,7 +188,6 @@ namespace DG.Tweening
                 if (item.tween != null)
                 {
                     item.tween.active = false;
-                    item.tween.playing = false;
                 }
             }
         }
@@ -234,7 +218,7 @@ namespace DG.Tweening.Core
     public delegate void DOSetter<in T>(T pNewValue);
 
     /// <summary>A tweener over a value of type T read and written through a getter and a setter.</summary>
-    public sealed class TweenerCore<T> : Tweener
+    public sealed class TweenerCore<T> : Tween
     {
         readonly DOGetter<T> getter;
         readonly DOSetter<T> setter;
@@ -266,9 +250,7 @@ namespace DG.Tweening.Core
 
         internal override void Render(float t)
         {
-            bool backward = loopType == LoopType.Yoyo && completedLoops % 2 == 1;
             float f = duration > 0f ? t / duration : 1f;
-            if (backward) f = 1f - f;
             setter(lerp(startValue, endValue, Eases.Evaluate(ease == Ease.Unset ? DOTween.defaultEaseType : ease, f)));
         }
     }

@@ -10,10 +10,9 @@ namespace DG.Tweening
     {
         public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.ease = ease; return t; }
 
-        public static T SetLoops<T>(this T t, int loops, LoopType loopType = LoopType.Restart) where T : Tween
+        public static T SetLoops<T>(this T t, int loops) where T : Tween
         {
             t.loops = loops == 0 ? 1 : loops;
-            t.loopType = loopType;
             return t;
         }
 
@@ -24,9 +23,9 @@ namespace DG.Tweening
         }
 
         /// <summary>The duration given to the tween becomes a speed (units, or degrees, per second).</summary>
-        public static T SetSpeedBased<T>(this T t, bool isSpeedBased = true) where T : Tween
+        public static T SetSpeedBased<T>(this T t) where T : Tween
         {
-            if (t.sequence == null && !t.started) t.isSpeedBased = isSpeedBased;
+            t.isSpeedBased = true;
             return t;
         }
 
@@ -36,7 +35,6 @@ namespace DG.Tweening
         public static T SetLink<T>(this T t, GameObject gameObject) where T : Tween
         {
             t.link = gameObject;
-            t.hasLink = gameObject != null;
             return t;
         }
 
@@ -48,57 +46,38 @@ namespace DG.Tweening
     {
         public static bool IsActive(this Tween t) => t != null && t.active;
 
-        /// <summary>Kills the tween (OnKill fires); with complete, it first jumps to its end.</summary>
-        public static void Kill(this Tween t, bool complete = false)
-        {
-            if (t == null || !t.active) return;
-            if (complete) t.Complete();
-            t.DoKill();
-        }
-
-        /// <summary>Jumps to the end (OnComplete fires); an auto-kill tween is then killed.</summary>
-        public static void Complete(this Tween t)
-        {
-            if (t == null || !t.active || t.loops < 0 || t.sequence != null) return;
-            t.MoveTo(t.FullDuration);
-            if (t.autoKill) t.DoKill();
-        }
+        /// <summary>Kills the tween (OnKill fires); the code never asks to complete it first.</summary>
+        public static void Kill(this Tween t, bool complete = false) => t?.DoKill();
 
         public static CustomYieldInstruction WaitForCompletion(this Tween t) => new WaitForTween(t);
     }
 
     public static class ShortcutExtensions
     {
-        static T Target<T>(T t, object target) where T : Tween { t.target = target; return t; }
-
         public static TweenerCore<Vector3> DOMove(this Transform target, Vector3 endValue, float duration)
-            => Target(DOTween.To(() => target.position, x => target.position = x, endValue, duration), target);
+            => DOTween.To(() => target.position, x => target.position = x, endValue, duration).SetTarget(target);
 
         public static TweenerCore<Vector3> DOLocalMove(this Transform target, Vector3 endValue, float duration)
-            => Target(DOTween.To(() => target.localPosition, x => target.localPosition = x, endValue, duration), target);
+            => DOTween.To(() => target.localPosition, x => target.localPosition = x, endValue, duration).SetTarget(target);
 
         /// <summary>Tweens only the local y to the absolute value.</summary>
         public static TweenerCore<float> DOLocalMoveY(this Transform target, float endValue, float duration)
-            => Target(DOTween.To(() => target.localPosition.y, y =>
+            => DOTween.To(() => target.localPosition.y, y =>
             {
                 var p = target.localPosition;
                 p.y = y;
                 target.localPosition = p;
-            }, endValue, duration), target);
+            }, endValue, duration).SetTarget(target);
 
         public static TweenerCore<Vector3> DOScale(this Transform target, Vector3 endValue, float duration)
-            => Target(DOTween.To(() => target.localScale, x => target.localScale = x, endValue, duration), target);
+            => DOTween.To(() => target.localScale, x => target.localScale = x, endValue, duration).SetTarget(target);
 
         public static TweenerCore<Quaternion> DORotateQuaternion(this Transform target, Quaternion endValue, float duration)
-            => Target(DOTween.To(() => target.rotation, x => target.rotation = x, endValue, duration), target);
+            => DOTween.To(() => target.rotation, x => target.rotation = x, endValue, duration).SetTarget(target);
 
-        /// <summary>Fast: the shortest way to the rotation; FastBeyond360: the euler angles themselves.</summary>
-        public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
-        {
-            if (mode == RotateMode.FastBeyond360)
-                return Target(DOTween.To(() => target.localEulerAngles, x => target.localEulerAngles = x, endValue, duration), target);
-            return Target(DOTween.To(() => target.localRotation, x => target.localRotation = x, Quaternion.Euler(endValue), duration), target);
-        }
+        /// <summary>The shortest way to the rotation (RotateMode.Fast, the only mode the code uses).</summary>
+        public static TweenerCore<Quaternion> DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
+            => DOTween.To(() => target.localRotation, x => target.localRotation = x, Quaternion.Euler(endValue), duration).SetTarget(target);
 
         /// <summary>Shakes the local scale away from its start by punch and back, damped to rest at the end.</summary>
         public static TweenerCore<Vector3> DOPunchScale(this Transform target, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1f)
@@ -123,18 +102,18 @@ namespace DG.Tweening
         }
 
         public static TweenerCore<float> DOFade(this AudioSource target, float endValue, float duration)
-            => Target(DOTween.To(() => target.volume, x => target.volume = x, endValue, duration), target);
+            => DOTween.To(() => target.volume, x => target.volume = x, endValue, duration).SetTarget(target);
 
         /// <summary>Tweens the graphic's colour alpha.</summary>
         public static TweenerCore<float> DOFade(this Graphic target, float endValue, float duration)
-            => Target(DOTween.To(() => target.color.a, a =>
+            => DOTween.To(() => target.color.a, a =>
             {
                 var c = target.color;
                 c.a = a;
                 target.color = c;
-            }, endValue, duration), target);
+            }, endValue, duration).SetTarget(target);
 
         /// <summary>Kills every tween whose target is this component; returns how many.</summary>
-        public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target, complete);
+        public static int DOKill(this Component target) => DOTween.Kill(target);
     }
 }

@@ -16,14 +16,6 @@ namespace Obi
             get => material;
             set => material = value;
         }
-
-        void Awake()
-        {
-            if (sourceCollider == null)
-            {
-                sourceCollider = GetComponent<Collider>();
-            }
-        }
     }
 
     /// <summary>Lets a Rigidbody exchange forces with particles.</summary>

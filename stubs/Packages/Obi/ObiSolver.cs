@@ -1,5 +1,4 @@
 // Stand-in for Obi's ObiSolver: particle buffers the code reads and writes (no simulation runs).
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -57,7 +56,7 @@ namespace Obi
         public readonly ObiNativeList<int> activeParticles = new ObiNativeList<int>();
 
         readonly Stack<int> freeIndices = new Stack<int>();
-        readonly Dictionary<Type, object> renderSystems = new Dictionary<Type, object>();
+        ObiSoftbodyRenderSystem softbodyRenderSystem;
 
         public int activeParticleCount => activeParticles.count;
 
@@ -106,26 +105,10 @@ namespace Obi
             }
         }
 
-        /// <summary>The render system for renderers of type <typeparamref name="T"/>, or null.</summary>
+        /// <summary>The render system for renderers of type <typeparamref name="T"/> (soft body skinners only), or null.</summary>
         public IRenderSystem<T> GetRenderSystem<T>()
         {
-            if (renderSystems.TryGetValue(typeof(T), out object system))
-            {
-                return system as IRenderSystem<T>;
-            }
-
-            object created = null;
-            if (typeof(T) == typeof(ObiSoftbodySkinner))
-            {
-                created = new ObiSoftbodyRenderSystem(this);
-            }
-
-            if (created != null)
-            {
-                renderSystems[typeof(T)] = created;
-            }
-
-            return created as IRenderSystem<T>;
+            return (softbodyRenderSystem ??= new ObiSoftbodyRenderSystem(this)) as IRenderSystem<T>;
         }
     }
 }

@@ -59,9 +59,8 @@ namespace UnityHawk
             public uint value;
         }
 
-        /// <summary>Guest memory; allocated with <see cref="memorySize"/> bytes at Awake when unset or empty.</summary>
+        /// <summary>Guest memory; allocated with 8 MiB at Awake when unset or empty.</summary>
         public byte[] memory;
-        public int memorySize = 0x800000;
         public InputProvider inputProvider = new InputProvider();
 
         readonly List<MemoryWatch> watches = new List<MemoryWatch>();
@@ -103,7 +102,7 @@ namespace UnityHawk
         {
             if (memory == null || memory.Length == 0)
             {
-                memory = new byte[memorySize];
+                memory = new byte[0x800000];
             }
         }
 
@@ -115,11 +114,6 @@ namespace UnityHawk
 
         void Update()
         {
-            if (!IsRunning)
-            {
-                return;
-            }
-
             foreach (var watch in watches.ToArray())
             {
                 uint value = Read(watch.address, watch.size, watch.bigEndian);

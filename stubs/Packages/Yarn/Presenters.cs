@@ -18,7 +18,6 @@ namespace Yarn.Unity
     {
         public string Text;
         public MarkupParseResult(string text) => Text = text;
-        public override string ToString() => Text;
     }
 
     /// <summary>A line ready to show: its text as written ("Name: text"), trailing "#tag" words dropped.</summary>

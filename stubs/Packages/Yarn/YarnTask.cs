@@ -6,7 +6,6 @@ namespace Yarn.Unity
     public readonly struct YarnTask
     {
         public static YarnTask CompletedTask => default;
-        public bool IsCompleted => true;
         public static YarnTask<T> FromResult<T>(T value) => new YarnTask<T>(value);
     }
 
@@ -20,7 +19,6 @@ namespace Yarn.Unity
             this.result = result;
         }
 
-        public bool IsCompleted => true;
         public T Result => result;
     }
 }

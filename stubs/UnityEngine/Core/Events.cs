@@ -6,20 +6,16 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
 
-    public abstract class UnityEventBase
-    {
-        internal readonly List<Delegate> listeners = new List<Delegate>();
-    }
-
     [Serializable]
-    public class UnityEvent : UnityEventBase
+    public class UnityEvent
     {
+        readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => listeners.Add(call);
         public void Invoke() { foreach (UnityAction d in listeners.ToArray()) d(); }
     }
 
     [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
+    public class UnityEvent<T0, T1>
     {
     }
 }

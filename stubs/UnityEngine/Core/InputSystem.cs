@@ -15,14 +15,9 @@ namespace UnityEngine.InputSystem
         F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
     }
 
-    public abstract class InputDevice
-    {
-    }
-
-    public class Keyboard : InputDevice
+    public class Keyboard
     {
         static readonly Keyboard s_Current = new Keyboard();
-        readonly Dictionary<Key, KeyControl> m_Keys = new Dictionary<Key, KeyControl>();
         public static Keyboard current => s_Current;
 
         internal static KeyCode ToKeyCode(Key key)
@@ -38,14 +33,7 @@ namespace UnityEngine.InputSystem
             return Enum.TryParse(key.ToString(), out KeyCode code) ? code : KeyCode.None;
         }
 
-        public KeyControl this[Key key]
-        {
-            get
-            {
-                if (!m_Keys.TryGetValue(key, out var control)) m_Keys[key] = control = new KeyControl(key);
-                return control;
-            }
-        }
+        public KeyControl this[Key key] => new KeyControl(key);
 
         /// <summary>Finds a key by its name on the layout ("a", "space", "leftArrow", "1"); null when none has that name.</summary>
         public KeyControl FindKeyOnCurrentKeyboardLayout(string displayName)
@@ -60,40 +48,33 @@ namespace UnityEngine.InputSystem
         public KeyControl rKey => this[Key.R];
     }
 
-    public class Mouse : InputDevice
+    public class Mouse
     {
         static readonly Mouse s_Current = new Mouse();
         public static Mouse current => s_Current;
         public ButtonControl leftButton { get; } = new ButtonControl(KeyCode.Mouse0);
     }
 
-    public enum InputActionType { Button }
-
     public class InputAction
     {
         static readonly List<InputAction> s_Enabled = new List<InputAction>();
         readonly KeyCode m_Key;
+        bool m_Enabled;
 
-        public bool enabled { get; private set; }
         public event Action<CallbackContext> started;
-        public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
 
-        /// <summary>A binding path such as "&lt;Keyboard&gt;/t" or "&lt;Mouse&gt;/leftButton" names the control that drives the action.</summary>
-        public InputAction(string name = null, InputActionType type = InputActionType.Button, string binding = null)
+        /// <summary>A keyboard binding path such as "&lt;Keyboard&gt;/t" names the key that drives the action.</summary>
+        public InputAction(string name, string binding)
         {
-            string control = binding == null ? null : binding.Substring(binding.LastIndexOf('/') + 1);
-            if (binding != null && binding.StartsWith("<Mouse>"))
-                m_Key = control == "rightButton" ? KeyCode.Mouse1 : control == "middleButton" ? KeyCode.Mouse2 : KeyCode.Mouse0;
-            else
-                m_Key = Keyboard.current.FindKeyOnCurrentKeyboardLayout(control)?.code ?? KeyCode.None;
+            m_Key = Keyboard.current.FindKeyOnCurrentKeyboardLayout(binding.Substring(binding.LastIndexOf('/') + 1))?.code ?? KeyCode.None;
         }
 
-        public void Enable() { if (!enabled) { enabled = true; s_Enabled.Add(this); } }
+        public void Enable() { if (!m_Enabled) { m_Enabled = true; s_Enabled.Add(this); } }
         public void Disable()
         {
-            if (!enabled) return;
-            enabled = false;
+            if (!m_Enabled) return;
+            m_Enabled = false;
             s_Enabled.Remove(this);
             if (Input.GetKey(m_Key)) canceled?.Invoke(new CallbackContext());
         }
@@ -102,7 +83,7 @@ namespace UnityEngine.InputSystem
         {
             foreach (var a in s_Enabled.ToArray())
             {
-                if (Input.GetKeyDown(a.m_Key)) { a.started?.Invoke(new CallbackContext()); a.performed?.Invoke(new CallbackContext()); }
+                if (Input.GetKeyDown(a.m_Key)) a.started?.Invoke(new CallbackContext());
                 if (Input.GetKeyUp(a.m_Key)) a.canceled?.Invoke(new CallbackContext());
             }
         }

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -39,25 +38,13 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public static implicit operator bool(Object o) => !IsNull(o);
 
-        /// <summary>Copy made by Instantiate. Assets holding collections override this to copy them.</summary>
-        protected internal virtual Object StandInClone() => (Object)MemberwiseClone();
-
-        internal void StandInNewId()
+        public static void Destroy(Object obj)
         {
-            typeof(Object).GetField("_id", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(this, s_NextId++);
+            if (!IsNull(obj)) StandIn.ScheduleDestroy(obj);
         }
-
-        public static void Destroy(Object obj) => Destroy(obj, 0f);
-        public static void Destroy(Object obj, float t)
+        public static void DestroyImmediate(Object obj)
         {
-            if (IsNull(obj)) return;
-            StandIn.ScheduleDestroy(obj, t);
-        }
-        public static void DestroyImmediate(Object obj) => DestroyImmediate(obj, false);
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-        {
-            if (IsNull(obj)) return;
-            StandIn.DestroyNow(obj);
+            if (!IsNull(obj)) StandIn.DestroyNow(obj);
         }
 
         public static void DontDestroyOnLoad(Object target)
@@ -66,7 +53,7 @@ namespace UnityEngine
             if (go != null) go.transform.root.gameObject.dontDestroyOnLoad = true;
         }
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)StandIn.Clone(original, parent, false);
+        public static GameObject Instantiate(GameObject original, Transform parent) => StandIn.Clone(original, parent);
 
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindObjectsByType<T>(FindObjectsInactive.Exclude, sortMode);
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
@@ -136,7 +123,7 @@ namespace UnityEngine
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null && !(component is Object o && o == null); }
+        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed && c is T).Cast<T>().ToArray();
         public T GetComponentInParent<T>(bool includeInactive = false) => transform.GetComponentInParent<T>(includeInactive);
 
@@ -213,7 +200,7 @@ namespace UnityEngine
     public class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal IEnumerator routine;
         internal object waitingOn;
         internal bool done;
         internal int lastFrame;

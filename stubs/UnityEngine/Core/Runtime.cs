@@ -1,6 +1,5 @@
 // Stand-in for Unity's Time, Screen, Application, Debug, Cursor, LayerMask and yield instructions: no Unity engine can run here.
 using System;
-using System.Collections;
 using System.IO;
 
 namespace UnityEngine
@@ -9,9 +8,9 @@ namespace UnityEngine
     {
         static float s_Time, s_DeltaTime, s_FixedTime;
         static bool s_InFixed;
+        const float MaximumDeltaTime = 1f / 3f;
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static float time => s_InFixed ? s_FixedTime : s_Time;
         public static float deltaTime => s_InFixed ? fixedDeltaTime : s_DeltaTime;
         public static float unscaledTime { get; private set; }
@@ -23,7 +22,7 @@ namespace UnityEngine
         {
             unscaledDeltaTime = dt;
             unscaledTime += dt;
-            s_DeltaTime = Mathf.Min(dt, maximumDeltaTime) * timeScale;
+            s_DeltaTime = Mathf.Min(dt, MaximumDeltaTime) * timeScale;
             s_Time += s_DeltaTime;
             frameCount++;
         }
@@ -33,7 +32,7 @@ namespace UnityEngine
         {
             s_Time = s_DeltaTime = s_FixedTime = 0f; s_InFixed = false;
             unscaledTime = unscaledDeltaTime = 0f; frameCount = 0;
-            timeScale = 1f; fixedDeltaTime = 0.02f; maximumDeltaTime = 1f / 3f;
+            timeScale = 1f; fixedDeltaTime = 0.02f;
         }
     }
 
@@ -59,19 +58,19 @@ namespace UnityEngine
 
     public static class Debug
     {
-        static void Write(LogType type, object message, Object context)
+        static void Write(LogType type, object message)
         {
             string text = message?.ToString() ?? "Null";
             StandIn.Logs.Add((type, text));
             (type == LogType.Log ? Console.Out : Console.Error).WriteLine(type == LogType.Log ? text : type + ": " + text);
         }
-        public static void Log(object message) => Write(LogType.Log, message, null);
-        public static void Log(object message, Object context) => Write(LogType.Log, message, context);
-        public static void LogWarning(object message) => Write(LogType.Warning, message, null);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message, context);
-        public static void LogError(object message) => Write(LogType.Error, message, null);
-        public static void LogError(object message, Object context) => Write(LogType.Error, message, context);
-        public static void LogException(Exception exception) => Write(LogType.Exception, exception, null);
+        public static void Log(object message) => Write(LogType.Log, message);
+        public static void Log(object message, Object context) => Write(LogType.Log, message);
+        public static void LogWarning(object message) => Write(LogType.Warning, message);
+        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
+        public static void LogError(object message) => Write(LogType.Error, message);
+        public static void LogError(object message, Object context) => Write(LogType.Error, message);
+        public static void LogException(Exception exception) => Write(LogType.Exception, exception);
     }
 
     public enum CursorLockMode { None, Locked }
@@ -97,31 +96,15 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) => this.seconds = seconds;
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-
-    public abstract class CustomYieldInstruction : IEnumerator
+    public abstract class CustomYieldInstruction
     {
         public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
     }
 
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
-        float m_End = -1f;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; m_End = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_End < 0f) m_End = Time.realtimeSinceStartup + waitTime;
-                if (Time.realtimeSinceStartup < m_End - 1e-6f) return true;
-                m_End = -1f;
-                return false;
-            }
-        }
+        readonly float m_End;
+        public WaitForSecondsRealtime(float time) => m_End = Time.realtimeSinceStartup + time;
+        public override bool keepWaiting => Time.realtimeSinceStartup < m_End - 1e-6f;
     }
 }

@@ -21,13 +21,14 @@ namespace UnityEngine.SceneManagement
     {
         internal const int DontDestroyHandle = -1;
         static readonly List<(string name, Action build)> s_Registered = new List<(string, Action)>();
-        static readonly Dictionary<int, (string name, int index)> s_Loaded = new Dictionary<int, (string, int)>();
+        static (string name, int index) s_Active;
         static int s_NextHandle = 1;
         static int s_Pending = -1;
         internal static int activeHandle = 1;
         static SceneManager() => ResetState();
 
-        public static int sceneCount => s_Loaded.Count;
+        /// <summary>One scene is loaded at a time (no additive loading here).</summary>
+        public static int sceneCount => 1;
         public static int sceneCountInBuildSettings => s_Registered.Count;
         public static Scene GetActiveScene() => new Scene { handle = activeHandle };
         public static void LoadScene(string sceneName) => LoadScene(IndexOf(sceneName));
@@ -42,8 +43,8 @@ namespace UnityEngine.SceneManagement
         }
 
         internal static Scene SceneFor(int handle) => new Scene { handle = handle };
-        internal static string NameOf(int handle) => handle == DontDestroyHandle ? "DontDestroyOnLoad" : s_Loaded.TryGetValue(handle, out var s) ? s.name : null;
-        internal static int BuildIndexOf(int handle) => s_Loaded.TryGetValue(handle, out var s) ? s.index : -1;
+        internal static string NameOf(int handle) => handle == DontDestroyHandle ? "DontDestroyOnLoad" : handle == activeHandle ? s_Active.name : null;
+        internal static int BuildIndexOf(int handle) => handle == activeHandle ? s_Active.index : -1;
         internal static int IndexOf(string name) => s_Registered.FindIndex(r => r.name == name);
         internal static int Register(string name, Action build) { s_Registered.Add((name, build)); return s_Registered.Count - 1; }
 
@@ -59,17 +60,16 @@ namespace UnityEngine.SceneManagement
         {
             foreach (var t in Object.FindObjectsByType<Transform>(FindObjectsInactive.Include, FindObjectsSortMode.None))
                 if (t.parent == null && !t.gameObject.dontDestroyOnLoad) StandIn.DestroyNow(t.gameObject);
-            s_Loaded.Remove(activeHandle);
             activeHandle = s_NextHandle++;
-            s_Loaded[activeHandle] = (s_Registered[index].name, index);
+            s_Active = (s_Registered[index].name, index);
             s_Registered[index].build?.Invoke();
         }
 
         internal static void ResetState()
         {
-            s_Registered.Clear(); s_Loaded.Clear(); s_Pending = -1;
+            s_Registered.Clear(); s_Pending = -1;
             activeHandle = s_NextHandle++;
-            s_Loaded[activeHandle] = ("Untitled", -1);
+            s_Active = ("Untitled", -1);
         }
     }
 }

@@ -29,7 +29,7 @@ namespace UnityEngine
 
         static readonly List<GameObject> s_Objects = new List<GameObject>();
         static readonly List<Component> s_Components = new List<Component>();
-        static readonly List<(Object obj, float time)> s_PendingDestroy = new List<(Object, float)>();
+        static readonly List<Object> s_PendingDestroy = new List<Object>();
         static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         static readonly Dictionary<(Type, string), MethodInfo> s_Methods = new Dictionary<(Type, string), MethodInfo>();
         static float s_FixedAccumulator;
@@ -100,17 +100,15 @@ namespace UnityEngine
                 Time.BeginFixed();
                 Send("FixedUpdate");
                 PhysicsStepping?.Invoke(Time.fixedDeltaTime);
-                RunCoroutines(w => w is WaitForFixedUpdate);
                 Time.EndFixed();
             }
             Send("Update");
-            RunCoroutines(w => !(w is WaitForFixedUpdate) && !(w is WaitForEndOfFrame));
+            RunCoroutines();
             AfterUpdate?.Invoke();
             Send("LateUpdate");
             AfterLateUpdate?.Invoke();
             Rendering?.Invoke();
             Send("OnGUI");
-            RunCoroutines(w => w is WaitForEndOfFrame);
             FlushDestroys();
             SceneManager.LoadPending();
         }
@@ -239,15 +237,13 @@ namespace UnityEngine
             Invoke(b, b.enabledValue ? "OnEnable" : "OnDisable");
         }
 
-        internal static void ScheduleDestroy(Object obj, float delay)
-        {
-            s_PendingDestroy.Add((obj, Time.time + delay));
-        }
+        internal static void ScheduleDestroy(Object obj) => s_PendingDestroy.Add(obj);
 
         static void FlushDestroys()
         {
-            var due = s_PendingDestroy.Where(p => p.time <= Time.time + 1e-6f).ToList();
-            foreach (var p in due) { s_PendingDestroy.Remove(p); if (!p.obj.destroyed) DestroyNow(p.obj); }
+            var due = s_PendingDestroy.ToArray();
+            s_PendingDestroy.Clear();
+            foreach (var obj in due) if (!obj.destroyed) DestroyNow(obj);
         }
 
         internal static void DestroyNow(Object obj)
@@ -292,24 +288,16 @@ namespace UnityEngine
         }
 
         // ---- cloning ----
-        internal static Object Clone(Object original, Transform parent, bool worldPositionStays)
+        internal static GameObject Clone(GameObject src, Transform parent)
         {
-            if (original is GameObject || original is Component)
-            {
-                GameObject src = original as GameObject ?? ((Component)original).gameObject;
-                var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
-                GameObject copy = CloneHierarchy(src, map);
-                foreach (var pair in map.ToArray())
-                    if (pair.Value is Component c && !(c is Transform)) RemapFields(c, map);
-                copy.name = src.name + "(Clone)";
-                if (parent != null) copy.transform.SetParent(parent, worldPositionStays);
-                ActivateClone(copy);
-                return original is GameObject ? copy : (Object)map[original];
-            }
-            Object clone = original.StandInClone();
-            clone.StandInNewId();
-            clone.name = original.name + "(Clone)";
-            return clone;
+            var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
+            GameObject copy = CloneHierarchy(src, map);
+            foreach (var pair in map.ToArray())
+                if (pair.Value is Component c && !(c is Transform)) RemapFields(c, map);
+            copy.name = src.name + "(Clone)";
+            if (parent != null) copy.transform.SetParent(parent, false);
+            ActivateClone(copy);
+            return copy;
         }
 
         static GameObject CloneHierarchy(GameObject src, Dictionary<object, object> map)
@@ -319,7 +307,7 @@ namespace UnityEngine
             go.layer = src.layer; go.tag = src.tag;
             Transform st = src.transform, dt = go.transform;
             CopyFields(st, dt, typeof(Component));
-            dt.parentValue = null; dt.children.Clear();
+            dt.parentValue = null;
             map[src] = go; map[st] = dt;
             foreach (var c in src.components)
             {
@@ -327,7 +315,6 @@ namespace UnityEngine
                 var nc = (Component)Activator.CreateInstance(c.GetType(), true);
                 nc.gameObject = go;
                 CopyFields(c, nc, typeof(Component));
-                nc.awoken = false;
                 if (nc is MonoBehaviour m) m.started = false;
                 go.components.Add(nc);
                 s_Components.Add(nc);
@@ -420,8 +407,7 @@ namespace UnityEngine
             if (m == null) return false;
             try
             {
-                object result = m.Invoke(target, m.GetParameters().Length == 1 ? new[] { arg } : null);
-                if (result is IEnumerator e && target is MonoBehaviour mb) mb.StartCoroutine(e);
+                m.Invoke(target, m.GetParameters().Length == 1 ? new[] { arg } : null);
             }
             catch (TargetInvocationException ex)
             {
@@ -433,8 +419,7 @@ namespace UnityEngine
         // ---- coroutines ----
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            var co = new Coroutine { owner = owner };
-            co.stack.Push(routine);
+            var co = new Coroutine { owner = owner, routine = routine };
             owner.coroutines.Add(co);
             s_Coroutines.Add(co);
             Advance(co);
@@ -444,39 +429,30 @@ namespace UnityEngine
         static void Advance(Coroutine co)
         {
             co.lastFrame = Time.frameCount;
-            while (!co.done)
+            bool more;
+            try { more = co.routine.MoveNext(); }
+            catch (Exception ex) { Debug.LogException(ex); more = false; }
+            if (more)
             {
-                IEnumerator top = co.stack.Peek();
-                bool more;
-                try { more = top.MoveNext(); }
-                catch (Exception ex) { Debug.LogException(ex); co.done = true; break; }
-                if (!more)
-                {
-                    co.stack.Pop();
-                    if (co.stack.Count == 0) co.done = true;
-                    continue;
-                }
-                object cur = top.Current;
-                if (cur is IEnumerator nested && !(cur is CustomYieldInstruction)) { co.stack.Push(nested); continue; }
-                co.waitingOn = cur;
-                if (cur is WaitForSeconds w) co.resumeTime = Time.time + w.seconds;
+                co.waitingOn = co.routine.Current;
+                if (co.waitingOn is WaitForSeconds w) co.resumeTime = Time.time + w.seconds;
                 return;
             }
+            co.done = true;
             co.owner.coroutines.Remove(co);
             s_Coroutines.Remove(co);
         }
 
-        static void RunCoroutines(Func<object, bool> phase)
+        static void RunCoroutines()
         {
             foreach (var co in s_Coroutines.ToArray())
             {
                 if (co.done || co.owner.destroyed) { s_Coroutines.Remove(co); co.owner.coroutines.Remove(co); continue; }
                 object w = co.waitingOn;
-                if (!phase(w)) continue;
                 if (w is WaitForSeconds && Time.time < co.resumeTime - 1e-6f) continue;
                 if (w is CustomYieldInstruction cy && cy.keepWaiting) continue;
                 if (w is Coroutine other && !other.done) continue;
-                if (co.lastFrame == Time.frameCount && !(w is WaitForEndOfFrame) && !(w is WaitForFixedUpdate)) continue;
+                if (co.lastFrame == Time.frameCount) continue;
                 Advance(co);
             }
         }

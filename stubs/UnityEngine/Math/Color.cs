@@ -33,8 +33,7 @@ namespace UnityEngine
         public static Color cyan => new Color(0f, 1f, 1f, 1f);
         public static Color magenta => new Color(1f, 0f, 1f, 1f);
         public static Color yellow => new Color(1f, 0.92156863f, 0.015686275f, 1f);
-        public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
-        public static Color grey => gray;
+        public static Color grey => new Color(0.5f, 0.5f, 0.5f, 1f);
 
         /// <summary>Luminance with the Rec. 601 weights.</summary>
         public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
@@ -67,10 +66,8 @@ namespace UnityEngine
             H = h;
         }
 
-        public static Color HSVToRGB(float H, float S, float V) => HSVToRGB(H, S, V, true);
-
-        /// <summary>Opaque colour from hue, saturation, value in [0, 1]; without hdr the channels are clamped to [0, 1].</summary>
-        public static Color HSVToRGB(float H, float S, float V, bool hdr)
+        /// <summary>Opaque colour from hue, saturation, value in [0, 1]; channels are not clamped (value may exceed 1).</summary>
+        public static Color HSVToRGB(float H, float S, float V)
         {
             float h = Mathf.Repeat(H, 1f) * 6f;
             int sector = Math.Min((int)Math.Floor(h), 5);
@@ -78,7 +75,7 @@ namespace UnityEngine
             float p = V * (1f - S);
             float q = V * (1f - S * f);
             float t = V * (1f - S * (1f - f));
-            Color c = sector switch
+            return sector switch
             {
                 0 => new Color(V, t, p),
                 1 => new Color(q, V, p),
@@ -87,13 +84,6 @@ namespace UnityEngine
                 4 => new Color(t, p, V),
                 _ => new Color(V, p, q),
             };
-            if (!hdr)
-            {
-                c.r = Mathf.Clamp01(c.r);
-                c.g = Mathf.Clamp01(c.g);
-                c.b = Mathf.Clamp01(c.b);
-            }
-            return c;
         }
 
         public static bool operator ==(Color a, Color b) => (Vector4)a == (Vector4)b;

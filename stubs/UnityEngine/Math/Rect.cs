@@ -27,80 +27,15 @@ namespace UnityEngine
         public float width { get => m_Width; set => m_Width = value; }
         public float height { get => m_Height; set => m_Height = value; }
 
-        public Vector2 size
-        {
-            get => new Vector2(m_Width, m_Height);
-            set
-            {
-                m_Width = value.x;
-                m_Height = value.y;
-            }
-        }
+        public Vector2 size => new Vector2(m_Width, m_Height);
+        public Vector2 center => new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f);
+        public Vector2 min => new Vector2(xMin, yMin);
+        public Vector2 max => new Vector2(xMax, yMax);
 
-        public Vector2 center
-        {
-            get => new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f);
-            set
-            {
-                m_XMin = value.x - m_Width / 2f;
-                m_YMin = value.y - m_Height / 2f;
-            }
-        }
-
-        public Vector2 min
-        {
-            get => new Vector2(xMin, yMin);
-            set
-            {
-                xMin = value.x;
-                yMin = value.y;
-            }
-        }
-
-        public Vector2 max
-        {
-            get => new Vector2(xMax, yMax);
-            set
-            {
-                xMax = value.x;
-                yMax = value.y;
-            }
-        }
-
-        /// <summary>Setting moves the left edge and keeps the right edge.</summary>
-        public float xMin
-        {
-            get => Math.Min(m_XMin, m_XMin + m_Width);
-            set
-            {
-                float oldMax = xMax;
-                m_XMin = value;
-                m_Width = oldMax - m_XMin;
-            }
-        }
-
-        public float yMin
-        {
-            get => Math.Min(m_YMin, m_YMin + m_Height);
-            set
-            {
-                float oldMax = yMax;
-                m_YMin = value;
-                m_Height = oldMax - m_YMin;
-            }
-        }
-
-        public float xMax
-        {
-            get => Math.Max(m_XMin, m_XMin + m_Width);
-            set => m_Width = value - m_XMin;
-        }
-
-        public float yMax
-        {
-            get => Math.Max(m_YMin, m_YMin + m_Height);
-            set => m_Height = value - m_YMin;
-        }
+        public float xMin => Math.Min(m_XMin, m_XMin + m_Width);
+        public float yMin => Math.Min(m_YMin, m_YMin + m_Height);
+        public float xMax => Math.Max(m_XMin, m_XMin + m_Width);
+        public float yMax => Math.Max(m_YMin, m_YMin + m_Height);
 
         public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
 

@@ -1,7 +1,5 @@
 // Stand-in for Unity's Animator (no Unity engine or animation system here): parameters and IK goals are held, and the IK pass sends OnAnimatorIK each frame.
-using System;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -47,7 +45,6 @@ namespace UnityEngine
         Dictionary<string, float> _floats = new Dictionary<string, float>();
         Dictionary<string, bool> _bools = new Dictionary<string, bool>();
         Vector3[] _ikPositions = new Vector3[4];
-        Quaternion[] _ikRotations = { Quaternion.identity, Quaternion.identity, Quaternion.identity, Quaternion.identity };
         float[] _ikPositionWeights = new float[4];
         float[] _ikRotationWeights = new float[4];
         Vector3 _lookAtPosition;
@@ -56,9 +53,6 @@ namespace UnityEngine
         void Awake()
         {
             if (!s_Animators.Contains(this)) s_Animators.Add(this);
-            // an Instantiate copy must not share the original's parameter tables
-            _floats = new Dictionary<string, float>(_floats);
-            _bools = new Dictionary<string, bool>(_bools);
         }
 
         void OnDestroy() => s_Animators.Remove(this);
@@ -71,7 +65,8 @@ namespace UnityEngine
 
         public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) => _ikPositions[(int)goal] = goalPosition;
         public Vector3 GetIKPosition(AvatarIKGoal goal) => _ikPositions[(int)goal];
-        public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) => _ikRotations[(int)goal] = goalRotation;
+        /// <summary>Accepted and dropped: nothing solves IK here and nothing reads the rotation goal back.</summary>
+        public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { }
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) => _ikPositionWeights[(int)goal] = Mathf.Clamp01(value);
         public float GetIKPositionWeight(AvatarIKGoal goal) => _ikPositionWeights[(int)goal];
         public void SetIKRotationWeight(AvatarIKGoal goal, float value) => _ikRotationWeights[(int)goal] = Mathf.Clamp01(value);
@@ -106,36 +101,15 @@ namespace UnityEngine
                 if (animator == null || !animator.isActiveAndEnabled) continue;
                 foreach (var mb in animator.GetComponents<MonoBehaviour>())
                 {
-                    if (mb != null && mb.isActiveAndEnabled) SendIK(mb, 0);
-                }
-            }
-        }
-
-        static void SendIK(MonoBehaviour target, int layerIndex)
-        {
-            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-            for (Type type = target.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
-            {
-                foreach (MethodInfo m in type.GetMethods(flags))
-                {
-                    if (m.Name != "OnAnimatorIK") continue;
-                    ParameterInfo[] ps = m.GetParameters();
-                    if (ps.Length == 0) m.Invoke(target, null);
-                    else if (ps.Length == 1 && ps[0].ParameterType == typeof(int)) m.Invoke(target, new object[] { layerIndex });
-                    else continue;
-                    return;
+                    if (mb != null && mb.isActiveAndEnabled) StandIn.Invoke(mb, "OnAnimatorIK", 0);
                 }
             }
         }
     }
 
-    /// <summary>One named state of an Animation component.</summary>
+    /// <summary>One named state of an Animation component (the scripts only hold it).</summary>
     public sealed class AnimationState
     {
-        public string name { get; set; }
-        public AnimationClip clip { get; internal set; }
-        public float time { get; set; }
-        public float speed { get; set; } = 1f;
     }
 
     /// <summary>A clip with a length; no curves are held.</summary>
@@ -151,15 +125,6 @@ namespace UnityEngine
 
         public AnimationState this[string name] => _states.TryGetValue(name, out var s) ? s : null;
 
-        public void AddClip(AnimationClip clip, string newName) => _states[newName] = new AnimationState { name = newName, clip = clip };
-
-        void Awake()
-        {
-            // an Instantiate copy gets its own states
-            var states = new Dictionary<string, AnimationState>();
-            foreach (var pair in _states)
-                states[pair.Key] = new AnimationState { name = pair.Value.name, clip = pair.Value.clip, time = pair.Value.time, speed = pair.Value.speed };
-            _states = states;
-        }
+        public void AddClip(AnimationClip clip, string newName) => _states[newName] = new AnimationState();
     }
 }

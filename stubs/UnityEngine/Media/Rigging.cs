@@ -18,7 +18,7 @@ namespace UnityEngine.Animations.Rigging
         {
         }
 
-        public RigLayer(Rig rig, bool active = true)
+        public RigLayer(Rig rig)
         {
             this.rig = rig;
         }
@@ -28,9 +28,7 @@ namespace UnityEngine.Animations.Rigging
 
     public class RigBuilder : MonoBehaviour
     {
-        List<RigLayer> _layers = new List<RigLayer>();
-
-        public List<RigLayer> layers { get => _layers; set => _layers = value; }
+        public List<RigLayer> layers { get; } = new List<RigLayer>();
     }
 
     [Serializable]
@@ -48,9 +46,7 @@ namespace UnityEngine.Animations.Rigging
 
     public class TwoBoneIKConstraint : MonoBehaviour
     {
-        float _weight = 1f;
-
-        public float weight { get => _weight; set => _weight = Mathf.Clamp01(value); }
+        public float weight { get; set; } = 1f;
         public TwoBoneIKConstraintData data { get; set; }
     }
 }

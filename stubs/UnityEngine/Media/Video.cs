@@ -57,7 +57,6 @@ namespace UnityEngine.Video
         public event EventHandler seekCompleted;
 
         public bool playOnAwake { get; set; } = true;
-        public bool isLooping { get; set; }
         public VideoRenderMode renderMode { get; set; } = VideoRenderMode.MaterialOverride;
 
         public string url
@@ -195,15 +194,8 @@ namespace UnityEngine.Video
             if (!isPlaying || Time.frameCount <= _playFrame) return;
             _time += Time.deltaTime;
             if (length <= 0.0 || _time < length) return;
-            if (isLooping)
-            {
-                _time %= length;
-            }
-            else
-            {
-                _time = length;
-                _playing = false;
-            }
+            _time = length;
+            _playing = false;
         }
     }
 }

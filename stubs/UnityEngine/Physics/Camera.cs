@@ -23,8 +23,6 @@ namespace UnityEngine
             StandIn.Resetting += () => { onPreCull = null; onPreRender = null; onPostRender = null; };
         }
 
-        float? _aspect;
-
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
         public bool orthographic { get; set; }
@@ -35,16 +33,14 @@ namespace UnityEngine
         /// <summary>Normalized viewport rect on the screen or target texture.</summary>
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
-        /// <summary>Width over height of the pixel rect, unless set.</summary>
+        /// <summary>Width over height of the pixel rect.</summary>
         public float aspect
         {
             get
             {
-                if (_aspect.HasValue) return _aspect.Value;
                 Rect p = pixelRect;
                 return p.height > 0f ? p.width / p.height : 1f;
             }
-            set => _aspect = value;
         }
 
         int TargetWidth => targetTexture != null ? targetTexture.width : Screen.width;
@@ -59,11 +55,6 @@ namespace UnityEngine
                 float x0 = Mathf.Clamp01(r.xMin), y0 = Mathf.Clamp01(r.yMin), x1 = Mathf.Clamp01(r.xMax), y1 = Mathf.Clamp01(r.yMax);
                 int w = TargetWidth, h = TargetHeight;
                 return new Rect(x0 * w, y0 * h, Mathf.Max(0f, x1 - x0) * w, Mathf.Max(0f, y1 - y0) * h);
-            }
-            set
-            {
-                int w = TargetWidth, h = TargetHeight;
-                rect = new Rect(value.x / w, value.y / h, value.width / w, value.height / h);
             }
         }
         public int pixelWidth => (int)pixelRect.width;
@@ -85,14 +76,9 @@ namespace UnityEngine
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
             Vector3 l = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-            float z = l.z;
-            if (orthographic)
-            {
-                HalfExtents(1f, out float w, out float h);
-                return new Vector3(l.x / w * 0.5f + 0.5f, l.y / h * 0.5f + 0.5f, z);
-            }
-            HalfExtents(1f, out float w1, out float h1);
-            return new Vector3(l.x / (z * w1) * 0.5f + 0.5f, l.y / (z * h1) * 0.5f + 0.5f, z);
+            float z = l.z, s = orthographic ? 1f : z;
+            HalfExtents(1f, out float w, out float h);
+            return new Vector3(l.x / (s * w) * 0.5f + 0.5f, l.y / (s * h) * 0.5f + 0.5f, z);
         }
 
         public Vector3 ViewportToWorldPoint(Vector3 position)

@@ -25,8 +25,7 @@ namespace UnityEngine
         {
             hitInfo = default;
             if (!enabled || !gameObject.activeInHierarchy) return false;
-            var r = new Ray(ray.origin, ray.direction);
-            return StandInRaycast(r, maxDistance, out hitInfo);
+            return StandInRaycast(ray, maxDistance, out hitInfo);
         }
 
         internal virtual bool StandInRaycast(Ray ray, float maxDistance, out RaycastHit hit)
@@ -40,8 +39,6 @@ namespace UnityEngine
 
         /// <summary>The collider's world shape with its transform at the given pose (scale from the transform).</summary>
         internal abstract Shape StandInShape(Vector3 position, Quaternion rotation);
-
-        internal static Vector3 Abs(Vector3 v) => new Vector3(Mathf.Abs(v.x), Mathf.Abs(v.y), Mathf.Abs(v.z));
     }
 
     public class BoxCollider : Collider
@@ -63,7 +60,7 @@ namespace UnityEngine
 
         internal override Shape StandInShape(Vector3 position, Quaternion rotation)
         {
-            Vector3 s = Abs(transform.lossyScale);
+            Vector3 s = Shape.Abs(transform.lossyScale);
             Vector3 c = position + rotation * Vector3.Scale(transform.lossyScale, center);
             return Shape.Capsule(c, c, radius * Mathf.Max(s.x, Mathf.Max(s.y, s.z)));
         }
@@ -79,7 +76,7 @@ namespace UnityEngine
 
         internal override Shape StandInShape(Vector3 position, Quaternion rotation)
         {
-            Vector3 s = Abs(transform.lossyScale);
+            Vector3 s = Shape.Abs(transform.lossyScale);
             int d = Mathf.Clamp(direction, 0, 2);
             float r = radius * Mathf.Max(s[(d + 1) % 3], s[(d + 2) % 3]);
             float halfHeight = Mathf.Max(height * s[d] * 0.5f, r);
@@ -91,7 +88,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Collider over a mesh: raycasts hit its real triangles (front faces) and report UV and triangle.</summary>
+    /// <summary>Collider over a mesh: raycasts hit its real triangles (front faces) and report the UV.</summary>
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
@@ -151,8 +148,7 @@ namespace UnityEngine
                     tc = uv[tris[t]] * bary.x + uv[tris[t + 1]] * bary.y + uv[tris[t + 2]] * bary.z;
                 hit = new RaycastHit
                 {
-                    point = o + d * dist, normal = n.normalized, distance = dist, barycentricCoordinate = bary,
-                    m_Collider = this, m_UV = tc,
+                        point = o + d * dist, normal = n.normalized, distance = dist, m_Collider = this, m_UV = tc,
                 };
             }
             return found;

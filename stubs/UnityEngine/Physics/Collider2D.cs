@@ -10,7 +10,6 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public Vector2 offset { get; set; } = Vector2.zero;
 
         /// <summary>World-space axis-aligned box around the collider (z is the transform's).</summary>
         public abstract Bounds bounds { get; }
@@ -21,23 +20,25 @@ namespace UnityEngine
             Bounds a = bounds, b = other.bounds;
             return a.min.x < b.max.x && b.min.x < a.max.x && a.min.y < b.max.y && b.min.y < a.max.y;
         }
-
-        protected Bounds CornersBounds(Vector2 half)
-        {
-            var b = new Bounds(transform.TransformPoint(offset), Vector3.zero);
-            for (int i = 0; i < 4; i++)
-            {
-                var local = new Vector3(offset.x + (i % 2 == 0 ? -half.x : half.x), offset.y + (i < 2 ? -half.y : half.y), 0f);
-                b.Encapsulate(transform.TransformPoint(local));
-            }
-            return b;
-        }
     }
 
     public class BoxCollider2D : Collider2D
     {
         public Vector2 size { get; set; } = Vector2.one;
-        public override Bounds bounds => CornersBounds(size * 0.5f);
+
+        /// <summary>Around the four corners as the transform places them.</summary>
+        public override Bounds bounds
+        {
+            get
+            {
+                var b = new Bounds(transform.position, Vector3.zero);
+                for (int i = 0; i < 4; i++)
+                {
+                    b.Encapsulate(transform.TransformPoint(new Vector3((i % 2 == 0 ? -0.5f : 0.5f) * size.x, (i < 2 ? -0.5f : 0.5f) * size.y, 0f)));
+                }
+                return b;
+            }
+        }
     }
 
     public class CircleCollider2D : Collider2D
@@ -58,7 +59,7 @@ namespace UnityEngine
             get
             {
                 float r = WorldRadius;
-                return new Bounds(transform.TransformPoint(offset), new Vector3(r * 2f, r * 2f, 0f));
+                return new Bounds(transform.position, new Vector3(r * 2f, r * 2f, 0f));
             }
         }
 
@@ -66,7 +67,7 @@ namespace UnityEngine
         {
             if (other is CircleCollider2D c)
             {
-                Vector2 d = (Vector2)transform.TransformPoint(offset) - (Vector2)c.transform.TransformPoint(c.offset);
+                Vector2 d = (Vector2)transform.position - (Vector2)c.transform.position;
                 return d.magnitude < WorldRadius + c.WorldRadius;
             }
             return base.StandInOverlaps(other);

@@ -19,8 +19,6 @@ namespace UnityEngine.Rendering
             public override string ToString() => name + "(" + string.Join(", ", args) + ")";
         }
 
-        public string name { get; set; }
-
         /// <summary>Every command recorded since the last Clear, in order (stand-in: what a run reads).</summary>
         public readonly List<Command> commands = new List<Command>();
 

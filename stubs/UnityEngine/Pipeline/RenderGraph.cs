@@ -53,22 +53,14 @@ namespace UnityEngine.Rendering.RenderGraphModule
     {
         readonly List<Pass> _passes = new List<Pass>();
 
-        public RenderGraph(string name = "RenderGraph")
-        {
-            this.name = name;
-            commandBuffer = new CommandBuffer { name = name };
-        }
-
-        public string name { get; }
-
         /// <summary>Stand-in: the buffer the last Execute recorded every pass's commands into.</summary>
-        public CommandBuffer commandBuffer { get; }
+        public CommandBuffer commandBuffer { get; } = new CommandBuffer();
 
-        public IUnsafeRenderGraphBuilder AddUnsafePass<TPassData>(string passName, out TPassData passData, ProfilingSampler sampler = null)
+        public IUnsafeRenderGraphBuilder AddUnsafePass<TPassData>(string passName, out TPassData passData)
             where TPassData : class, new()
         {
             passData = new TPassData();
-            var pass = new Pass(passName, passData);
+            var pass = new Pass(passData);
             _passes.Add(pass);
             return pass;
         }
@@ -93,13 +85,10 @@ namespace UnityEngine.Rendering.RenderGraphModule
         {
             readonly object _data;
 
-            public Pass(string name, object data)
+            public Pass(object data)
             {
-                this.name = name;
                 _data = data;
             }
-
-            public string name { get; }
 
             public Action<UnsafeGraphContext> run { get; private set; }
 

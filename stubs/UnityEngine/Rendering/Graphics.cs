@@ -23,7 +23,7 @@ namespace UnityEngine
             var result = new Color[w * h];
             for (int y = 0; y < h; y++)
                 for (int x = 0; x < w; x++)
-                    result[y * w + x] = source.StandInSample((x + 0.5f) / w, (y + 0.5f) / h, true);
+                    result[y * w + x] = source.StandInSample((x + 0.5f) / w, (y + 0.5f) / h);
             Array.Copy(result, dest.StandInPixels, result.Length);
         }
     }

@@ -31,9 +31,6 @@ namespace UnityEngine
 
         Shader(string name) { this.name = name; }
 
-        /// <summary>Geometry (2000) unless a test sets another queue for this shader.</summary>
-        public int renderQueue { get; set; } = 2000;
-
         /// <summary>The shader of that name (the same object for the same name until the engine resets).</summary>
         public static Shader Find(string name)
         {
@@ -57,11 +54,9 @@ namespace UnityEngine
     public class Material : Object
     {
         static readonly int MainTexId = Shader.PropertyToID("_MainTex");
-        static readonly int BaseMapId = Shader.PropertyToID("_BaseMap");
 
         StandInProperties _props = new StandInProperties();
         HashSet<string> _keywords = new HashSet<string>();
-        int _renderQueue = -1;
 
         public Material(Shader shader)
         {
@@ -77,17 +72,13 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
 
-        /// <summary>The material's own queue once set, else its shader's.</summary>
-        public int renderQueue
-        {
-            get => _renderQueue >= 0 ? _renderQueue : shader != null ? shader.renderQueue : 2000;
-            set => _renderQueue = value;
-        }
+        /// <summary>Geometry (2000) until set.</summary>
+        public int renderQueue { get; set; } = 2000;
 
-        /// <summary>_MainTex, or URP's _BaseMap when only that is set.</summary>
+        /// <summary>_MainTex (the project's callers look at _BaseMap themselves first).</summary>
         public Texture mainTexture
         {
-            get => _props.Has(MainTexId) ? GetTexture(MainTexId) : GetTexture(BaseMapId);
+            get => GetTexture(MainTexId);
             set => SetTexture(MainTexId, value);
         }
 
@@ -111,17 +102,10 @@ namespace UnityEngine
         void CopyFrom(Material source)
         {
             shader = source.shader;
-            _renderQueue = source._renderQueue;
+            renderQueue = source.renderQueue;
             _props = new StandInProperties();
             _props.CopyFrom(source._props);
             _keywords = new HashSet<string>(source._keywords);
-        }
-
-        protected internal override Object StandInClone()
-        {
-            var clone = (Material)base.StandInClone();
-            clone.CopyFrom(this);
-            return clone;
         }
     }
 

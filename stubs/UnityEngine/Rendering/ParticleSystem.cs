@@ -6,8 +6,8 @@ namespace UnityEngine
 {
     public sealed class ParticleSystem : Component
     {
-        /// <summary>Lifetime and size of particles emitted without EmitParams (Unity's defaults).</summary>
-        const float DefaultLifetime = 5f, DefaultSize = 1f;
+        /// <summary>Lifetime of particles emitted without EmitParams (Unity's default).</summary>
+        const float DefaultLifetime = 5f;
 
         // Emitted particles with their emission time; a particle is alive while Time.time - born < its lifetime.
         List<Particle> _particles = new List<Particle>();
@@ -29,7 +29,7 @@ namespace UnityEngine
         public void Emit(int count)
         {
             for (int i = 0; i < count; i++)
-                _particles.Add(new Particle { position = transform.position, startLifetime = DefaultLifetime, startSize = DefaultSize, born = Time.time });
+                _particles.Add(new Particle { position = transform.position, startLifetime = DefaultLifetime, born = Time.time });
         }
 
         /// <summary>Emits count particles with the values the params set (world space), the defaults for the rest.</summary>
@@ -41,7 +41,6 @@ namespace UnityEngine
                     position = emitParams.hasPosition ? emitParams.position : transform.position,
                     velocity = emitParams.velocity,
                     startLifetime = emitParams.hasLifetime ? emitParams.startLifetime : DefaultLifetime,
-                    startSize = emitParams.hasSize ? emitParams.startSize : DefaultSize,
                     born = Time.time,
                 });
         }
@@ -69,19 +68,19 @@ namespace UnityEngine
             public Vector3 position { get; set; }
             public Vector3 velocity { get; set; }
             public float startLifetime { get; set; }
-            public float startSize { get; set; }
         }
 
         public struct EmitParams
         {
             Vector3 _position;
-            float _startLifetime, _startSize;
-            internal bool hasPosition, hasLifetime, hasSize;
+            float _startLifetime;
+            internal bool hasPosition, hasLifetime;
 
             public Vector3 position { get => _position; set { _position = value; hasPosition = true; } }
             public Vector3 velocity { get; set; }
             public float startLifetime { get => _startLifetime; set { _startLifetime = value; hasLifetime = true; } }
-            public float startSize { get => _startSize; set { _startSize = value; hasSize = true; } }
+            // Set by the project's callers; no particle size is kept or drawn here.
+            public float startSize { get; set; }
             public bool applyShapeToPosition { get; set; }
         }
     }

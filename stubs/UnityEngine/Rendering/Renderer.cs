@@ -9,8 +9,8 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        Material[] _shared = new Material[0];
-        Material[] _instances = new Material[0];
+        // The copy made by `material`: while sharedMaterial is it, `material` hands it out again.
+        Material _instance;
         // Replaced (never changed in place) by SetPropertyBlock, so a cloned renderer may share it.
         StandInProperties _block;
 
@@ -19,42 +19,18 @@ namespace UnityEngine
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
 
-        public Material sharedMaterial
-        {
-            get => _shared.Length > 0 ? _shared[0] : null;
-            set
-            {
-                if (_shared.Length == 0) sharedMaterials = new[] { value };
-                else _shared[0] = value;
-            }
-        }
+        public Material sharedMaterial { get; set; }
 
-        public Material[] sharedMaterials
-        {
-            get => (Material[])_shared.Clone();
-            set
-            {
-                _shared = value != null ? (Material[])value.Clone() : new Material[0];
-                Array.Resize(ref _instances, _shared.Length);
-            }
-        }
-
-        /// <summary>This renderer's own copy of its first material, made on first access (null when it has none).</summary>
+        /// <summary>This renderer's own copy of its material, made on first access (null when it has none).</summary>
         public Material material
         {
-            get => InstanceAt(0);
-            set => sharedMaterial = value;
-        }
-
-        Material InstanceAt(int i)
-        {
-            if (i >= _shared.Length || _shared[i] == null) return null;
-            if (!ReferenceEquals(_shared[i], _instances[i]))
+            get
             {
-                var source = _shared[i];
-                _shared[i] = _instances[i] = new Material(source) { name = source.name + " (Instance)" };
+                if (sharedMaterial != null && !ReferenceEquals(sharedMaterial, _instance))
+                    sharedMaterial = _instance = new Material(sharedMaterial) { name = sharedMaterial.name + " (Instance)" };
+                return sharedMaterial;
             }
-            return _shared[i];
+            set => sharedMaterial = value;
         }
 
         /// <summary>Copies this renderer's per-renderer overrides into dest (emptied first).</summary>

@@ -6,8 +6,8 @@ namespace UnityEngine
 {
     public enum FilterMode { Point, Bilinear }
     public enum TextureWrapMode { Repeat, Clamp }
-    public enum TextureFormat { RGBA32, RGB24, R8, RFloat }
-    public enum RenderTextureFormat { ARGB32, Depth, ARGBHalf, Default, DefaultHDR, ARGBFloat, RFloat, RHalf, R8 }
+    public enum TextureFormat { RGBA32, RGB24 }
+    public enum RenderTextureFormat { ARGB32, Default }
 
     /// <summary>
     /// Base of every texture. Pixels are kept row by row from the bottom row (as GetPixels returns
@@ -18,8 +18,8 @@ namespace UnityEngine
         int _width, _height;
         Color[] _pixels;
 
-        public virtual int width { get => _width; set => StandInResize(value, _height); }
-        public virtual int height { get => _height; set => StandInResize(_width, value); }
+        public int width => _width;
+        public int height => _height;
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
 
@@ -28,7 +28,6 @@ namespace UnityEngine
 
         internal void StandInResize(int w, int h)
         {
-            if (w == _width && h == _height) return;
             _width = w; _height = h; _pixels = null;
         }
 
@@ -51,44 +50,36 @@ namespace UnityEngine
         int Wrap(int i, int n, bool clamp)
         {
             if (wrapMode == TextureWrapMode.Repeat && !clamp) return ((i % n) + n) % n;
-            return i < 0 ? 0 : i >= n ? n - 1 : i;
+            return Mathf.Clamp(i, 0, n - 1);
         }
 
         /// <summary>
         /// Samples at normalized (u, v): bilinear between the four nearest texel centres, or the
-        /// nearest texel for Point; clamp keeps to the edge texels whatever the wrap mode.
+        /// nearest texel for Point; kept to the edge texels whatever the wrap mode.
         /// </summary>
-        internal Color StandInSample(float u, float v, bool clamp = false)
+        internal Color StandInSample(float u, float v)
         {
             float x = u * _width - 0.5f, y = v * _height - 0.5f;
-            if (filterMode == FilterMode.Point) return StandInTexel((int)Math.Floor(x + 0.5f), (int)Math.Floor(y + 0.5f), clamp);
+            if (filterMode == FilterMode.Point) return StandInTexel((int)Math.Floor(x + 0.5f), (int)Math.Floor(y + 0.5f), true);
             int x0 = (int)Math.Floor(x), y0 = (int)Math.Floor(y);
             float fx = x - x0, fy = y - y0;
-            Color bottom = Color.Lerp(StandInTexel(x0, y0, clamp), StandInTexel(x0 + 1, y0, clamp), fx);
-            Color top = Color.Lerp(StandInTexel(x0, y0 + 1, clamp), StandInTexel(x0 + 1, y0 + 1, clamp), fx);
+            Color bottom = Color.Lerp(StandInTexel(x0, y0, true), StandInTexel(x0 + 1, y0, true), fx);
+            Color top = Color.Lerp(StandInTexel(x0, y0 + 1, true), StandInTexel(x0 + 1, y0 + 1, true), fx);
             return Color.Lerp(bottom, top, fy);
-        }
-
-        protected internal override Object StandInClone()
-        {
-            var clone = (Texture)base.StandInClone();
-            clone._pixels = _pixels != null ? (Color[])_pixels.Clone() : null;
-            return clone;
         }
     }
 
     public sealed class Texture2D : Texture
     {
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
             format = textureFormat;
             StandInResize(width, height);
         }
 
         public TextureFormat format { get; private set; }
-        internal override bool StandInHasAlpha => format != TextureFormat.RGB24 && format != TextureFormat.R8 && format != TextureFormat.RFloat;
+        internal override bool StandInHasAlpha => format != TextureFormat.RGB24;
 
         public void SetPixel(int x, int y, Color color) => StandInWrite(x, y, color);
         public Color GetPixel(int x, int y) => StandInTexel(x, y);
@@ -106,8 +97,7 @@ namespace UnityEngine
         public void Apply() { }
 
         /// <summary>Copies the rect of RenderTexture.active (bottom-left origin) into this texture at (destX, destY).</summary>
-        public void ReadPixels(Rect source, int destX, int destY) => ReadPixels(source, destX, destY, false);
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
+        public void ReadPixels(Rect source, int destX, int destY)
         {
             var src = RenderTexture.active;
             if (src == null) return;
@@ -136,31 +126,17 @@ namespace UnityEngine
             this.height = height;
             this.depthBufferBits = depthBufferBits;
             this.colorFormat = colorFormat;
-            msaaSamples = 1;
-            volumeDepth = 1;
-            autoGenerateMips = true;
         }
 
         public int width { get; set; }
         public int height { get; set; }
         public int depthBufferBits { get; set; }
+        // Set by the project's callers; nothing reads them back (no GPU allocates the texture).
         public int msaaSamples { get; set; }
-        public int volumeDepth { get; set; }
         public bool useMipMap { get; set; }
         public bool autoGenerateMips { get; set; }
-        internal GraphicsFormat _graphicsFormat;
-        internal RenderTextureFormat _colorFormat;
-        /// <summary>Setting either format sets the other to its match.</summary>
-        public GraphicsFormat graphicsFormat
-        {
-            get => _graphicsFormat;
-            set { _graphicsFormat = value; _colorFormat = RenderTexture.ToRenderTextureFormat(value, depthBufferBits); }
-        }
-        public RenderTextureFormat colorFormat
-        {
-            get => _colorFormat;
-            set { _colorFormat = value; _graphicsFormat = RenderTexture.ToGraphicsFormat(value); }
-        }
+        public GraphicsFormat graphicsFormat { get; set; }
+        public RenderTextureFormat colorFormat { get; set; }
     }
 
     public class RenderTexture : Texture
@@ -180,11 +156,7 @@ namespace UnityEngine
         {
             StandInResize(desc.width, desc.height);
             depth = desc.depthBufferBits;
-            _format = desc.colorFormat;
-            antiAliasing = Math.Max(1, desc.msaaSamples);
-            useMipMap = desc.useMipMap;
-            autoGenerateMips = desc.autoGenerateMips;
-            filterMode = FilterMode.Bilinear;
+            format = desc.colorFormat;
             wrapMode = TextureWrapMode.Clamp;
         }
 
@@ -192,45 +164,18 @@ namespace UnityEngine
         public static RenderTexture active { get => s_Active; set => s_Active = value; }
 
         public int depth { get; set; }
-        RenderTextureFormat _format;
-        public RenderTextureFormat format { get => _format; set { _format = value; } }
-        public int antiAliasing { get; set; }
-        public bool useMipMap { get; set; }
-        public bool autoGenerateMips { get; set; }
+        public RenderTextureFormat format { get; set; }
 
         public bool Create() { _created = true; return true; }
         public bool IsCreated() => _created;
         /// <summary>Frees the contents: the pixels read as transparent black after the next Create.</summary>
         public void Release() { _created = false; StandInDropPixels(); }
-
-        internal static GraphicsFormat ToGraphicsFormat(RenderTextureFormat f) => f switch
-        {
-            RenderTextureFormat.Depth => GraphicsFormat.None,
-            RenderTextureFormat.ARGBHalf or RenderTextureFormat.DefaultHDR => GraphicsFormat.R16G16B16A16_SFloat,
-            RenderTextureFormat.ARGBFloat => GraphicsFormat.R32G32B32A32_SFloat,
-            RenderTextureFormat.RFloat => GraphicsFormat.R32_SFloat,
-            RenderTextureFormat.RHalf => GraphicsFormat.R16_SFloat,
-            RenderTextureFormat.R8 => GraphicsFormat.R8_UNorm,
-            _ => GraphicsFormat.R8G8B8A8_UNorm,
-        };
-
-        internal static RenderTextureFormat ToRenderTextureFormat(GraphicsFormat f, int depth) => f switch
-        {
-            GraphicsFormat.None => depth > 0 ? RenderTextureFormat.Depth : RenderTextureFormat.ARGB32,
-            GraphicsFormat.R16G16B16A16_SFloat => RenderTextureFormat.ARGBHalf,
-            GraphicsFormat.R32G32B32A32_SFloat => RenderTextureFormat.ARGBFloat,
-            GraphicsFormat.R32_SFloat => RenderTextureFormat.RFloat,
-            GraphicsFormat.R16_SFloat => RenderTextureFormat.RHalf,
-            GraphicsFormat.R8_UNorm => RenderTextureFormat.R8,
-            _ => RenderTextureFormat.ARGB32,
-        };
     }
 
     public sealed class Sprite : Object
     {
         Sprite() { }
 
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         /// <summary>In pixels from the rect's bottom-left corner.</summary>
         public Vector2 pivot { get; private set; }
@@ -239,7 +184,6 @@ namespace UnityEngine
         /// <summary>pivot is normalized within rect (0.5, 0.5 = centre), as in Unity.</summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) => new Sprite
         {
-            texture = texture,
             rect = rect,
             pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
             pixelsPerUnit = pixelsPerUnit,
@@ -250,5 +194,5 @@ namespace UnityEngine
 
 namespace UnityEngine.Experimental.Rendering
 {
-    public enum GraphicsFormat { None, R8G8B8A8_UNorm, R8_UNorm, R16_SFloat, R16G16B16A16_SFloat, R32_SFloat, R32G32B32A32_SFloat }
+    public enum GraphicsFormat { None, R16G16B16A16_SFloat }
 }

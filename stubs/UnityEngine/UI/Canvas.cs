@@ -13,9 +13,7 @@ namespace UnityEngine
     {
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
         public Camera worldCamera { get; set; }
-        public float scaleFactor { get; set; } = 1f;
         public float planeDistance { get; set; } = 100f;
-        public int sortingOrder { get; set; }
 
         /// <summary>True when no parent holds a Canvas.</summary>
         public bool isRootCanvas

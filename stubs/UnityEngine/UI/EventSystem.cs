@@ -16,39 +16,15 @@ namespace UnityEngine.EventSystems
     public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
     public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
 
-    public class BaseEventData
+    public class PointerEventData
     {
-        protected readonly EventSystem m_EventSystem;
+        public PointerEventData(EventSystem eventSystem) { }
 
-        public BaseEventData(EventSystem eventSystem)
-        {
-            m_EventSystem = eventSystem;
-        }
-    }
-
-    public class PointerEventData : BaseEventData
-    {
-        public enum InputButton { Left = 0 }
-
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-
-        public int pointerId { get; set; } = -1;
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
-        public InputButton button { get; set; }
         public GameObject pointerEnter { get; set; }
         public GameObject pointerPress { get; set; }
-        public GameObject rawPointerPress { get; set; }
-        public GameObject lastPress { get; set; }
         public List<GameObject> hovered { get; } = new List<GameObject>();
-        public RaycastResult pointerCurrentRaycast { get; set; }
-        public RaycastResult pointerPressRaycast { get; set; }
-        public bool eligibleForClick { get; set; }
-        public int clickCount { get; set; }
-        public float clickTime { get; set; }
     }
 
     public struct RaycastResult
@@ -59,10 +35,6 @@ namespace UnityEngine.EventSystems
         public float index;
         public int depth;
         public int sortingLayer;
-        public int sortingOrder;
-        public Vector3 worldPosition;
-        public Vector3 worldNormal;
-        public Vector2 screenPosition;
     }
 
     /// <summary>A raycaster registers with the event systems while enabled.</summary>
@@ -71,7 +43,6 @@ namespace UnityEngine.EventSystems
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
         public abstract Camera eventCamera { get; }
         public virtual int sortOrderPriority => int.MinValue;
-        public virtual int renderOrderPriority => int.MinValue;
 
         protected override void OnEnable()
         {
@@ -89,14 +60,13 @@ namespace UnityEngine.EventSystems
     /// <summary>
     /// Each frame (in its Update, for the current system) builds the mouse's PointerEventData from
     /// Input, raycasts through every enabled raycaster, sorts the hits topmost first, and sends
-    /// pointer enter/exit/down/up/click to the handlers of the top hit (or its nearest parent that
-    /// has one). A press elsewhere than on the selected object clears the selection.
+    /// pointer enter/exit/down/up to the handlers of the top hit (or its nearest parent that has
+    /// one). A press elsewhere than on the selected object clears the selection.
     /// </summary>
     public class EventSystem : UIBehaviour
     {
         static readonly List<EventSystem> s_Systems = new List<EventSystem>();
         static readonly List<BaseRaycaster> s_Raycasters = new List<BaseRaycaster>();
-        const float DoubleClickTime = 0.3f;
 
         static EventSystem()
         {
@@ -107,24 +77,10 @@ namespace UnityEngine.EventSystems
             };
         }
 
-        public static EventSystem current
-        {
-            get => s_Systems.Count > 0 ? s_Systems[0] : null;
-            set
-            {
-                if (value == null)
-                {
-                    return;
-                }
-                s_Systems.Remove(value);
-                s_Systems.Insert(0, value);
-            }
-        }
+        public static EventSystem current => s_Systems.Count > 0 ? s_Systems[0] : null;
 
         GameObject m_CurrentSelected;
         PointerEventData m_Pointer;
-        bool m_HasLastPosition;
-        Vector2 m_LastPosition;
 
         public GameObject currentSelectedGameObject => m_CurrentSelected;
 
@@ -187,20 +143,10 @@ namespace UnityEngine.EventSystems
                 {
                     return pb.CompareTo(pa);
                 }
-                pa = a.module != null ? a.module.renderOrderPriority : int.MinValue;
-                pb = b.module != null ? b.module.renderOrderPriority : int.MinValue;
-                if (pa != pb)
-                {
-                    return pb.CompareTo(pa);
-                }
             }
             if (a.sortingLayer != b.sortingLayer)
             {
                 return b.sortingLayer.CompareTo(a.sortingLayer);
-            }
-            if (a.sortingOrder != b.sortingOrder)
-            {
-                return b.sortingOrder.CompareTo(a.sortingOrder);
             }
             if (a.depth != b.depth && a.module == b.module)
             {
@@ -220,19 +166,12 @@ namespace UnityEngine.EventSystems
                 return;
             }
 
-            PointerEventData e = m_Pointer ??= new PointerEventData(this) { pointerId = -1 };
-            Vector2 position = Input.mousePosition;
-            e.delta = m_HasLastPosition ? position - m_LastPosition : Vector2.zero;
-            e.position = position;
-            e.button = PointerEventData.InputButton.Left;
-            m_LastPosition = position;
-            m_HasLastPosition = true;
+            PointerEventData e = m_Pointer ??= new PointerEventData(this);
+            e.position = Input.mousePosition;
 
             var results = new List<RaycastResult>();
             RaycastAll(e, results);
-            RaycastResult hit = results.FirstOrDefault(r => r.gameObject != null);
-            e.pointerCurrentRaycast = hit;
-            GameObject over = hit.gameObject;
+            GameObject over = results.FirstOrDefault(r => r.gameObject != null).gameObject;
 
             if (Input.GetMouseButtonDown(0))
             {
@@ -240,51 +179,25 @@ namespace UnityEngine.EventSystems
             }
             if (Input.GetMouseButtonUp(0))
             {
-                Release(e, over);
+                Release(e);
             }
             EnterExit(e, over);
         }
 
         void Press(PointerEventData e, GameObject over)
         {
-            e.eligibleForClick = true;
-            e.delta = Vector2.zero;
-            e.pressPosition = e.position;
-            e.pointerPressRaycast = e.pointerCurrentRaycast;
-
             if (m_CurrentSelected != null && (over == null || !over.transform.IsChildOf(m_CurrentSelected.transform)))
             {
                 SetSelectedGameObject(null);
             }
 
-            GameObject pressed = ExecuteHierarchy<IPointerDownHandler>(over, e, (h, d) => h.OnPointerDown(d));
-            if (pressed == null)
-            {
-                pressed = GetEventHandler<IPointerClickHandler>(over);
-            }
-
-            float now = Time.unscaledTime;
-            e.clickCount = pressed != null && pressed == e.lastPress && now - e.clickTime < DoubleClickTime ? e.clickCount + 1 : 1;
-            e.clickTime = now;
-            e.pointerPress = pressed;
-            e.rawPointerPress = over;
+            e.pointerPress = ExecuteHierarchy<IPointerDownHandler>(over, e, (h, d) => h.OnPointerDown(d));
         }
 
-        void Release(PointerEventData e, GameObject over)
+        static void Release(PointerEventData e)
         {
-            GameObject pressed = e.pointerPress;
-            if (pressed != null)
-            {
-                Execute<IPointerUpHandler>(pressed, e, (h, d) => h.OnPointerUp(d));
-                if (e.eligibleForClick && GetEventHandler<IPointerClickHandler>(over) == pressed)
-                {
-                    Execute<IPointerClickHandler>(pressed, e, (h, d) => h.OnPointerClick(d));
-                }
-            }
-            e.eligibleForClick = false;
-            e.lastPress = pressed;
+            Execute<IPointerUpHandler>(e.pointerPress, e, (h, d) => h.OnPointerUp(d));
             e.pointerPress = null;
-            e.rawPointerPress = null;
         }
 
         /// <summary>Exit to the old target and its parents, enter to the new one and its parents, below their common parent.</summary>
@@ -341,13 +254,12 @@ namespace UnityEngine.EventSystems
             return go != null && go.GetComponents<T>().Any(h => !(h is Behaviour b) || b.isActiveAndEnabled);
         }
 
-        static bool Execute<T>(GameObject go, PointerEventData e, Action<T, PointerEventData> send) where T : IEventSystemHandler
+        static void Execute<T>(GameObject go, PointerEventData e, Action<T, PointerEventData> send) where T : IEventSystemHandler
         {
             if (go == null)
             {
-                return false;
+                return;
             }
-            bool handled = false;
             foreach (T h in go.GetComponents<T>())
             {
                 if (h is Behaviour b && !b.isActiveAndEnabled)
@@ -362,9 +274,7 @@ namespace UnityEngine.EventSystems
                 {
                     Debug.LogException(ex);
                 }
-                handled = true;
             }
-            return handled;
         }
 
         static GameObject GetEventHandler<T>(GameObject go) where T : IEventSystemHandler

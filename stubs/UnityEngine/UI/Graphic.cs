@@ -6,8 +6,8 @@ using UnityEngine.UI;
 namespace UnityEngine
 {
     /// <summary>
-    /// Holds the mesh its Graphic last built (no GPU draws it): the vertices and the triangle
-    /// indices, for a run to read.
+    /// Holds the mesh its Graphic last built (no GPU draws it): the vertex positions and the
+    /// triangle indices, for a run to read.
     /// </summary>
     public sealed class CanvasRenderer : Component
     {
@@ -35,15 +35,12 @@ namespace UnityEngine
     public struct UIVertex
     {
         public Vector3 position;
-        public Vector3 normal;
-        public Color32 color;
-        public Vector4 uv0;
     }
 }
 
 namespace UnityEngine.UI
 {
-    /// <summary>Collects the vertices and triangles a Graphic's OnPopulateMesh writes.</summary>
+    /// <summary>Collects the vertex positions and triangles a Graphic's OnPopulateMesh writes (colour and uv are not kept: nothing reads them).</summary>
     public class VertexHelper
     {
         internal readonly List<UIVertex> m_Vertices = new List<UIVertex>();
@@ -55,12 +52,7 @@ namespace UnityEngine.UI
             m_Indices.Clear();
         }
 
-        public void AddVert(Vector3 position, Color32 color, Vector2 uv0)
-        {
-            AddVert(new UIVertex { position = position, normal = Vector3.back, color = color, uv0 = new Vector4(uv0.x, uv0.y, 0f, 0f) });
-        }
-
-        public void AddVert(UIVertex v) => m_Vertices.Add(v);
+        public void AddVert(Vector3 position, Color32 color, Vector2 uv0) => m_Vertices.Add(new UIVertex { position = position });
 
         public void AddTriangle(int idx0, int idx1, int idx2)
         {
@@ -72,8 +64,7 @@ namespace UnityEngine.UI
 
     /// <summary>
     /// Base of UI drawables. SetVerticesDirty queues a rebuild: OnPopulateMesh fills a VertexHelper
-    /// whose result goes to the CanvasRenderer, once per frame after LateUpdate, or at once through
-    /// Canvas.ForceUpdateCanvases.
+    /// whose result goes to the CanvasRenderer, once per frame after LateUpdate.
     /// </summary>
     [RequireComponent(typeof(RectTransform), typeof(CanvasRenderer))]
     public abstract class Graphic : UIBehaviour
@@ -86,24 +77,9 @@ namespace UnityEngine.UI
             StandIn.Resetting += s_Dirty.Clear;
         }
 
-        [SerializeField] Color m_Color = Color.white;
-        [SerializeField] bool m_RaycastTarget = true;
+        public virtual Color color { get; set; } = Color.white;
 
-        public virtual Color color
-        {
-            get => m_Color;
-            set
-            {
-                if (m_Color == value)
-                {
-                    return;
-                }
-                m_Color = value;
-                SetVerticesDirty();
-            }
-        }
-
-        public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
+        public virtual bool raycastTarget { get; set; } = true;
 
         public RectTransform rectTransform => transform as RectTransform;
 
@@ -128,18 +104,10 @@ namespace UnityEngine.UI
 
         public virtual void SetVerticesDirty() => s_Dirty.Add(this);
 
-        public virtual void SetMaterialDirty() { }
-
-        public virtual void SetAllDirty()
-        {
-            SetMaterialDirty();
-            SetVerticesDirty();
-        }
-
         protected override void OnEnable()
         {
             base.OnEnable();
-            SetAllDirty();
+            SetVerticesDirty();
         }
 
         protected override void OnDisable()
@@ -152,7 +120,7 @@ namespace UnityEngine.UI
             }
         }
 
-        /// <summary>Default mesh: one quad over the rect, in the graphic's colour.</summary>
+        /// <summary>Default mesh: one quad over the rect.</summary>
         protected virtual void OnPopulateMesh(VertexHelper vh)
         {
             vh.Clear();
@@ -202,86 +170,23 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        [SerializeField] Sprite m_Sprite;
-
-        public Sprite sprite
-        {
-            get => m_Sprite;
-            set
-            {
-                if (m_Sprite == value)
-                {
-                    return;
-                }
-                m_Sprite = value;
-                SetAllDirty();
-            }
-        }
+        public Sprite sprite { get; set; }
     }
 
     public class RawImage : MaskableGraphic
     {
-        [SerializeField] Texture m_Texture;
-        [SerializeField] Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
-
-        public Texture texture
-        {
-            get => m_Texture;
-            set
-            {
-                if (m_Texture == value)
-                {
-                    return;
-                }
-                m_Texture = value;
-                SetAllDirty();
-            }
-        }
+        public Texture texture { get; set; }
 
         /// <summary>The part of the texture shown, in UV (0..1) units.</summary>
-        public Rect uvRect
-        {
-            get => m_UVRect;
-            set
-            {
-                m_UVRect = value;
-                SetVerticesDirty();
-            }
-        }
-
-        protected override void OnPopulateMesh(VertexHelper vh)
-        {
-            vh.Clear();
-            Rect r = rectTransform.rect;
-            Rect uv = m_UVRect;
-            Color32 c = color;
-            vh.AddVert(new Vector3(r.xMin, r.yMin), c, new Vector2(uv.xMin, uv.yMin));
-            vh.AddVert(new Vector3(r.xMin, r.yMax), c, new Vector2(uv.xMin, uv.yMax));
-            vh.AddVert(new Vector3(r.xMax, r.yMax), c, new Vector2(uv.xMax, uv.yMax));
-            vh.AddVert(new Vector3(r.xMax, r.yMin), c, new Vector2(uv.xMax, uv.yMin));
-            vh.AddTriangle(0, 1, 2);
-            vh.AddTriangle(2, 3, 0);
-        }
+        public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
     }
 
     /// <summary>Legacy UI text: holds its string (no font, so no glyph mesh).</summary>
     public class Text : MaskableGraphic
     {
-        [SerializeField] string m_Text = "";
+        string m_Text = "";
 
-        public virtual string text
-        {
-            get => m_Text;
-            set
-            {
-                if (m_Text == value)
-                {
-                    return;
-                }
-                m_Text = value ?? "";
-                SetVerticesDirty();
-            }
-        }
+        public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
 
         protected override void OnPopulateMesh(VertexHelper vh) => vh.Clear();
     }

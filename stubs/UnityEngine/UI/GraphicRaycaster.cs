@@ -33,7 +33,7 @@ namespace UnityEngine.UI
             get
             {
                 Canvas c = canvas;
-                return c != null && c.renderMode == RenderMode.ScreenSpaceOverlay ? c.sortingOrder : int.MinValue;
+                return c != null && c.renderMode == RenderMode.ScreenSpaceOverlay ? 0 : int.MinValue;
             }
         }
 
@@ -66,10 +66,6 @@ namespace UnityEngine.UI
                     module = this,
                     distance = cam != null ? Vector3.Distance(cam.transform.position, world) : 0f,
                     depth = depth,
-                    sortingOrder = c.sortingOrder,
-                    worldPosition = world,
-                    worldNormal = -(rt.rotation * Vector3.forward),
-                    screenPosition = eventData.position,
                 });
             }
 

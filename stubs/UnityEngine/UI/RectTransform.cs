@@ -23,7 +23,7 @@ namespace UnityEngine
 
         public Vector2 sizeDelta
         {
-            get => DrivenCanvas() != null ? DrivenSize(DrivenCanvas()) : m_SizeDelta;
+            get => DrivenCanvas() != null ? PixelSize(DrivenCanvas()) : m_SizeDelta;
             set { Pull(); m_SizeDelta = value; Push(); }
         }
 
@@ -66,7 +66,7 @@ namespace UnityEngine
                 Vector2 size;
                 if (driven != null)
                 {
-                    size = DrivenSize(driven);
+                    size = PixelSize(driven);
                 }
                 else
                 {
@@ -134,7 +134,7 @@ namespace UnityEngine
                 {
                     return base.localScale;
                 }
-                float s = driven.scaleFactor * WorldUnitsPerPixel(driven);
+                float s = WorldUnitsPerPixel(driven);
                 Vector3 ps = parentValue == null ? Vector3.one : parentValue.lossyScale;
                 return new Vector3(Div(s, ps.x), Div(s, ps.y), Div(s, ps.z));
             }
@@ -224,8 +224,6 @@ namespace UnityEngine
             Camera cam = c.CameraForLayout();
             return cam != null ? new Vector2(cam.pixelWidth, cam.pixelHeight) : new Vector2(Screen.width, Screen.height);
         }
-
-        static Vector2 DrivenSize(Canvas c) => PixelSize(c) / Mathf.Max(1e-6f, c.scaleFactor);
 
         static float WorldUnitsPerPixel(Canvas c)
         {

@@ -6,21 +6,9 @@ namespace TMPro
     /// <summary>Holds its text (no font asset, so no glyph mesh).</summary>
     public abstract class TMP_Text : MaskableGraphic
     {
-        [UnityEngine.SerializeField] string m_text = "";
+        string m_text = "";
 
-        public virtual string text
-        {
-            get => m_text;
-            set
-            {
-                if (m_text == value)
-                {
-                    return;
-                }
-                m_text = value ?? "";
-                SetVerticesDirty();
-            }
-        }
+        public virtual string text { get => m_text; set => m_text = value ?? ""; }
 
         protected override void OnPopulateMesh(VertexHelper vh) => vh.Clear();
     }

@@ -22,7 +22,6 @@ namespace torrirex.common
 
         readonly List<int> _underBrush = new List<int>();
         readonly List<int> _pushed = new List<int>();
-        ObiSolver _solver;
 
         public float BrushSize
         {
@@ -46,9 +45,8 @@ namespace torrirex.common
         /// Collects the active particles in front of the camera within the force radius of the
         /// ray, and returns the nearest of them along the ray, or -1 if none.
         /// </summary>
-        protected override int PickParticle(ObiSolver solver, Ray ray)
+        protected override int PickParticle(Ray ray)
         {
-            _solver = solver;
             _underBrush.Clear();
             int nearestIndex = -1;
             float nearestT = float.MaxValue;
@@ -91,12 +89,12 @@ namespace torrirex.common
 
         protected override void ClearForce()
         {
-            if (_solver != null)
+            if (solver != null)
             {
                 foreach (int p in _pushed)
                 {
                     // Skips indices left over after the solver's particle buffers shrank.
-                    if (p < _solver.externalForces.count) base.SetWorldForce(p, Vector3.zero);
+                    if (p < solver.externalForces.count) base.SetWorldForce(p, Vector3.zero);
                 }
             }
 

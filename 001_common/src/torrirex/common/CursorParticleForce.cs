@@ -22,7 +22,7 @@ namespace torrirex.common
     public class CursorParticleForce : MonoBehaviour
     {
         [SerializeField]
-        Obi.ObiSolver solver;
+        protected Obi.ObiSolver solver;
 
         [SerializeField]
         CursorForceMode mode;
@@ -172,7 +172,7 @@ namespace torrirex.common
             Ray ray = cam.ScreenPointToRay(pointerPosition);
             // The particle is re-picked every frame; the force written last frame stays on the old
             // index if the pick moves to a different particle.
-            int picked = PickParticle(solver, ray);
+            int picked = PickParticle(ray);
             if(picked < 0)
             {
                 // Nothing under the cursor cancels pending impulses as well, so a click only
@@ -385,7 +385,7 @@ namespace torrirex.common
         }
 
         /// <summary> The particle the force is written to this frame, or -1 if none. </summary>
-        protected virtual int PickParticle(ObiSolver solver, Ray ray)
+        protected virtual int PickParticle(Ray ray)
         {
             return ClosestParticle(solver, ray, raycastRadiusScale);
         }

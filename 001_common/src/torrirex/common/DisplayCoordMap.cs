@@ -112,17 +112,12 @@ namespace torrirex.common
             if (texture == null) texture = GetMainTexture(renderer);
             if (texture != null && texture.width > 0 && texture.height > 0)
             {
-                uv = new Vector2(SnapToTexel(uv.x, texture.width), SnapToTexel(uv.y, texture.height));
+                // Clamping puts uv = 1 on the last texel, not one past it.
+                var texel = TextureUvToGuest(uv, texture.width, texture.height, false, true);
+                uv = new Vector2((texel.x + 0.5f) / texture.width, (texel.y + 0.5f) / texture.height);
             }
 
             return true;
-        }
-
-        static float SnapToTexel(float t, int size)
-        {
-            // t = 1 belongs to the last texel, not one past it.
-            int texel = Mathf.Min(size - 1, Mathf.FloorToInt(t * size));
-            return (texel + 0.5f) / size;
         }
 
         /// <summary>
@@ -165,22 +160,14 @@ namespace torrirex.common
         /// </summary>
         public static Subscene ResolveSubsceneFromCanvas(Canvas canvas)
         {
-            if (canvas == null) return null;
-
-            var subscene = Subscene.FindContaining(canvas.gameObject);
-            if (subscene == null)
-            {
-                var camera = EventCamera(canvas);
-                if (camera != null) subscene = Subscene.FindContaining(camera.gameObject);
-            }
-
-            return subscene;
+            var subscene = canvas.ContainingSubscene();
+            return subscene != null ? subscene : EventCamera(canvas).ContainingSubscene();
         }
 
         /// <summary>
-        /// Texture UV to guest framebuffer pixels (top-left origin when flipTextureV): UV (0, 1)
-        /// with flip on a 640×480 guest is (0, 0). With clampToEdges the result stays inside the
-        /// framebuffer.
+        /// Texture UV to the pixel of a width×height grid, e.g. the guest framebuffer (top-left
+        /// origin when flipTextureV): UV (0, 1) with flip on a 640×480 guest is (0, 0). With
+        /// clampToEdges the result stays inside the grid.
         /// </summary>
         public static Vector2Int TextureUvToGuest(
             Vector2 uv,
@@ -215,13 +202,12 @@ namespace torrirex.common
         {
             if (texture == null || texture.width <= 0 || texture.height <= 0) return true;
 
-            int x = Mathf.Clamp(Mathf.FloorToInt(u * texture.width), 0, texture.width - 1);
-            int y = Mathf.Clamp(Mathf.FloorToInt(v * texture.height), 0, texture.height - 1);
+            var texel = TextureUvToGuest(new Vector2(u, v), texture.width, texture.height, false, true);
 
             float alpha;
             if (texture is Texture2D texture2D)
             {
-                alpha = texture2D.GetPixel(x, y).a;
+                alpha = texture2D.GetPixel(texel.x, texel.y).a;
             }
             else if (texture is RenderTexture renderTexture)
             {
@@ -229,7 +215,7 @@ namespace torrirex.common
 
                 var previousActive = RenderTexture.active;
                 RenderTexture.active = renderTexture;
-                scratch.ReadPixels(new Rect(x, y, 1, 1), 0, 0);
+                scratch.ReadPixels(new Rect(texel.x, texel.y, 1, 1), 0, 0);
                 RenderTexture.active = previousActive;
                 alpha = scratch.GetPixel(0, 0).a;
             }

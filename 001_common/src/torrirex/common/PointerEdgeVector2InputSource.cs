@@ -70,7 +70,7 @@ namespace torrirex.common
 
         public override Vector2 Read(MonoBehaviour owner)
         {
-            if (owner == null || !TryGetPointer(owner, out var pointer, out var view)) return Vector2.zero;
+            if (!TryGetPointer(owner, out var pointer, out var view)) return Vector2.zero;
             if (requirePointerInside && !view.Contains(pointer)) return Vector2.zero;
 
             float marginX = marginUnit == PointerEdgeMarginUnit.Pixels ? margin : margin * view.width;

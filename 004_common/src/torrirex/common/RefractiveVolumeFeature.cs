@@ -27,10 +27,7 @@ namespace torrirex.common
         {
             // Create runs again whenever the feature changes, so the old pass's textures are freed first.
             _pass?.Dispose();
-            _pass = new RefractiveVolumePass(thicknessMaterial, accumulateMaterial, settings)
-            {
-                renderPassEvent = renderPassEvent,
-            };
+            _pass = new RefractiveVolumePass(thicknessMaterial, accumulateMaterial, settings);
         }
 
         public override void AddRenderPasses(ScriptableRenderer renderer, ref RenderingData renderingData)
