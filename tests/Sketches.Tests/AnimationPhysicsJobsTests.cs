@@ -37,6 +37,7 @@ namespace Sketches.Tests
             pin.ikActive = true;
             pin.rightFootObj = Node("R", null, new Vector3(0.2f, 0f, 0.5f));
             pin.leftFootObj = Node("L", null, new Vector3(-0.2f, 0.1f, 0f));
+            pin.rightFootObj.rotation = Quaternion.Euler(0f, 30f, 0f);
             var look = pin.gameObject.AddComponent<SetLookAtTarget>();
             look.target = Node("Face", null, new Vector3(0f, 1.6f, 2f));
             look.weight = 0.7f;
@@ -47,6 +48,7 @@ namespace Sketches.Tests
             Near(pin.rightFootObj.position, animator.GetIKPosition(AvatarIKGoal.RightFoot));
             Near(pin.leftFootObj.position, animator.GetIKPosition(AvatarIKGoal.LeftFoot));
             Assert.Equal(1f, animator.GetIKRotationWeight(AvatarIKGoal.LeftFoot));
+            Near(pin.rightFootObj.rotation * Vector3.forward, animator.GetIKRotation(AvatarIKGoal.RightFoot) * Vector3.forward);
             Near(look.target.position, animator.GetLookAtPosition());
             Assert.Equal(0.7f, animator.GetLookAtWeight(), 4);
             Assert.InRange(offset.val, 1e-6f, 1f);

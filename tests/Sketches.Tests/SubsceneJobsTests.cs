@@ -266,6 +266,10 @@ public class GroupESubsceneTests : GroupETest
         int clicks = 0;
         click.action.AddListener(() => clicks++);
         var probe = cube.AddComponent<TestMousePositions>();
+        var ball = Child("Ball", b.In(), typeof(SphereCollider));
+        ball.transform.localPosition = new(0f, 3f, 0f);
+        int ballClicks = 0;
+        ball.AddComponent<InvokeOnColliderClick>().action.AddListener(() => ballClicks++);
 
         StandIn.MousePosition = new(960f, 540f);
         StandIn.Step();
@@ -281,6 +285,7 @@ public class GroupESubsceneTests : GroupETest
         StandIn.MouseButton(0, true);
         StandIn.Step();
         Assert.Equal(1, clicks);
+        Assert.Equal(0, ballClicks);  // the ray misses the ball too
     }
 
     [Fact]

@@ -45,6 +45,7 @@ namespace UnityEngine
         Dictionary<string, float> _floats = new Dictionary<string, float>();
         Dictionary<string, bool> _bools = new Dictionary<string, bool>();
         Vector3[] _ikPositions = new Vector3[4];
+        Quaternion[] _ikRotations = new Quaternion[4];
         float[] _ikPositionWeights = new float[4];
         float[] _ikRotationWeights = new float[4];
         Vector3 _lookAtPosition;
@@ -65,8 +66,8 @@ namespace UnityEngine
 
         public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) => _ikPositions[(int)goal] = goalPosition;
         public Vector3 GetIKPosition(AvatarIKGoal goal) => _ikPositions[(int)goal];
-        /// <summary>Accepted and dropped: nothing solves IK here and nothing reads the rotation goal back.</summary>
-        public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { }
+        public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) => _ikRotations[(int)goal] = goalRotation;
+        public Quaternion GetIKRotation(AvatarIKGoal goal) => _ikRotations[(int)goal];
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) => _ikPositionWeights[(int)goal] = Mathf.Clamp01(value);
         public float GetIKPositionWeight(AvatarIKGoal goal) => _ikPositionWeights[(int)goal];
         public void SetIKRotationWeight(AvatarIKGoal goal, float value) => _ikRotationWeights[(int)goal] = Mathf.Clamp01(value);
