@@ -125,7 +125,7 @@ public class GroupESubsceneTests : GroupETest
         var main = MainCamera();
         var a = Sub("A", 100f);
         var b = Sub("B", 200f);
-        Quad(a, null, new(4f, 2f, 1f));
+        var quad = Quad(a, null, new(4f, 2f, 1f));
         Quad(b, a.In(), Vector3.one);
         StandIn.Step();
         var rt = a.Camera.targetTexture;
@@ -142,6 +142,12 @@ public class GroupESubsceneTests : GroupETest
         Assert.Same(custom, a.Camera.targetTexture);
         StandIn.Step();
         Assert.True(rt == null);
+        // Null goes back to an auto texture of the set size, on the camera and its display.
+        a.AutoRenderTextureSize = new(64, 48);
+        a.ContainingSubscene.OutputTexture = null;
+        var auto = a.Camera.targetTexture;
+        Assert.Equal((64, 48), (auto.width, auto.height));
+        Assert.Same(auto, Block(quad.GetComponent<MeshRenderer>()).GetTexture("_MainTex"));
 
         var subscene = b.ContainingSubscene;
         var light = Child("Light", subscene.transform).AddComponent<Light>();

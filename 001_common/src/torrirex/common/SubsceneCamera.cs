@@ -52,7 +52,7 @@ namespace torrirex.common
             {
                 // Assigning the auto texture back is a no-op, so it never becomes a custom
                 // texture. Assigning null goes back to the auto texture.
-                if (value == _autoRenderTexture) return;
+                if (value != null && value == _autoRenderTexture) return;
                 customRenderTexture = value;
                 useCustomRenderTexture = value != null;
                 SyncCameraTarget();
