@@ -65,8 +65,14 @@ public class VideoManager : Preparable {
   }
 
   public override void Prepare( Action onPrepareComplete ) {
-    // Later calls return at once, and their callback is never invoked.
-    if ( _beganPrepare ) return;
+    // Later calls prepare nothing again; their callback is answered once, at once when prepared.
+    if ( _beganPrepare ) {
+      if ( vp.isPrepared ) { onPrepareComplete(); return; }
+      VideoPlayer.EventHandler once = null;
+      once = ( VideoPlayer p ) => { vp.prepareCompleted -= once; onPrepareComplete(); };
+      vp.prepareCompleted += once;
+      return;
+    }
 
     _beganPrepare = true;
     Debug.Log( name + ".Prepare()" );

@@ -54,16 +54,16 @@ namespace Sketches.Tests
             var vp = manager.GetComponent<VideoPlayer>();
             int prepared = 0;
             manager.Prepare(() => prepared++);
-            manager.Prepare(() => prepared += 100);   // a later call is ignored
+            manager.Prepare(() => prepared += 100);   // a later call prepares nothing, but is answered
             StandIn.Run(3);
-            Assert.Equal(1, prepared);
+            Assert.Equal(101, prepared);
             Assert.True(vp.isPlaying);
 
             vp.Stop();
             StandIn.Run(3);
             Assert.Contains(StandIn.Logs, l => l.type == LogType.Warning && l.message == "loop had to do an unexpected Prepare()");
             Assert.True(vp.isPrepared);
-            Assert.Equal(2, prepared);
+            Assert.Equal(102, prepared);   // the later call's answer came once only
         }
 
         [Fact]
@@ -108,6 +108,13 @@ namespace Sketches.Tests
             Assert.Equal(2, loads);
             Assert.True(empty.gameObject.activeSelf);
             Assert.False(videos.activeSelf);
+
+            // Back to the prepared videos: they answer at once, and the fragment is soloed again.
+            sequencer.Next();
+            StandIn.Run(6, 0.1f);
+            Assert.Equal((1, 3), (sequencer.currentIndex, loads));
+            Assert.True(videos.activeSelf);
+            Assert.False(empty.gameObject.activeSelf);
 
             StandIn.RegisterScene("_Main", () => new GameObject("MainMarker"));
             sequencer.RestartGame();
