@@ -1,4 +1,4 @@
-// Stand-in for URP's render pass and renderer feature API (no URP renderer runs here): a host enqueues and records the passes.
+// Stand-in for URP's render pass and renderer feature API (no URP renderer runs here): the features handed to StandIn run for every camera rendered.
 using System.Collections.Generic;
 using UnityEngine.Rendering.RenderGraphModule;
 
@@ -36,6 +36,31 @@ namespace UnityEngine.Rendering.Universal
 
     public abstract class ScriptableRendererFeature : ScriptableObject
     {
+        // The pipeline's part of the host: StandIn.SetRendererFeatures creates the features, and
+        // each camera it renders gets a fresh renderer, the features' passes, its frame data, and
+        // the passes recorded into StandIn.RenderGraph and executed.
+        static ScriptableRendererFeature()
+        {
+            StandIn.createRendererFeature = feature => ((ScriptableRendererFeature)feature).Create();
+            StandIn.renderWithFeatures = RenderCamera;
+        }
+
+        static void RenderCamera(Camera camera, IReadOnlyList<ScriptableObject> features)
+        {
+            var renderer = new ScriptableRenderer();
+            var renderingData = new RenderingData();
+            foreach (ScriptableRendererFeature feature in features) feature.AddRenderPasses(renderer, ref renderingData);
+            var frameData = new ContextContainer();
+            var cameraData = frameData.Create<UniversalCameraData>();
+            cameraData.camera = camera;
+            var target = camera.targetTexture;
+            cameraData.cameraTargetDescriptor = target != null
+                ? new RenderTextureDescriptor(target.width, target.height)
+                : new RenderTextureDescriptor(camera.pixelWidth, camera.pixelHeight);
+            foreach (var pass in renderer.enqueuedPasses) pass.RecordRenderGraph(StandIn.RenderGraph, frameData);
+            StandIn.RenderGraph.Execute();
+        }
+
         public abstract void Create();
 
         public abstract void AddRenderPasses(ScriptableRenderer renderer, ref RenderingData renderingData);

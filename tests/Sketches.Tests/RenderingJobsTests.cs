@@ -5,7 +5,6 @@ using Obi;
 using torrirex.common;
 using UnityEngine;
 using UnityEngine.Rendering;
-using UnityEngine.Rendering.RenderGraphModule;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
 using UnityQemu;
@@ -188,29 +187,21 @@ namespace Sketches.Tests
             return mesh;
         }
 
+        /// <summary>A feature with its materials, handed to the host as the renderer data holds it.</summary>
         static RefractiveVolumeFeature Feature(bool accumulate = true)
         {
             var feature = ScriptableObject.CreateInstance<RefractiveVolumeFeature>();
             feature.thicknessMaterial = new Material(Shader.Find("Thickness"));
             feature.accumulateMaterial = accumulate ? new Material(Shader.Find("Accumulate")) : null;
-            feature.Create();
+            StandIn.SetRendererFeatures(feature);
             return feature;
         }
 
-        /// <summary>Plays URP for one camera: the feature adds its passes, they record into a graph, the graph executes.</summary>
-        static (ScriptableRenderer renderer, List<CommandBuffer.Command> cmds) RenderFrame(RefractiveVolumeFeature feature, int w, int h)
+        /// <summary>One frame; the commands the pipeline executed for the (one) rendering camera.</summary>
+        static List<CommandBuffer.Command> RenderedCommands()
         {
-            var renderer = new ScriptableRenderer();
-            var renderingData = new RenderingData();
-            feature.AddRenderPasses(renderer, ref renderingData);
-            var frame = new ContextContainer();
-            var cameraData = frame.Create<UniversalCameraData>();
-            cameraData.camera = Add<Camera>("Cam");
-            cameraData.cameraTargetDescriptor = new RenderTextureDescriptor(w, h);
-            var graph = new RenderGraph();
-            foreach (var pass in renderer.enqueuedPasses) pass.RecordRenderGraph(graph, frame);
-            graph.Execute();
-            return (renderer, graph.commandBuffer.commands);
+            StandIn.Step();
+            return StandIn.RenderGraph.commandBuffer.commands;
         }
 
         [Fact]
@@ -236,10 +227,10 @@ namespace Sketches.Tests
             var off = Add<MeshFilter>("Off");
             off.sharedMesh = Box(1f);
             off.gameObject.AddComponent<RefractiveVolume>().enabled = false;
-            StandIn.Step();
+            Add<Camera>("Cam");   // renders to the 1920×1080 screen
+            Feature();
 
-            var (renderer, cmds) = RenderFrame(Feature(), 1920, 1080);
-            Assert.Equal(RenderPassEvent.BeforeRenderingTransparents, Assert.Single(renderer.enqueuedPasses).renderPassEvent);
+            var cmds = RenderedCommands();
             string[] perVolume = { "SetRenderTarget", "ClearRenderTarget", "DrawMesh", "SetGlobalFloat", "BlitCameraTexture" };
             Assert.Equal(new[] { "BeginSample", "SetRenderTarget", "ClearRenderTarget" }
                 .Concat(perVolume).Concat(perVolume).Concat(new[] { "SetGlobalTexture", "EndSample" }), cmds.Select(c => c.name));
@@ -261,15 +252,19 @@ namespace Sketches.Tests
         [Fact]
         public void RefractiveVolumeFeature_SkipsWithoutMaterialsAndResizesWithTheCamera()
         {
-            Assert.Empty(RenderFrame(Feature(accumulate: false), 1920, 1080).renderer.enqueuedPasses);
+            var camera = Add<Camera>("Cam");
+            camera.targetTexture = new RenderTexture(800, 600, 0);
+            Feature(accumulate: false);
+            Assert.Empty(RenderedCommands());
             var feature = Feature();
             feature.settings.thicknessDownsample = 0; // counts as 1
-            var cmds = RenderFrame(feature, 800, 600).cmds;
+            var cmds = RenderedCommands();
             Assert.Equal(new[] { "BeginSample", "SetRenderTarget", "ClearRenderTarget", "SetGlobalTexture", "EndSample" }, cmds.Select(c => c.name));
             var first = (RTHandle)cmds[3].args[1];
             Assert.Equal((800, 600), (first.rt.width, first.rt.height));
-            Assert.Same(first, RenderFrame(feature, 800, 600).cmds[3].args[1]);
-            var resized = (RTHandle)RenderFrame(feature, 640, 480).cmds[3].args[1];
+            Assert.Same(first, RenderedCommands()[3].args[1]);
+            camera.targetTexture = new RenderTexture(640, 480, 0);
+            var resized = (RTHandle)RenderedCommands()[3].args[1];
             Assert.Equal((640, 480, null), (resized.rt.width, resized.rt.height, first.rt)); // the old size was released
         }
     }

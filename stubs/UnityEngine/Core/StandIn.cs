@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using UnityEngine.Rendering.RenderGraphModule;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -79,6 +80,8 @@ namespace UnityEngine
             SceneManager.ResetState();
             InputSystem.InputAction.ResetState();
             Random.InitState(0);
+            s_RendererFeatures.Clear();
+            RenderGraph = new RenderGraph();
             Resetting?.Invoke();
         }
 
@@ -127,6 +130,30 @@ namespace UnityEngine
         {
             foreach (var mb in Behaviours())
                 if (mb.isActiveAndEnabled && mb.started) Invoke(mb, message);
+        }
+
+        // ---- the render pipeline's part (URP): the URP stand-in sets the two hooks ----
+        static readonly List<ScriptableObject> s_RendererFeatures = new List<ScriptableObject>();
+        internal static Action<ScriptableObject> createRendererFeature;
+        internal static Action<Camera, IReadOnlyList<ScriptableObject>> renderWithFeatures;
+
+        /// <summary>
+        /// The scene's URP renderer features, as its renderer data holds them in Unity: each is
+        /// created now, then adds its passes for every camera rendered.
+        /// </summary>
+        public static void SetRendererFeatures(params ScriptableObject[] features)
+        {
+            s_RendererFeatures.Clear();
+            s_RendererFeatures.AddRange(features);
+            foreach (var feature in features) createRendererFeature(feature);
+        }
+
+        /// <summary>The graph each camera's passes are recorded into and executed; its commandBuffer holds the last camera's commands.</summary>
+        public static RenderGraph RenderGraph { get; private set; } = new RenderGraph();
+
+        internal static void RenderPipeline(Camera camera)
+        {
+            if (s_RendererFeatures.Count > 0) renderWithFeatures(camera, s_RendererFeatures);
         }
 
         // ---- objects ----

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Camera: real projection and screen/viewport/world conversions, and the per-frame render callbacks (nothing is drawn).
+// Stand-in for Unity's Camera: real projection and screen/viewport/world conversions, the per-frame render callbacks and the URP features' passes (nothing is drawn).
 using System;
 using System.Linq;
 
@@ -125,6 +125,7 @@ namespace UnityEngine
                 onPreCull?.Invoke(cam);
                 cam.gameObject.SendMessage("OnPreRender", null, SendMessageOptions.DontRequireReceiver);
                 onPreRender?.Invoke(cam);
+                StandIn.RenderPipeline(cam);
                 cam.gameObject.SendMessage("OnPostRender", null, SendMessageOptions.DontRequireReceiver);
                 onPostRender?.Invoke(cam);
             }
