@@ -228,9 +228,11 @@ namespace Sketches.Tests
             off.sharedMesh = Box(1f);
             off.gameObject.AddComponent<RefractiveVolume>().enabled = false;
             Add<Camera>("Cam");   // renders to the 1920×1080 screen
-            Feature();
+            var feature = Feature();
 
             var cmds = RenderedCommands();
+            var pass = (ScriptableRenderPass)feature.GetType().GetField("_pass", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(feature);
+            Assert.Equal(RenderPassEvent.BeforeRenderingTransparents, pass.renderPassEvent);
             string[] perVolume = { "SetRenderTarget", "ClearRenderTarget", "DrawMesh", "SetGlobalFloat", "BlitCameraTexture" };
             Assert.Equal(new[] { "BeginSample", "SetRenderTarget", "ClearRenderTarget" }
                 .Concat(perVolume).Concat(perVolume).Concat(new[] { "SetGlobalTexture", "EndSample" }), cmds.Select(c => c.name));
