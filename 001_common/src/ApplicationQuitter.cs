@@ -9,7 +9,10 @@ public class ApplicationQuitter : MonoBehaviour
     
     public void Quit()
     {
-        // This has no effect while in the editor's play mode.
+        // Application.Quit has no effect in the editor's play mode, so play mode is stopped there.
+#if UNITY_EDITOR
+        if (cancelPlayModeInEditor) UnityEditor.EditorApplication.isPlaying = false;
+#endif
         Application.Quit();
     }
 }

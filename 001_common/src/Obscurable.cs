@@ -8,8 +8,9 @@ public class Obscurable : MonoBehaviour
     {
         foreach (Renderer rend in GetComponentsInChildren<Renderer>())
         {
-            // Queue 2002 renders just after the default Geometry queue of 2000.
-            rend.material.renderQueue = 2000 + 2;
+            // Queue 2002 renders just after the default Geometry queue of 2000. In edit mode the
+            // shared material is changed, since instancing one there leaks it into the scene.
+            (Application.isPlaying ? rend.material : rend.sharedMaterial).renderQueue = 2000 + 2;
         }
     }
 

@@ -13,7 +13,7 @@ public class RestartScene : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        if (Keyboard.current.rKey.isPressed)
+        if (Keyboard.current.rKey.wasPressedThisFrame)
         {
             // Reloads by name, so the active scene must be in build settings.
             SceneManager.LoadScene(SceneManager.GetActiveScene().name);

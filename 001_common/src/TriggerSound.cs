@@ -34,6 +34,8 @@ public class TriggerSound : MonoBehaviour
         }
 
         _audioSources[_currentAudioSource].Stop();
+        // A fade left running by Stop would otherwise fade the new clip out too.
+        _audioSources[_currentAudioSource].DOKill();
         var clip = clips[UnityEngine.Random.Range(0, clips.Length)];
         Debug.Log("Playing clip: " + clip.name);
         _audioSources[_currentAudioSource].resource = clip;

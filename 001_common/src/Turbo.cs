@@ -52,6 +52,8 @@ public class Turbo : MonoBehaviour
             slowmoAction.action.canceled -= PopTimescale;
             slowmoAction.action.Disable();
         }
+        // Holds still pushed are popped, so the scale from before them comes back.
+        while (_timescaleStack.Count > 0) PopTimescale();
     }
 
     private void SetTurbo(InputAction.CallbackContext ctx)

@@ -15,6 +15,7 @@ namespace torrirex.common
     {
         private const string RigLayerObjectName = "Rig IK Layer";
         private const string ConstraintObjectName = "Two Bone IK";
+        private const string CombinedTargetObjectName = "IK Target";
 
         // --- Inspector fields ---
 
@@ -43,6 +44,7 @@ namespace torrirex.common
         private RigBuilder _rigBuilder;
         private Rig _rig;
         private TwoBoneIKConstraint _constraint;
+        private Transform _combinedTarget;
 
         // --- Public accessors ---
 
@@ -124,6 +126,7 @@ namespace torrirex.common
             // Reapplied every frame so runtime changes to isActive or weight take effect without
             // rerunning setup; isActive false gives weight 0 whatever weight holds.
             _rig.weight = isActive ? weight : 0f;
+            SyncCombinedTarget();
         }
 
         // ---------------------------------------------------------------
@@ -207,7 +210,12 @@ namespace torrirex.common
             data.root = root;
             data.mid = mid;
             data.tip = tip;
-            data.target = positionTarget;
+            // The constraint takes position and rotation from one target, so a separate rotation
+            // target is served by a child kept at the position target's position and the rotation
+            // target's rotation.
+            _combinedTarget = rotationTarget != null && rotationTarget != positionTarget ? EnsureCombinedTarget() : null;
+            SyncCombinedTarget();
+            data.target = _combinedTarget != null ? _combinedTarget : positionTarget;
             data.hint = positionHint;
             // An unassigned target gets weight 0, so the constraint leaves the bone where the
             // animation put it.
@@ -227,6 +235,30 @@ namespace torrirex.common
         // ---------------------------------------------------------------
         // Helpers
         // ---------------------------------------------------------------
+
+        private Transform EnsureCombinedTarget()
+        {
+            var target = _constraint.transform.Find(CombinedTargetObjectName);
+            if (target == null)
+            {
+                target = new GameObject(CombinedTargetObjectName).transform;
+                target.SetParent(_constraint.transform, false);
+            }
+            return target;
+        }
+
+        private void SyncCombinedTarget()
+        {
+            if (_combinedTarget == null || rotationTarget == null)
+            {
+                return;
+            }
+            if (positionTarget != null)
+            {
+                _combinedTarget.position = positionTarget.position;
+            }
+            _combinedTarget.rotation = rotationTarget.rotation;
+        }
 
         private bool LayerRegistered(Rig rig)
         {

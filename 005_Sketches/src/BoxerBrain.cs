@@ -66,6 +66,13 @@ public class BoxerBrain : MonoBehaviour
         StartCoroutine(BrainStepLoop());
     }
 
+    private void OnDisable()
+    {
+        // Disabling the component alone leaves its coroutines running, so the loop is stopped
+        // here and OnEnable starts a single new one.
+        StopAllCoroutines();
+    }
+
     private void ResetActionInterval()
     {
         _actionInterval = (minActionInterval + maxActionInterval) * 0.5f;

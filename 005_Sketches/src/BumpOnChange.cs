@@ -30,6 +30,8 @@ public class BumpOnChange : MonoBehaviour
         if (currentSequence != null && currentSequence.IsActive())
         {
             currentSequence.Kill();
+            // Back at rest, so the next OnEnable does not capture the enlarged scale.
+            transform.localScale = originalScale;
         }
     }
 

@@ -39,6 +39,13 @@ public class CoinUI : MonoBehaviour
         {
             onTouchEvent.Event.Unregister(OnTouch);
         }
+
+        // Back at the resting position, so the next OnEnable reads it again.
+        if (currentTween != null && currentTween.IsActive())
+        {
+            currentTween.Kill();
+        }
+        transform.localPosition = originalPos;
     }
 
     void Update()

@@ -26,13 +26,9 @@ public class ColorFromRenderTexture : MonoBehaviour
 	[Range(0f, 2f)]
 	public float saturationMultiplier = 1f;
 
-	/// <summary>
-	/// This has no initializer, so it starts at 0 and the light stays black until it is set in the
-	/// Inspector.
-	/// </summary>
 	[Tooltip("Max brightness of output color (min brightness is 0)")]
 	[Range(0f, 1f)]
-	public float maxBrightness;
+	public float maxBrightness = 1f;
 
 	[Tooltip("Curve to apply to brightness (should map 0-1 to 0-1)")]
 	public AnimationCurve brightnessCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));

@@ -25,6 +25,13 @@ public class _20250919Controller : MonoBehaviour
 		pressed.Clear();
 	}
 
+	private void OnDisable()
+	{
+		// Held directions are released, so the stick is not left pushed while disabled.
+		foreach (var button in pressed)
+			emulator.inputProvider.AddInputEvent(new InputEvent(button, 0, Controller.Player1));
+	}
+
 	void Update()
 	{
 		// The previous frame's set is copied so that press and release events are sent only on the

@@ -31,10 +31,10 @@ public class _20251120Controller : MonoBehaviour
     void OnEnable()
     {
         // Two-byte big-endian reads; Value stays 0 until the emulator runs and the watch callback
-        // fires.
-        cursorX = new Watch(emulator, cursorXAddr, 2, true);
-        cursorY = new Watch(emulator, cursorYAddr, 2, true);
-        bgPixelData = new Watch(emulator, bgPixelDataAddr, 2, true);
+        // fires. They are made on the first enable only, so later enables add no more watches.
+        cursorX ??= new Watch(emulator, cursorXAddr, 2, true);
+        cursorY ??= new Watch(emulator, cursorYAddr, 2, true);
+        bgPixelData ??= new Watch(emulator, bgPixelDataAddr, 2, true);
 
         audioSource = GetComponent<AudioSource>();
         beastObject.SetActive(false);

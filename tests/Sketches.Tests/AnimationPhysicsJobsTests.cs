@@ -93,6 +93,14 @@ namespace Sketches.Tests
             ik.isActive = false;
             StandIn.Step();
             Assert.Equal(0f, ik.rig.weight);
+
+            // A separate rotation target: the constraint's target takes the grab's position and its rotation.
+            ik.rotationTarget = Node("Palm", null, Vector3.zero);
+            ik.rotationTarget.rotation = Quaternion.Euler(0f, 0f, 90f);
+            ik.EnsureSetup();
+            StandIn.Step();
+            data = rig.Find("Two Bone IK").GetComponent<TwoBoneIKConstraint>().data;
+            Assert.Equal((ik.positionTarget.position, ik.rotationTarget.rotation, 1f), (data.target.position, data.target.rotation, data.targetRotationWeight));
         }
 
         [Fact]
@@ -405,6 +413,28 @@ namespace Sketches.Tests
             }
             Assert.True(feet.Where((f, i) => f.position != start[i]).Count() >= 3);
             Assert.True(punches >= 1);
+        }
+
+        [Fact]
+        public void Brain_DisabledAndEnabledAgain_KeepsOneActionPerInterval()
+        {
+            var (a, b) = TwoBoxers(ai: true);
+            b.brain.enableAI = false;
+            (a.brain.punchRange, a.brain.minActionInterval, a.brain.maxActionInterval) = (0f, 1f, 1f); // a step each second
+            a.brain.enabled = false;
+            StandIn.Run(10, 0.02f);
+            a.brain.enabled = true;
+            Transform[] feet = { a["leftFootTarget"], a["rightFootTarget"] };
+            int steps = 0;
+            bool wasStepping = false;
+            for (int i = 0; i < 200; i++)
+            {
+                StandIn.Step(0.02f);
+                bool stepping = feet.Any(f => DG.Tweening.DOTween.IsTweening(f));
+                if (stepping && !wasStepping) steps++;
+                wasStepping = stepping;
+            }
+            Assert.InRange(steps, 3, 4);
         }
     }
 }

@@ -230,6 +230,9 @@ public class GroupLDialogueTests : EngineTest
         Go(20);
         Assert.Equal((1, 1), (raised, coins.Value)); // touched once only
         Assert.Equal(300f, ui.transform.localPosition.y, 3);
+        panel.SetActive(false);
+        panel.SetActive(true); // hidden again from its resting place, not from the hidden spot
+        Assert.Equal(300f, ui.transform.localPosition.y, 3);
     }
 
     [Fact]
@@ -260,6 +263,11 @@ public class GroupLDialogueTests : EngineTest
         Assert.InRange(peak, 1.19f, 1.2001f);
         Assert.Equal(Vector3.one, go.transform.localScale);
         Assert.Equal("12,347", go.GetComponent<TextMeshProUGUI>().text);
+        atom.Value = 12348;
+        Run(3, 0.02f);
+        go.SetActive(false); // mid-bump: back at rest, so the next enable keeps the true rest scale
+        go.SetActive(true);
+        Assert.Equal(Vector3.one, go.transform.localScale);
         CultureInfo.CurrentCulture = culture;
     }
 }

@@ -80,7 +80,9 @@ namespace Sketches.Tests
             Assert.Equal(0f, Pushed(solver)[1]);
 
             force.ConstantForce = 50f;
-            MousePosition = ScreenOf(cam, 1f);
+            Step();
+            Assert.Equal(new[] { 0f, 50f, 0f }, Pushed(solver));
+            MousePosition = ScreenOf(cam, 1f); // straight onto the next particle: the last one is let go
             Step();
             Assert.Equal(new[] { 0f, 0f, 50f }, Pushed(solver));
             MousePosition = ScreenOf(cam, 0.5f); // between particles: nothing hit
@@ -205,6 +207,9 @@ namespace Sketches.Tests
             Set(setup, "particlesAcross", 8);
             Step();
             Assert.InRange(emitter.activeParticleCount, 1, flat - 1);
+            Set(setup, "inset", 0.7f); // (4 - 1.4) · 0.9 by (2 - 1.4) · 0.9, one radius 2.34 / 8 deep
+            Step();
+            AssertNear(new Vector3(2.34f, 0.54f, 0.2925f), shape.size);
         }
 
         static FieldInfo[] Mirrored(object target, Type config) =>

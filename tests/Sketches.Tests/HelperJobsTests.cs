@@ -161,12 +161,13 @@ public class GroupC2MotionTests : GroupC2Test
             scales.Add(Time.timeScale);
         }
         Assert.Equal(new[] { 5f, 0.2f, 5f, 1f, 5f }, scales);
-        // Disabled while T is held: the cancel raised by Disable pops nothing, and S does nothing.
+        // Disabled while T is held: the scale from before the hold comes back, and S does nothing.
         turbo.enabled = false;
+        Assert.Equal(1f, Time.timeScale);
         StandIn.KeyUp(Key.T);
         StandIn.KeyDown(Key.S);
         StandIn.Step();
-        Assert.Equal(5f, Time.timeScale);
+        Assert.Equal(1f, Time.timeScale);
         Assert.DoesNotContain(StandIn.Logs, l => l.type == LogType.Exception);
     }
 }

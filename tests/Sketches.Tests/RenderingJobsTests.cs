@@ -144,15 +144,16 @@ namespace Sketches.Tests
             var rt = new RenderTexture(4, 4, 0);
             Graphics.Blit(Halves(4, 4, Color.red, new Color(0f, 0f, 0.6f)), rt);
             var source = Add<Light>("Light").gameObject.AddComponent<ColorFromRenderTexture>();
-            (source.sourceRenderTexture, source.maxBrightness) = (rt, 0.8f);
+            source.sourceRenderTexture = rt;
             var light = source.GetComponent<Light>();
-            StandIn.Step(); // average (0.5, 0, 0.3): V 0.5 → 0.5 · 0.8 (the default curve keeps 0.5)
-            Near(new Color(0.4f, 0f, 0.24f), light.color);
+            StandIn.Step(); // average (0.5, 0, 0.3), kept by the default curve and maxBrightness 1
+            Near(new Color(0.5f, 0f, 0.3f), light.color);
 
+            source.maxBrightness = 0.8f;
             Graphics.Blit(Halves(4, 4, Color.green, Color.green), rt);
             StandIn.Run(3); // before the 0.1 s interval
-            Near(new Color(0.4f, 0f, 0.24f), light.color);
-            StandIn.Run(4);
+            Near(new Color(0.5f, 0f, 0.3f), light.color);
+            StandIn.Run(4); // V 1 → 1 · 0.8
             Near(new Color(0f, 0.8f, 0f), light.color);
 
             Graphics.Blit(Halves(4, 4, Color.red, new Color(0f, 0f, 0.5f)), rt);
@@ -315,6 +316,15 @@ namespace Sketches.Tests
                 var inner = new Vector3(Mathf.Clamp(v[i].x, -0.3f, 0.3f), Mathf.Clamp(v[i].y, -0.8f, 0.8f), Mathf.Clamp(v[i].z, -1.3f, 1.3f));
                 Assert.InRange((v[i] - inner).magnitude, 0.199f, 0.201f); // 0.2 out of the inner box
             }
+
+            // A 2×2 frame with 0.2 bars and corner radius 0.5: the outer corner is rounded by 0.5 and
+            // the opening's by 0.5 - 0.2, both sampled at 45° on the diagonal.
+            var frame = new List<Vector3>();
+            RoundedBoxGeometry.AppendRectangularFrame(frame, new List<Vector3>(), new List<Vector2>(), new List<int>(),
+                2f, 2f, 0.2f, 0.2f, 0.2f, 0.2f, 0.5f, 4, 1, false);
+            var diagonal = frame.Where(p => p.x > 0f && Mathf.Abs(p.x - p.y) < 1e-4f).Select(p => p.x + p.y).ToArray();
+            Assert.Equal(1f + 0.5f * Mathf.Sqrt(2f), diagonal.Max(), 3);
+            Assert.Equal(1f + 0.3f * Mathf.Sqrt(2f), diagonal.Min(), 3);
         }
 
         [Fact]

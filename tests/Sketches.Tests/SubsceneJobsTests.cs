@@ -16,6 +16,11 @@ public class GroupEProbe : MonoBehaviour, IPointerDownHandler
     public void OnPointerDown(PointerEventData eventData) => downs++;
 }
 
+public class GroupESpriteCursor : torrirex.common.Cursor
+{
+    public void Layout(Sprite sprite) => ApplySpriteLayout(sprite, applySize: true);
+}
+
 static class GroupEExtensions
 {
     public static Transform In(this SubsceneCamera camera) => camera.ContainingSubscene.transform;
@@ -171,6 +176,16 @@ public class GroupESubsceneTests : GroupETest
     }
 
     [Fact]
+    public void AssignCameraPriorities_UnconstrainedCamerasKeepTheirDepthOrder()
+    {
+        var a = Sub("A", 100f);
+        var b = Sub("B", 200f);
+        (a.Camera.depth, b.Camera.depth) = (5f, 1f);
+        StandIn.Step();
+        Assert.Equal((1f, 0f), (a.Camera.depth, b.Camera.depth));
+    }
+
+    [Fact]
     public void E2_QuadDisplay_BindsTextureMapsEdgesAndFeedsInnerMouse()
     {
         var main = MainCamera();
@@ -241,7 +256,9 @@ public class GroupESubsceneTests : GroupETest
         Quad(a, null, new(4f, 2f, 1f)).transform.position = new(-3f, 0f, 0f);
         var outer = NewCanvas();
         outer.gameObject.AddComponent<SubsceneRaycaster>();
+        Ui<Image>(outer.transform, new(10f, 10f), new(-800f, 0f));  // drawn first, away from the display
         RawImageDisplay(a, outer.transform, new(500f, 0f));
+        var cover = Ui<Image>(outer.transform, new(20f, 20f), new(460f, 20f)).gameObject.AddComponent<GroupEProbe>();
         void Click(Vector2 at)
         {
             StandIn.MousePosition = at;
@@ -257,6 +274,8 @@ public class GroupESubsceneTests : GroupETest
         Assert.Equal(1, button.downs);
         Click(new(1500f, 520f));  // RawImage UV (0.6, 0.4)
         Assert.Equal(2, button.downs);
+        Click(new(1420f, 560f));  // UV (0.4, 0.6) on the button, under outer UI drawn over the display
+        Assert.Equal((2, 1), (button.downs, cover.downs));
     }
 
     [Fact]
@@ -312,6 +331,11 @@ public class GroupESubsceneTests : GroupETest
         Expect(3f, 0f, new(100f, 0f));  // source x 250, clamped to the canvas edge
         cursor.snapToPixel = true;
         Expect(1.012f, 0f, new(51f, 0f));  // source x 150.6 snaps to 151
+
+        var sprite = cursor.gameObject.AddComponent<GroupESpriteCursor>();
+        sprite.Layout(Sprite.Create(null, new Rect(0f, 0f, 32f, 32f), new(0.25f, 0.75f)));
+        var rect = (RectTransform)cursor.transform;
+        Assert.Equal((new Vector2(32f, 32f), new Vector2(0.25f, 0.75f)), (rect.sizeDelta, rect.pivot));  // canvas pixels at 100 pixels per unit
     }
 
     [Fact]

@@ -221,9 +221,9 @@ namespace Sketches
                 }
             }
 
-            // Migrates only while passes is empty. If passes is cleared while the hidden legacy
-            // fields still hold values, the next enable rebuilds passes from them.
-            if ((passes == null || passes.Length == 0) && HasLegacyBlitData())
+            // Migrates only a save older than the current schema, and only while passes is empty, so
+            // passes cleared later are not rebuilt from the hidden legacy fields.
+            if (_schemaVersion < SchemaVersion && (passes == null || passes.Length == 0) && HasLegacyBlitData())
             {
                 MigrateLegacyToPasses();
             }

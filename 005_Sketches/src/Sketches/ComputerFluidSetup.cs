@@ -68,7 +68,6 @@ namespace Sketches
 
 		private Vector3 gravityWhenEnabled;
 
-		[Range(0f, 1f)]
 		private float Viscosity
 		{
 			get => BlueprintConfig != null ? BlueprintConfig.Viscosity : 0f;
@@ -229,6 +228,7 @@ namespace Sketches
 				(int)sheetSizeMode != lastSheetSizeMode ||
 				!Mathf.Approximately(sheetWidth, lastSheetWidth) ||
 				!Mathf.Approximately(sheetHeight, lastSheetHeight) ||
+				!Mathf.Approximately(inset, lastInset) ||
 				(enableColliders ? 1 : 0) != lastEnableColliders ||
 				!Mathf.Approximately(wallThickness, lastWallThickness);
 		}
@@ -294,7 +294,8 @@ namespace Sketches
 				particlesAcross != lastParticlesAcross ||
 				(int)sheetSizeMode != lastSheetSizeMode ||
 				!Mathf.Approximately(sheetWidth, lastSheetWidth) ||
-				!Mathf.Approximately(sheetHeight, lastSheetHeight);
+				!Mathf.Approximately(sheetHeight, lastSheetHeight) ||
+				!Mathf.Approximately(inset, lastInset);
 			if (restartSheet && (simulate3DChanged || sheetChanged) && emitter != null && emitter.isLoaded)
 			{
 				emitter.KillAll();
@@ -317,6 +318,7 @@ namespace Sketches
 			lastSheetSizeMode = (int)sheetSizeMode;
 			lastSheetWidth = sheetWidth;
 			lastSheetHeight = sheetHeight;
+			lastInset = inset;
 			lastEnableColliders = enableColliders ? 1 : 0;
 			lastWallThickness = wallThickness;
 		}
@@ -690,6 +692,7 @@ namespace Sketches
 		private int lastSheetSizeMode = int.MinValue;
 		private float lastSheetWidth = float.NaN;
 		private float lastSheetHeight = float.NaN;
+		private float lastInset = float.NaN;
 		private int lastEnableColliders = -1;
 		private float lastWallThickness = float.NaN;
 	}

@@ -16,6 +16,7 @@ namespace UnityEngine
     public class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
+    [AttributeUsage(AttributeTargets.Field)]
     public sealed class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
     public sealed class MinAttribute : PropertyAttribute { public MinAttribute(float min) { } }
     public sealed class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute(int minLines, int maxLines) { } }

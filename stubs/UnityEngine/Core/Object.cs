@@ -213,5 +213,10 @@ namespace UnityEngine
         internal bool started;
 
         public Coroutine StartCoroutine(IEnumerator routine) => StandIn.StartCoroutine(this, routine);
+
+        public void StopAllCoroutines()
+        {
+            foreach (var co in coroutines) co.done = true;
+        }
     }
 }

@@ -68,7 +68,7 @@ namespace torrirex.common
             var spriteRect = sprite.rect;
             if (applySize)
             {
-                _rectTransform.sizeDelta = spriteRect.size / sprite.pixelsPerUnit;
+                _rectTransform.sizeDelta = spriteRect.size;
             }
 
             _rectTransform.pivot = new Vector2(

@@ -170,8 +170,8 @@ namespace torrirex.common
             }
 
             Ray ray = cam.ScreenPointToRay(pointerPosition);
-            // The particle is re-picked every frame; the force written last frame stays on the old
-            // index if the pick moves to a different particle.
+            // The particle is re-picked every frame; the force written last frame is cleared off the
+            // old index when the pick moves to a different particle.
             int picked = PickParticle(ray);
             if(picked < 0)
             {
@@ -183,6 +183,11 @@ namespace torrirex.common
                 leftImpulseRemaining = 0f;
                 rightImpulseRemaining = 0f;
                 return;
+            }
+
+            if(picked != particleIndex)
+            {
+                ClearForce();
             }
 
             particleIndex = picked;

@@ -114,7 +114,7 @@ namespace torrirex.common
             // The rail fillet is limited by the corner radius, the half-depth and just under half
             // the thinnest bar, so opposite fillets on one rail never overlap.
             float outerER = Mathf.Min(R, hz - 0.0001f, maxThickness * 0.49f);
-            float innerER = Mathf.Min(Mathf.Max(0f, outerER - maxThickness),
+            float innerER = Mathf.Min(Mathf.Max(0f, R - maxThickness),
                 Mathf.Min(innerHX, innerHalfH) - 0.0001f);
 
             // Without a fillet radius no corner samples are emitted, so both outlines and the
@@ -127,7 +127,7 @@ namespace torrirex.common
             var innerCenters = new List<Vector2>(64);
             var innerNormalDirs = new List<Vector2>(64);
             SampleRoundedRectPath(
-                0f, 0f, hx, hy, outerER,
+                0f, 0f, hx, hy, R,
                 cSeg, edgeSeg, outerCenters, outerNormalDirs);
             SampleRoundedRectPath(
                 0f, innerCenterY, innerHX, innerHalfH, innerER,

@@ -235,6 +235,8 @@ namespace torrirex.common
             }
 
             if (cameras.Count == 0) return;
+            // Sorted by their current depth, so cameras with no constraint keep their relative order.
+            cameras.Sort((x, y) => x.Camera.depth.CompareTo(y.Camera.depth));
 
             var cameraSet = new HashSet<SubsceneCamera>(cameras);
             var successors = new Dictionary<SubsceneCamera, HashSet<SubsceneCamera>>();

@@ -39,7 +39,7 @@ namespace torrirex.common
                             // Results are credited to this raycaster and sorted by the display's
                             // depth, so inner hits order against outer UI where the display sits.
                             result.module = this;
-                            result.sortingLayer = uiResult.depth;
+                            result.depth = uiResult.depth;
                             resultAppendList.Add(result);
                         }
                     }
