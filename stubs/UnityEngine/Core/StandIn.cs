@@ -250,7 +250,7 @@ namespace UnityEngine
                 else if (c is Behaviour b && b.awoken)
                 {
                     if (b.enabledValue) Invoke(b, "OnDisable");
-                    if (b is MonoBehaviour mb) foreach (var co in mb.coroutines) co.done = true;
+                    if (b is MonoBehaviour mb) mb.StopAllCoroutines();
                 }
             }
             foreach (Transform child in go.transform.children.ToArray())
@@ -308,7 +308,7 @@ namespace UnityEngine
         {
             if (c is Transform || c.destroyed) return;
             if (c is Behaviour b && b.awoken && active && b.enabledValue) Invoke(b, "OnDisable");
-            if (c is MonoBehaviour mb) foreach (var co in mb.coroutines) co.done = true;
+            if (c is MonoBehaviour mb) mb.StopAllCoroutines();
             if (!(c is Behaviour bb) || bb.awoken) Invoke(c, "OnDestroy");
             c.destroyed = true;
             s_Components.Remove(c);
