@@ -52,8 +52,8 @@ public class CycleCameras : MonoBehaviour
             return;
         }
         
-        KeyForCamera cameraMax = null;
-        var lossMax = float.PositiveInfinity;
+        KeyForCamera bestCamera = null;
+        var lowestLoss = float.PositiveInfinity;
         foreach (var camera in cameras) {
             // Only cameras whose objects are active take part, and each one must actually see the
             // target.
@@ -61,18 +61,18 @@ public class CycleCameras : MonoBehaviour
             if (!IsPointVisibleByCamera(target.position, camera.camera)) continue;
             
             var loss = ComputeCameraLoss(camera);
-            if (loss < lossMax) {
-                lossMax = loss;
-                cameraMax = camera;
+            if (loss < lowestLoss) {
+                lowestLoss = loss;
+                bestCamera = camera;
             }
         }
 
         // Keeps the current camera when no camera sees the target.
-        if (cameraMax != currentCamera && cameraMax != null)
+        if (bestCamera != currentCamera && bestCamera != null)
         {
-            SetActiveCamera(cameraMax);
+            SetActiveCamera(bestCamera);
         }
-        if (cameraMax == null)
+        if (bestCamera == null)
         {
             Debug.LogWarning("No camera can see target");
         }
@@ -118,9 +118,9 @@ public class CycleCameras : MonoBehaviour
 
     private void SetActiveCamera(KeyForCamera kfc) {
         // Every camera needs a VideoPlayer. Only the active one renders to its texture.
-        foreach (var camera2 in cameras) {
-            var videoPlayer2 = camera2.camera.GetComponent<VideoPlayer>();
-            videoPlayer2.renderMode = VideoRenderMode.APIOnly;
+        foreach (var camera in cameras) {
+            var player = camera.camera.GetComponent<VideoPlayer>();
+            player.renderMode = VideoRenderMode.APIOnly;
         }
         
         currentCamera = kfc;

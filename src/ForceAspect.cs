@@ -31,11 +31,11 @@ public class ForceAspect : MonoBehaviour
             rect.y = (1 - rel) / 2;
             camera.rect = rect;
         } else {
-            var rel2 = 1 / rel;
+            var inverseRel = 1 / rel;
             var rect = camera.rect;
-            rect.width = rel2;
+            rect.width = inverseRel;
             rect.height = 1;
-            rect.x = (1 - rel2) / 2;
+            rect.x = (1 - inverseRel) / 2;
             rect.y = 0;
             camera.rect = rect;
         }

@@ -119,21 +119,21 @@ public sealed class SurfaceHoverCameraController : MonoBehaviour
             .TransformDirection(localSurfaceNormal)
             .normalized;
 
-        var input = ReadMovementInput();
+        var movement = ReadMovementInput();
         if (invertHorizontal)
         {
-            input.x = -input.x;
+            movement.x = -movement.x;
         }
 
         if (invertVertical)
         {
-            input.y = -input.y;
+            movement.y = -movement.y;
         }
 
         // Diagonal input is capped at a magnitude of 1, so it is never faster than a single axis.
         var distance = unitsPerSecond *
             Time.deltaTime *
-            Mathf.Min(1f, input.magnitude);
+            Mathf.Min(1f, movement.magnitude);
 
         if (distance > 0f)
         {
@@ -141,7 +141,7 @@ public sealed class SurfaceHoverCameraController : MonoBehaviour
             // perpendicular tangent, which makes input move relative to the screen.
             var cameraX = StableTangent(transform.right, currentNormal);
             var cameraY = Vector3.Cross(cameraX, currentNormal).normalized;
-            var direction = cameraX * input.x + cameraY * input.y;
+            var direction = cameraX * movement.x + cameraY * movement.y;
 
             if (direction.sqrMagnitude > 0.00000001f)
             {

@@ -17,7 +17,7 @@ public class TriggerSound : MonoBehaviour
     public float volume = 1;
 
     private AudioSource[] _audioSources;
-    private int _currentAudioSource;
+    private int _currentAudioSourceIndex;
     
     void Start()
     {
@@ -26,26 +26,26 @@ public class TriggerSound : MonoBehaviour
 
     public void Trigger() {
         // This needs Start to have run, and at least one AudioSource must exist.
-        _currentAudioSource = (_currentAudioSource + 1) % _audioSources.Length;
+        _currentAudioSourceIndex = (_currentAudioSourceIndex + 1) % _audioSources.Length;
 
         // The source about to be reused is still audible, so it will be cut off abruptly.
-        if (_audioSources[_currentAudioSource].isPlaying && _audioSources[_currentAudioSource].volume > 0) {
+        if (_audioSources[_currentAudioSourceIndex].isPlaying && _audioSources[_currentAudioSourceIndex].volume > 0) {
             Debug.LogWarning("Audio source will clip");
         }
 
-        _audioSources[_currentAudioSource].Stop();
+        _audioSources[_currentAudioSourceIndex].Stop();
         // A fade left running by Stop would otherwise fade the new clip out too.
-        _audioSources[_currentAudioSource].DOKill();
+        _audioSources[_currentAudioSourceIndex].DOKill();
         var clip = clips[UnityEngine.Random.Range(0, clips.Length)];
         Debug.Log("Playing clip: " + clip.name);
-        _audioSources[_currentAudioSource].resource = clip;
-        _audioSources[_currentAudioSource].volume = volume;
-        _audioSources[_currentAudioSource].pitch = pitch;
-        _audioSources[_currentAudioSource].Play();
+        _audioSources[_currentAudioSourceIndex].resource = clip;
+        _audioSources[_currentAudioSourceIndex].volume = volume;
+        _audioSources[_currentAudioSourceIndex].pitch = pitch;
+        _audioSources[_currentAudioSourceIndex].Play();
     }
 
     public void Stop() {
-        var source = _audioSources[_currentAudioSource];
+        var source = _audioSources[_currentAudioSourceIndex];
         // Fades out only the most recently triggered source and leaves it playing at zero volume.
         source.DOFade(0, fadeDuration);
     }
