@@ -26,12 +26,11 @@ public class Buoyant : MonoBehaviour
         // Force opposes gravity and grows with penetration depth times density.
         Vector3 force = -density * distance * Physics.gravity;
 
-        Vector3 lossyScale = transform.lossyScale;
         // Capsule length along its own axis in world units.
-        float buoyantRelevantMag = lossyScale[_collider.direction] * _collider.height;
+        float capsuleLength = transform.lossyScale[_collider.direction] * _collider.height;
         // Lerp clamps, so drag reaches fluidDrag once penetration equals that length;
         // half-submerged gives the midpoint.
-        float drag = Mathf.Lerp(airDrag, fluidDrag, distance/buoyantRelevantMag);
+        float drag = Mathf.Lerp(airDrag, fluidDrag, distance/capsuleLength);
         _rb.linearDamping = drag;
 
         _rb.AddForce(force * Time.deltaTime, ForceMode.Force);

@@ -49,13 +49,13 @@ public class SetVideoFrame : MonoBehaviour {
 
   void SetFrame( uint frame ) {
     Debug.Log( "SetFrame " + frame );
-    video.frame = (long)frame;
+    video.frame = frame;
     _seeking = true;
   }
 
   void SetTime( float time ) {
     // Time to frame by proportion: 3 s of 10 s with 300 frames gives frame 90.
-    SetFrame( (uint)(time / (float)video.length * (float)video.frameCount) );
+    SetFrame( (uint)(time / (float)video.length * video.frameCount) );
   }
 
   void OnSeekCompleted( VideoPlayer vp ) {

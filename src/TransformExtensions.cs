@@ -82,8 +82,7 @@ internal static class TransformExtensions {
     while ( queue.Count > 0 ) {
       var c = queue.Dequeue();
       // Nodes are visited level by level; the first true stops the walk.
-      bool b = action( c );
-      if ( b )
+      if ( action( c ) )
         return true;
       foreach ( Transform tf in c ) {
         queue.Enqueue( tf );
