@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Rendering;
 
 [ExecuteInEditMode]
 public class Obscurable : MonoBehaviour
@@ -10,7 +11,7 @@ public class Obscurable : MonoBehaviour
         {
             // Queue 2002 renders just after the default Geometry queue of 2000. In edit mode the
             // shared material is changed, since instancing one there leaks it into the scene.
-            (Application.isPlaying ? rend.material : rend.sharedMaterial).renderQueue = 2000 + 2;
+            (Application.isPlaying ? rend.material : rend.sharedMaterial).renderQueue = (int)RenderQueue.Geometry + 2;
         }
     }
 

@@ -105,4 +105,5 @@ namespace UnityEngine
 namespace UnityEngine.Rendering
 {
     public enum ShadowCastingMode { Off, On }
+    public enum RenderQueue { Geometry = 2000 }
 }
