@@ -167,13 +167,12 @@ namespace torrirex.common
 
             // Only AllowOutside sends raw coordinates, which can lie beyond the framebuffer, for
             // example negative x left of the quad.
-            bool clampToEdges = edgeMode != QuadEdgeMode.AllowOutside;
             Vector2Int guest = DisplayCoordMap.TextureUvToGuest(
                 textureUv,
                 width,
                 height,
                 flipTextureV: flipTextureV,
-                clampToEdges: clampToEdges);
+                clampToEdges: edgeMode != QuadEdgeMode.AllowOutside);
 
             bool left = Input.GetMouseButton(0);
             bool middle = Input.GetMouseButton(2);

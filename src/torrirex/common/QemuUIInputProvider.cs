@@ -313,8 +313,8 @@ namespace torrirex.common
             // Pixel radius becomes world units by the ratio of world height to local rect height;
             // for example 8 px on a 400-unit rect 2 world units tall gives 0.04. Max(1) guards a
             // zero height.
-            float screenHeight = Vector3.Distance(_corners[0], _corners[1]);
-            float worldRadius = cursorGizmoRadiusPixels * screenHeight / Mathf.Max(1f, rect.height);
+            float worldHeight = Vector3.Distance(_corners[0], _corners[1]);
+            float worldRadius = cursorGizmoRadiusPixels * worldHeight / Mathf.Max(1f, rect.height);
 
             Vector3 rightAxis = rectTransform.TransformVector(Vector3.right).normalized * worldRadius;
             Vector3 upAxis = rectTransform.TransformVector(Vector3.up).normalized * worldRadius;
