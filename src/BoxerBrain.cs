@@ -141,7 +141,7 @@ public class BoxerBrain : MonoBehaviour
                     float stanceDist = Random.Range(stanceWidth.x, stanceWidth.y);
                     // The left foot sits on the negative right side, so the feet straddle the line
                     // to the opponent.
-                    float stanceSign = _lastStepWasLeft ? -stanceDist : stanceDist;
+                    float signedStanceDist = _lastStepWasLeft ? -stanceDist : stanceDist;
 
                     Vector3 towardOpp = opponentT.position - Hips.position;
                     towardOpp.y = 0f;
@@ -160,7 +160,7 @@ public class BoxerBrain : MonoBehaviour
 
                     // Local step x maps to the boxer's right and y maps toward the opponent.
                     Vector3 offset = rightDir * dir.x + towardOpp.normalized * dir.y;
-                    Vector3 stanceOffset = rightDir * stanceSign;
+                    Vector3 stanceOffset = rightDir * signedStanceDist;
 
                     Vector3 footTarget = new Vector3(Hips.position.x, _floorY, Hips.position.z)
                                          + offset + stanceOffset;

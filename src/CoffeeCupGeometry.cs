@@ -55,7 +55,7 @@ public class CoffeeCupGeometry : MonoBehaviour
     {
         // Children are found by name, so repeated rebuilds reuse the same objects. A renamed child
         // is ignored and a fresh one is created.
-        var col = (Component)GetOrCreateChild(ColliderChildName);
+        var col = GetOrCreateChild(ColliderChildName);
         var mesh = BuildInnerCollisionMesh(innerRadius, height, segments);
         mesh.name = "CoffeeCupInnerCollision";
 
@@ -73,7 +73,7 @@ public class CoffeeCupGeometry : MonoBehaviour
 
     void SetupVisualChild()
     {
-        var vis = (Component)GetOrCreateChild(VisualChildName);
+        var vis = GetOrCreateChild(VisualChildName);
         // With the defaults the outer radius is 0.065 + 0.004 = 0.069.
         var outerR = innerRadius + wallThickness;
         var mesh = BuildOuterVisualMesh(innerRadius, outerR, height, bottomThickness, segments);
@@ -126,7 +126,7 @@ public class CoffeeCupGeometry : MonoBehaviour
         // 0: center floor; 1..seg: rim floor; +seg: wall bottom; +2seg: wall top
         var verts = new Vector3[1 + seg * 3];
         var tris = new int[seg * 12];
-        var vi = 0;
+        var ti = 0;
 
         // Centre of the floor fan.
         verts[0] = Vector3.zero;
@@ -140,14 +140,14 @@ public class CoffeeCupGeometry : MonoBehaviour
             var xz = new Vector3(x, 0f, z);
 
             var floorRim = 1 + i;
-            var wallTop = 1 + seg + i;
-            var wallBot = 1 + seg * 2 + i;
+            var wallBot = 1 + seg + i;
+            var wallTop = 1 + seg * 2 + i;
 
             // The floor rim and the wall base share positions but are separate vertices, so
             // RecalculateNormals keeps the floor and wall normals apart at the corner.
             verts[floorRim] = xz;
-            verts[wallTop] = xz;
-            verts[wallBot] = new Vector3(x, cupHeight, z);
+            verts[wallBot] = xz;
+            verts[wallTop] = new Vector3(x, cupHeight, z);
         }
 
         for (var i = 0; i < seg; i++)
@@ -156,23 +156,23 @@ public class CoffeeCupGeometry : MonoBehaviour
             var ip = (i + 1) % seg;
             var floorI = 1 + i;
             var floorI1 = 1 + ip;
-            var topI = 1 + seg + i;
-            var topI1 = 1 + seg + ip;
-            var botI = 1 + seg * 2 + i;
-            var botI1 = 1 + seg * 2 + ip;
+            var botI = 1 + seg + i;
+            var botI1 = 1 + seg + ip;
+            var topI = 1 + seg * 2 + i;
+            var topI1 = 1 + seg * 2 + ip;
 
             // Floor (CCW seen from above)
-            tris[vi++] = 0;
-            tris[vi++] = floorI;
-            tris[vi++] = floorI1;
+            tris[ti++] = 0;
+            tris[ti++] = floorI;
+            tris[ti++] = floorI1;
 
             // Wall (inward + open top)
-            tris[vi++] = topI;
-            tris[vi++] = topI1;
-            tris[vi++] = botI;
-            tris[vi++] = topI1;
-            tris[vi++] = botI1;
-            tris[vi++] = botI;
+            tris[ti++] = botI;
+            tris[ti++] = botI1;
+            tris[ti++] = topI;
+            tris[ti++] = botI1;
+            tris[ti++] = topI1;
+            tris[ti++] = topI;
         }
 
         var mesh = new Mesh { name = "CoffeeCupInnerCollision" };
@@ -197,7 +197,6 @@ public class CoffeeCupGeometry : MonoBehaviour
     {
         // 0: center floor bottom; 1..seg: outer rim floor; +seg: outer top; +2seg: inner top;
         // +3seg: inner bottom (wall/floor junction); +4seg: floor rim top (wall/floor junction); +5seg: inner top (second copy)
-        var floorTopY = floorThickness;
         // Six rings plus the bottom centre; the extra slot at totalVerts is the floor-top centre.
         // For 32 segments that is 194 vertices.
         var totalVerts = 1 + seg * 6;
@@ -206,7 +205,7 @@ public class CoffeeCupGeometry : MonoBehaviour
         var tris = new System.Collections.Generic.List<int>(seg * 24);
 
         verts[0] = Vector3.zero;
-        verts[totalVerts] = new Vector3(0f, floorTopY, 0f);
+        verts[totalVerts] = new Vector3(0f, floorThickness, 0f);
 
         for (var i = 0; i < seg; i++)
         {
@@ -218,7 +217,7 @@ public class CoffeeCupGeometry : MonoBehaviour
             var innerTop = 1 + seg * 2 + i;
             var innerBot = 1 + seg * 3 + i;
             var floorRimTop = 1 + seg * 4 + i;
-            var floorRimBot = 1 + seg * 5 + i;
+            var innerTopCopy = 1 + seg * 5 + i;
 
             var floorRimOuter = dir * innerR + Vector3.up * floorThickness;
             var innerWallTop = dir * innerR + Vector3.up * cupHeight;
@@ -233,7 +232,7 @@ public class CoffeeCupGeometry : MonoBehaviour
             // The inner wall gets its own copies of the floor-top and rim rings, so its normals
             // stay separate from the floor top and the rim.
             verts[floorRimTop] = floorRimOuter;
-            verts[floorRimBot] = innerWallTop;
+            verts[innerTopCopy] = innerWallTop;
         }
 
         for (var i = 0; i < seg; i++)
@@ -249,8 +248,8 @@ public class CoffeeCupGeometry : MonoBehaviour
             var innerBotI1 = 1 + seg * 3 + ip;
             var floorTopI = 1 + seg * 4 + i;
             var floorTopI1 = 1 + seg * 4 + ip;
-            var floorBotI = 1 + seg * 5 + i;
-            var floorBotI1 = 1 + seg * 5 + ip;
+            var innerTopCopyI = 1 + seg * 5 + i;
+            var innerTopCopyI1 = 1 + seg * 5 + ip;
 
             // Thick floor bottom
             tris.Add(0);
@@ -273,10 +272,10 @@ public class CoffeeCupGeometry : MonoBehaviour
             // Inner wall
             tris.Add(floorTopI);
             tris.Add(floorTopI1);
-            tris.Add(floorBotI);
+            tris.Add(innerTopCopyI);
             tris.Add(floorTopI1);
-            tris.Add(floorBotI1);
-            tris.Add(floorBotI);
+            tris.Add(innerTopCopyI1);
+            tris.Add(innerTopCopyI);
 
             // Rim
             tris.Add(outerTopI);

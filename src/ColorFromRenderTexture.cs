@@ -102,10 +102,10 @@ public class ColorFromRenderTexture : MonoBehaviour
 			tempTexture = new Texture2D(sourceRenderTexture.width, sourceRenderTexture.height, TextureFormat.RGB24, false);
 
 		// Calculate average color from render texture
-		Color avgColor = SampleColorFromRenderTexture();
+		Color sampledColor = SampleColorFromRenderTexture();
 
 		// Apply color processing
-		Color processedColor = ApplyColorProcessing(avgColor);
+		Color processedColor = ApplyColorProcessing(sampledColor);
 
 		// Set light color
 		targetLight.color = processedColor;

@@ -19,9 +19,9 @@ public class CycleEmulators : MonoBehaviour
 	{
 		// Every emulator is deactivated first, then only the first one is activated, so the list
 		// must not be empty.
-		foreach (var emuFloat in emulators)
+		foreach (var emulator in emulators)
 		{
-			Deactivate(emuFloat);
+			Deactivate(emulator);
 		}
 		Activate(emulators[_currentIndex]);
 	}

@@ -15,9 +15,9 @@ public class SoftBones : MonoBehaviour
     {
         // Every ordered pair gets its own joint, so A→B and B→A both exist: 4 bodies give 12
         // joints.
-        var rigidbodyies = GetComponentsInChildren<Rigidbody>();
+        var rigidbodies = GetComponentsInChildren<Rigidbody>();
         // find any previous spring joints in event we need to reset
-        foreach(var bone in  rigidbodyies)
+        foreach(var bone in  rigidbodies)
         {
             var oldSprings = bone.GetComponents<SpringJoint>();
             foreach(var spring in oldSprings)
@@ -29,9 +29,9 @@ public class SoftBones : MonoBehaviour
             bone.linearDamping = linearDamping;
         }
   
-        foreach(var connectedBodyA in rigidbodyies)
+        foreach(var connectedBodyA in rigidbodies)
         {
-            foreach(var connectedBodyB in rigidbodyies)
+            foreach(var connectedBodyB in rigidbodies)
             {
                 if(connectedBodyA != connectedBodyB)
                 {

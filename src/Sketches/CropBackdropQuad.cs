@@ -10,9 +10,9 @@ namespace Sketches
     [ExecuteAlways]
     public sealed class CropBackdropQuad : MonoBehaviour
     {
-        static readonly int MainTexId = Shader.PropertyToID("_BaseMap");
-        static readonly int MainTexStId = Shader.PropertyToID("_BaseMap_ST");
-        static readonly int UnlitTexId = Shader.PropertyToID("_MainTex");
+        static readonly int BaseMapId = Shader.PropertyToID("_BaseMap");
+        static readonly int BaseMapStId = Shader.PropertyToID("_BaseMap_ST");
+        static readonly int MainTexId = Shader.PropertyToID("_MainTex");
 
         [SerializeField] CropBoundaryColliders boundaries;
         [SerializeField] MeshRenderer meshRenderer;
@@ -101,11 +101,11 @@ namespace Sketches
             meshRenderer.GetPropertyBlock(_block);
             // Scale (1, -1) with offset (0, 1) maps v to 1 - v, flipping the image vertically.
             var st = flipVertical ? new Vector4(1f, -1f, 0f, 1f) : new Vector4(1f, 1f, 0f, 0f);
-            _block.SetTexture(MainTexId, texture);
-            _block.SetVector(MainTexStId, st);
+            _block.SetTexture(BaseMapId, texture);
+            _block.SetVector(BaseMapStId, st);
             // The same texture goes under _MainTex as well, but the tiling vector is set only for
             // _BaseMap.
-            _block.SetTexture(UnlitTexId, texture);
+            _block.SetTexture(MainTexId, texture);
             meshRenderer.SetPropertyBlock(_block);
         }
     }
