@@ -68,9 +68,6 @@ public class DialoguePresenterSelector : DialoguePresenterBase
 
         private DialoguePresenterBase GetCurrentPresenter()
         {
-            // The default is used with no runner, no current node, or no tags.
-            DialoguePresenterBase target = defaultPresenter;
-            
             if (dialogueRunner != null && !string.IsNullOrEmpty(dialogueRunner.Dialogue.CurrentNode))
             {
                 // Get tags for the current node
@@ -99,7 +96,8 @@ public class DialoguePresenterSelector : DialoguePresenterBase
                 }
             }
 
-            return target;
+            // The default is used with no runner, no current node, or no tags.
+            return defaultPresenter;
         }
 
         public override YarnTask RunLineAsync(LocalizedLine dialogueLine, LineCancellationToken token)

@@ -31,7 +31,7 @@ public class MarioTVController : MonoBehaviour
 			turokEmulator.WatchUnsigned(2889093, 1, true, null, v =>
 			{
 				// Health 0-30 values mapped to 0-2176
-				var scaled = Mathf.RoundToInt(Mathf.Lerp(0f, 2176f, Mathf.Clamp01((float)v / 30f)));
+				var scaled = Mathf.RoundToInt(Mathf.Lerp(0f, 2176f, Mathf.Clamp01(v / 30f)));
 				marioEmulator.WriteUnsigned(3387934, (uint)scaled, 2, true);
 			});
 		};

@@ -90,7 +90,7 @@ public class _20250919Controller : MonoBehaviour
 		{
 			if (Input.GetMouseButton(0))
 			{
-				obiSolver.externalForces[particleIndex] = (Vector4)(ray.direction * dragForce);
+				obiSolver.externalForces[particleIndex] = ray.direction * dragForce;
 			}
 
 			if (Input.GetMouseButtonDown(1))
