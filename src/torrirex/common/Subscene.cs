@@ -252,28 +252,28 @@ namespace torrirex.common
             {
                 if (display.gameObject.scene != scene) continue;
 
-                var consumer = display.SourceCamera;
-                if (consumer == null || consumer.Camera == null || !cameraSet.Contains(consumer)) continue;
+                var producer = display.SourceCamera;
+                if (producer == null || producer.Camera == null || !cameraSet.Contains(producer)) continue;
 
                 var samplingCamera = display.GetSamplingCamera();
                 // A display that is sampled by its own source camera adds no ordering constraint.
-                if (samplingCamera == null || samplingCamera == consumer.Camera) continue;
+                if (samplingCamera == null || samplingCamera == producer.Camera) continue;
 
                 // The producer must draw before the consumer that samples its texture. Any
                 // sampling camera that is not a SubsceneCamera in this scene is recorded as a view
                 // source instead.
-                if (samplingCamera.TryGetComponent<SubsceneCamera>(out var producer) && producer != consumer && cameraSet.Contains(producer))
+                if (samplingCamera.TryGetComponent<SubsceneCamera>(out var consumer) && consumer != producer && cameraSet.Contains(consumer))
                 {
                     // MeshRenderer draws in Renderer Pass; built-in RawImage draws in UI Pass.
                     // Keep the same producer -> consumer edge for both display types.
-                    AddRenderOrderEdge(consumer, producer, successors, inDegree);
+                    AddRenderOrderEdge(producer, consumer, successors, inDegree);
                 }
                 else
                 {
-                    if (!viewSources.TryGetValue(consumer, out var sources))
+                    if (!viewSources.TryGetValue(producer, out var sources))
                     {
                         sources = new HashSet<Camera>();
-                        viewSources[consumer] = sources;
+                        viewSources[producer] = sources;
                     }
                     sources.Add(samplingCamera);
                 }
@@ -305,20 +305,20 @@ namespace torrirex.common
                 return;
             }
 
-            float highestExternalViewDepth = float.PositiveInfinity;
+            float lowestExternalViewDepth = float.PositiveInfinity;
             foreach (var sources in viewSources.Values)
             {
-                foreach (var source in sources) highestExternalViewDepth = Mathf.Min(highestExternalViewDepth, source.depth);
+                foreach (var source in sources) lowestExternalViewDepth = Mathf.Min(lowestExternalViewDepth, source.depth);
             }
 
             // With no view cameras involved, the order ends at order.Count. Three cameras then get
             // depths 0, 1 and 2.
-            if (float.IsPositiveInfinity(highestExternalViewDepth)) highestExternalViewDepth = order.Count;
+            if (float.IsPositiveInfinity(lowestExternalViewDepth)) lowestExternalViewDepth = order.Count;
 
             // Subscene cameras take consecutive depths that end just below the lowest-depth view
             // camera that shows a subscene output. With 3 cameras and a lowest view depth of 0,
             // the depths are -3, -2 and -1.
-            float lowestDepth = highestExternalViewDepth - order.Count;
+            float lowestDepth = lowestExternalViewDepth - order.Count;
             for (int i = 0; i < order.Count; i++)
             {
                 var camera = order[i];
@@ -405,7 +405,7 @@ namespace torrirex.common
             return fallback.ToString();
         }
 
-        public static Vector2 ScreenMousePosition => (Vector2)UnityEngine.Input.mousePosition;
+        public static Vector2 ScreenMousePosition => UnityEngine.Input.mousePosition;
 
         internal bool _TryGetMousePosition(out Vector2 mousePosition)
         {

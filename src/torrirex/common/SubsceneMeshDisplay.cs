@@ -113,20 +113,20 @@ namespace torrirex.common
                 return false;
             }
 
-            var mainCamera = GetSamplingCamera();
-            if (mainCamera == null)
+            var samplingCamera = GetSamplingCamera();
+            if (samplingCamera == null)
             {
                 return false;
             }
 
-            var worldRay = mainCamera.ScreenPointToRay(screenPosition);
+            var worldRay = samplingCamera.ScreenPointToRay(screenPosition);
             // Falls back to any Renderer here when no target renderer is assigned.
-            var tintRenderer = targetRenderer != null ? targetRenderer : GetComponent<Renderer>();
+            var textureRenderer = targetRenderer != null ? targetRenderer : GetComponent<Renderer>();
             if (!DisplayCoordMap.TryMapMeshTextureUv(
                     target,
                     worldRay,
                     maxDistance,
-                    tintRenderer,
+                    textureRenderer,
                     sourceCamera.OutputTexture,
                     out _,
                     out var pixelUv))

@@ -119,18 +119,18 @@ namespace torrirex.common
 
             // The quad transform defines the hit plane; this object is the fallback when none is
             // assigned.
-            var cameraTransform = quad != null ? quad : transform;
-            var mainCamera = GetSamplingCamera();
-            if (mainCamera == null)
+            var quadTransform = quad != null ? quad : transform;
+            var samplingCamera = GetSamplingCamera();
+            if (samplingCamera == null)
             {
                 return false;
             }
 
             // Ray hit-test: ScreenPointToRay → quad plane → UV.
             if (!DisplayCoordMap.TryMapQuad(
-                    mainCamera,
+                    samplingCamera,
                     screenPosition,
-                    cameraTransform,
+                    quadTransform,
                     quadSize,
                     maxDistance,
                     out var planeUv,
@@ -177,20 +177,20 @@ namespace torrirex.common
 
         void OnDrawGizmosSelected()
         {
-            var tr = quad != null ? quad : transform;
+            var quadTransform = quad != null ? quad : transform;
             Gizmos.color = new Color(0.25f, 0.85f, 1f, 0.95f);
-            Gizmos.matrix = tr.localToWorldMatrix;
+            Gizmos.matrix = quadTransform.localToWorldMatrix;
             // Half extents are kept at 0.005 or more so a zero-size quad still draws a visible
             // outline.
             var hw = 0.5f * Mathf.Max(0.01f, quadSize.x);
             var hh = 0.5f * Mathf.Max(0.01f, quadSize.y);
             var bl = new Vector3(-hw, -hh, 0f);
             var br = new Vector3(hw, -hh, 0f);
-            var tr3 = new Vector3(hw, hh, 0f);
+            var tr = new Vector3(hw, hh, 0f);
             var tl = new Vector3(-hw, hh, 0f);
             Gizmos.DrawLine(bl, br);
-            Gizmos.DrawLine(br, tr3);
-            Gizmos.DrawLine(tr3, tl);
+            Gizmos.DrawLine(br, tr);
+            Gizmos.DrawLine(tr, tl);
             Gizmos.DrawLine(tl, bl);
         }
     }

@@ -25,17 +25,17 @@ namespace torrirex.common
 
                 foreach (var uiResult in uiResults)
                 {
-                    var panel = uiResult.gameObject.GetComponent<ISubsceneDisplay>();
+                    var display = uiResult.gameObject.GetComponent<ISubsceneDisplay>();
                     // Canvas hits on a display are replaced by hits from inside its source
                     // subscene, so the display image itself never becomes the target.
-                    if (panel != null)
+                    if (display != null)
                     {
-                        var panelResults = new List<RaycastResult>();
-                        panel.Raycast(eventData, panelResults);
+                        var displayResults = new List<RaycastResult>();
+                        display.Raycast(eventData, displayResults);
 
-                        for (var i = 0; i < panelResults.Count; i++)
+                        for (var i = 0; i < displayResults.Count; i++)
                         {
-                            var result = panelResults[i];
+                            var result = displayResults[i];
                             // Results are credited to this raycaster and sorted by the display's
                             // depth, so inner hits order against outer UI where the display sits.
                             result.module = this;
