@@ -101,20 +101,20 @@ namespace torrirex.common
             }
 
             float innerHX = hx - t;
-            float innerHY0 = -hy + bv;
-            float innerHY1 = hy - tv;
-            float innerCenterY = (innerHY0 + innerHY1) * 0.5f;
-            float innerHalfH = (innerHY1 - innerHY0) * 0.5f;
+            float innerBottomY = -hy + bv;
+            float innerTopY = hy - tv;
+            float innerCenterY = (innerBottomY + innerTopY) * 0.5f;
+            float innerHalfH = (innerTopY - innerBottomY) * 0.5f;
             // A collapsed opening yields no geometry at all, and nothing is appended.
             if (innerHX < 0.0001f || innerHalfH < 0.0001f) return;
 
-            float maxThickness = Mathf.Min(t, Mathf.Min(tv, bv));
+            float minThickness = Mathf.Min(t, Mathf.Min(tv, bv));
             float R = Mathf.Min(Mathf.Max(0f, cornerRadius),
                 Mathf.Min(hx, hy) - 0.0001f);
             // The rail fillet is limited by the corner radius, the half-depth and just under half
             // the thinnest bar, so opposite fillets on one rail never overlap.
-            float outerER = Mathf.Min(R, hz - 0.0001f, maxThickness * 0.49f);
-            float innerER = Mathf.Min(Mathf.Max(0f, R - maxThickness),
+            float outerER = Mathf.Min(R, hz - 0.0001f, minThickness * 0.49f);
+            float innerER = Mathf.Min(Mathf.Max(0f, R - minThickness),
                 Mathf.Min(innerHX, innerHalfH) - 0.0001f);
 
             // Without a fillet radius no corner samples are emitted, so both outlines and the
@@ -143,21 +143,21 @@ namespace torrirex.common
             // This first call only fixes the station count, which depends on the segment counts
             // and not on the width; each rail rebuilds the profile for its own width below.
             BuildFilletRailProfile(
-                maxThickness, hz,
+                minThickness, hz,
                 outerER,
                 thickCornerSeg, edgeSeg,
                 railStationsZ, railOutwardDirs);
             int stationCount = railStationsZ.Count;
             if (stationCount < 3) return;
 
-            Vector3[] outerPos = new Vector3[n * stationCount];
+            Vector3[] railPositions = new Vector3[n * stationCount];
             Vector3[] normals = new Vector3[n * stationCount];
             for (int ri = 0; ri < n; ri++)
             {
                 var outer = outerCenters[ri];
                 var inner = innerCenters[ri];
-                Vector2 ray = outer - inner;
-                float railWidth = Mathf.Max(0.0001f, ray.magnitude);
+                Vector2 span = outer - inner;
+                float railWidth = Mathf.Max(0.0001f, span.magnitude);
                 BuildFilletRailProfile(
                     railWidth, hz, outerER,
                     thickCornerSeg, edgeSeg, railStationsZ, railOutwardDirs);
@@ -165,23 +165,22 @@ namespace torrirex.common
                 // A zero-length outline normal falls back to the inner-to-outer direction.
                 Vector2 outwardStationDir = outerNormalDirs[ri].sqrMagnitude > 1e-8f
                     ? outerNormalDirs[ri].normalized
-                    : ray / railWidth;
+                    : span / railWidth;
                 Vector3 sectionOutward = new Vector3(outwardStationDir.x, outwardStationDir.y, 0f);
                 for (int si = 0; si < stationCount; si++)
                 {
                     // Profile stations run across the rail from inner (0) to outer (railWidth);
                     // the clamp keeps lerping within the segment.
                     float stationDist = Mathf.Clamp(railStationsZ[si].x, 0f, railWidth);
-                    float local = railStationsZ[si].y;
-                    Vector2 center2 = Vector2.Lerp(inner, outer, stationDist / railWidth);
+                    float stationZ = railStationsZ[si].y;
+                    Vector2 railPoint = Vector2.Lerp(inner, outer, stationDist / railWidth);
                     int vi = ri * stationCount + si;
-                    outerPos[vi] = new Vector3(center2.x, center2.y, local);
+                    railPositions[vi] = new Vector3(railPoint.x, railPoint.y, stationZ);
 
                     Vector2 nLocal = railOutwardDirs[si];
                     // The profile normal's first component points across the rail in the outline
                     // plane, and its second along Z.
-                    Vector3 firstLeg = sectionOutward * nLocal.x + Vector3.forward * nLocal.y;
-                    Vector3 normalOut = firstLeg.normalized;
+                    Vector3 normalOut = (sectionOutward * nLocal.x + Vector3.forward * nLocal.y).normalized;
                     if (normalOut.sqrMagnitude < 1e-8f) normalOut = sectionOutward;
                     normals[vi] = normalOut;
                 }
@@ -194,16 +193,16 @@ namespace torrirex.common
                 int iN = (i + 1) % n;
                 for (int si = 0; si < stationCount; si++)
                 {
-                    int snS = (si + 1) % stationCount;
+                    int siN = (si + 1) % stationCount;
                     int rA = i * stationCount + si;
                     int rB = iN * stationCount + si;
-                    int rC = iN * stationCount + snS;
-                    int rD = i * stationCount + snS;
+                    int rC = iN * stationCount + siN;
+                    int rD = i * stationCount + siN;
                     // Each quad gets its own four vertices, so there is no smooth sharing across
                     // quads; normals are still per station, so shading stays smooth.
                     AppendMetricQuadIndependentTris(
                         verts, norms, uvs, tris,
-                        outerPos[rA], outerPos[rB], outerPos[rC], outerPos[rD],
+                        railPositions[rA], railPositions[rB], railPositions[rC], railPositions[rD],
                         normals[rA], normals[rB], normals[rC], normals[rD],
                         invertWinding);
                 }
@@ -351,7 +350,7 @@ namespace torrirex.common
                     ln == Vector3.forward));
             }
 
-            int[] i =
+            int[] indices =
             {
                 0, 1, 2, 0, 2, 3,
                 4, 5, 6, 4, 6, 7,
@@ -360,7 +359,7 @@ namespace torrirex.common
                 16, 17, 18, 16, 18, 19,
                 20, 21, 22, 20, 22, 23
             };
-            for (int ii = 0; ii < i.Length; ii++) tris.Add(baseIndex + i[ii]);
+            for (int k = 0; k < indices.Length; k++) tris.Add(baseIndex + indices[k]);
         }
 
         static void AppendRoundedSolidBox(
