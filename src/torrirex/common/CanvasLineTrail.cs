@@ -178,13 +178,13 @@ namespace torrirex.common
                 return;
             }
 
-            var owner = transform.GetSiblingIndex();
+            var ownerIndex = transform.GetSiblingIndex();
             var graphicIndex = _graphic.transform.GetSiblingIndex();
             // Removing the graphic shifts later indices: with owner 5 and the graphic at 2,
             // BehindThis targets 4, which lands just before the owner.
             var target = graphicSort == GraphicSort.BehindThis
-                ? (graphicIndex < owner ? owner - 1 : owner)
-                : (graphicIndex < owner ? owner : owner + 1);
+                ? (graphicIndex < ownerIndex ? ownerIndex - 1 : ownerIndex)
+                : (graphicIndex < ownerIndex ? ownerIndex : ownerIndex + 1);
             _graphic.transform.SetSiblingIndex(target);
         }
     }

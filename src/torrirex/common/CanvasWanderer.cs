@@ -337,9 +337,8 @@ namespace torrirex.common
                 return false;
             }
 
-            var bounds = this.bounds.rect;
-            var rect = _rt.rect;
-            var size = rect.size;
+            var boundsRect = bounds.rect;
+            var size = _rt.rect.size;
             var pivot = _rt.pivot;
             float angle = _rt.localEulerAngles.z * Mathf.Deg2Rad;
             float angleCos = Mathf.Cos(angle);
@@ -366,19 +365,19 @@ namespace torrirex.common
 
             // Example: with bounds x from -100 to 100 and corner offsets from -20 to 30, the pivot
             // x may range from -80 to 70.
-            min = new Vector2(bounds.xMin - minOffsetX, bounds.yMin - minOffsetY);
-            max = new Vector2(bounds.xMax - maxOffsetX, bounds.yMax - maxOffsetY);
+            min = new Vector2(boundsRect.xMin - minOffsetX, boundsRect.yMin - minOffsetY);
+            max = new Vector2(boundsRect.xMax - maxOffsetX, boundsRect.yMax - maxOffsetY);
 
             //when the sprite box is wider or taller than the bounds there is no legal
             //position onto which to clamp it: pin it to the bounds center
             if (min.x > max.x)
             {
-                min.x = max.x = (bounds.xMin + bounds.xMax) * 0.5f;
+                min.x = max.x = (boundsRect.xMin + boundsRect.xMax) * 0.5f;
             }
 
             if (min.y > max.y)
             {
-                min.y = max.y = (bounds.yMin + bounds.yMax) * 0.5f;
+                min.y = max.y = (boundsRect.yMin + boundsRect.yMax) * 0.5f;
             }
 
             return true;

@@ -58,14 +58,14 @@ namespace torrirex.common
                 int p = solver.activeParticles[i];
                 Vector3 wp = l2w.MultiplyPoint3x4(solver.positions[p]);
                 Vector3 onRay = ObiUtils.ProjectPointLine(
-                    ray.origin, ray.origin + ray.direction, wp, out float r, false);
+                    ray.origin, ray.origin + ray.direction, wp, out float t, false);
 
-                if (r < 0f || Vector3.SqrMagnitude(wp - onRay) > radius * radius) { continue; }
+                if (t < 0f || Vector3.SqrMagnitude(wp - onRay) > radius * radius) { continue; }
 
                 _underBrush.Add(p);
-                if (r < nearestT)
+                if (t < nearestT)
                 {
-                    nearestT = r;
+                    nearestT = t;
                     nearestIndex = p;
                 }
             }

@@ -407,19 +407,19 @@ namespace torrirex.common
                 int p = solver.activeParticles[i];
                 Vector3 wp = l2w.MultiplyPoint3x4(solver.positions[p]);
 
-                // r is the distance along the ray; negative values lie behind the origin and are
+                // t is the distance along the ray; negative values lie behind the origin and are
                 // skipped.
                 Vector3 pos = ObiUtils.ProjectPointLine(
-                    ray.origin, ray.origin + ray.direction, wp, out float r, false);
+                    ray.origin, ray.origin + ray.direction, wp, out float t, false);
 
-                if(r < 0f) { continue; }
+                if(t < 0f) { continue; }
 
                 // Uses only the first principal radius, so ellipsoidal particles are hit-tested as
                 // spheres of that size times radiusScale.
-                float thickness = solver.principalRadii[p].x * radiusScale;
-                if(Vector3.SqrMagnitude(wp - pos) <= thickness * thickness && r < closestT)
+                float hitRadius = solver.principalRadii[p].x * radiusScale;
+                if(Vector3.SqrMagnitude(wp - pos) <= hitRadius * hitRadius && t < closestT)
                 {
-                    closestT = r;
+                    closestT = t;
                     closestIndex = p;
                 }
             }

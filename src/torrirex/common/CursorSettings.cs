@@ -21,7 +21,7 @@ namespace torrirex.common
 
         private void Update()
         {
-            if (Click() && setOnClick) Lock();
+            if (WasLeftClicked() && setOnClick) Lock();
         }
 
         public void Lock()
@@ -33,6 +33,6 @@ namespace torrirex.common
         /// <summary>
         /// Without a mouse this returns false, so nothing is reapplied.
         /// </summary>
-        bool Click() => Mouse.current != null && Mouse.current.leftButton.wasPressedThisFrame;
+        bool WasLeftClicked() => Mouse.current != null && Mouse.current.leftButton.wasPressedThisFrame;
     }
 }

@@ -91,11 +91,10 @@ namespace torrirex.common
 
             _wasEmitting = true;
             Vector3 sample = SamplePosition();
-            float minDistance = MinVertexDistance;
 
             // A new point is added only once the sample has moved at least MinVertexDistance from
             // the last point; the first sample is always added.
-            if (_points.Count == 0 || Distance(_points[^1], sample) >= minDistance)
+            if (_points.Count == 0 || Distance(_points[^1], sample) >= MinVertexDistance)
             {
                 _points.Add(sample);
             }

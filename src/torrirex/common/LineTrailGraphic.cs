@@ -58,9 +58,9 @@ namespace torrirex.common
 
             for (int i = 0; i < _points.Count; i++)
             {
-                Vector2 prev = (Vector2)_points[Mathf.Max(0, i - 1)];
-                Vector2 cur = (Vector2)_points[i];
-                Vector2 next = (Vector2)_points[Mathf.Min(_points.Count - 1, i + 1)];
+                Vector2 prev = _points[Mathf.Max(0, i - 1)];
+                Vector2 cur = _points[i];
+                Vector2 next = _points[Mathf.Min(_points.Count - 1, i + 1)];
 
                 Vector2 dIn = cur - prev;
                 Vector2 dOut = next - cur;
